@@ -1,0 +1,29 @@
+namespace TelvaRio
+{
+    partial class Service1
+    {
+        /// <summary> 
+        /// Required designer variable.
+        /// </summary>
+        private System.ComponentModel.IContainer components = null;
+
+        #region Component Designer generated code
+
+        /// <summary> 
+        /// Required method for Designer support - do not modify 
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            //
+            // Service1
+            // 
+            this.CanStop = true;
+            this.CanPauseAndContinue = true;
+            this.ServiceName = "TelvaRio";
+
+        }
+
+        #endregion
+    }
+}
