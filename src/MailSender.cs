@@ -37,9 +37,6 @@ public class MailSender
             SmtpClient mailClient = new SmtpClient();
             mailClient.Host = Host;
             mailClient.Port = Port;
-            // Setting Credentials afterwards replaces the default credentials, so the explicit
-            // account is the one used.
-            mailClient.UseDefaultCredentials = true;
             mailClient.Credentials = new NetworkCredential(senderId, senderPassword);
             objEmail.Priority = System.Net.Mail.MailPriority.High;
             // Timeout is in milliseconds: 60000 gives one minute for the synchronous Send.

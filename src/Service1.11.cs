@@ -9,23 +9,13 @@ namespace TelvaRio
 {
     public partial class Service1 : ServiceBase
     {
-        Connection cn;
 
         #region Properties
 
-        System.Timers.Timer tmrBillingServicesBill;
-        String strBillingServicesBill1, strBillingServicesBill2;
 
-        System.Timers.Timer tmrBranchRegistration;
-        String strBranchRegistration1, strBranchRegistration2;
 
-        System.Timers.Timer tmrCancelBSK;
-        String strCancelBSK1, strCancelBSK2;
 
-        System.Timers.Timer tmrCategoryMaster;
-        String strCategoryMaster1, strCategoryMaster2;
 
-        String strCheckOut1, strCheckOut2;
         #endregion
 
         #region  tmrBillingServicesBill_Tick

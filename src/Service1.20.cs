@@ -5,7 +5,6 @@ using System.Data.OleDb;
 using System.Net.NetworkInformation;
 using System.Data.SqlClient;
 using System.Net.Mail;
-using QuateriaLibrary;
 
 namespace TelvaRio
 {

@@ -9,60 +9,23 @@ namespace TelvaRio
     /// Windows service that pushes a branch's purchase rows to the upload server one row per timer
     /// tick, then marks the local row as sent by setting ServerUpdate1 to 1.
     /// </summary>
-    public class Service1 : System.ServiceProcess.ServiceBase
+    public partial class Service1 : System.ServiceProcess.ServiceBase
     {
 
         //OPERATION PURCHASE ORDER
-        string strPurchaseOrder1;
-        /// <summary>
-        /// SET list for the server-side UPDATE, applied as "UPDATE d1 SET &lt;this&gt;" with d1 as
-        /// the target table and d2 as the staging table. strPurchaseOrder1 holds the column list
-        /// used in both the SELECT and the INSERT.
-        /// </summary>
-        private string strPurchaseOrder2;
-        /// <summary>
-        /// Supplies both connection strings: getConnection for the local database and
-        /// getConnectionServerUpload for the server. It also writes the step-coded error log.
-        /// </summary>
-        Connection cn;
 
         //OPERATION PURCHASE ORDER TRANSACTION
-        string strPurchaseOrderTrans1;
-        /// <summary>
-        /// SET list for the server UPDATE of PurchaseOrderTrans. It is loaded together with
-        /// strPurchaseOrderTrans1 by tmrPurchaseOrderTrans_Get.
-        /// </summary>
-        private string strPurchaseOrderTrans2;
         
         //OPERATION PURHASE RETURN
-        string strPurchaseReturn1;
-        /// <summary>
-        /// SET list for the server UPDATE of PurchaseReturn. It is loaded together with
-        /// strPurchaseReturn1 by tmrPurchaseReturn_Get.
-        /// </summary>
-        private string strPurchaseReturn2;
 
         //OPERATION PURHASE RETURN_ITEMS
-        string strPurchaseReturn_Items1;
-        /// <summary>
-        /// SET list for the server UPDATE of PurchaseReturn_Items. It is loaded together with
-        /// strPurchaseReturn_Items1 by tmrPurchaseReturn_Items_Get.
-        /// </summary>
-        private string strPurchaseReturn_Items2;
 
         //OPERATION PURHASE RETURN_ITEMS_LOG
-        string strPurchaseReturn_ItemsLog1;
-        /// <summary>
-        /// Loaded by tmrPurchaseReturn_ItemsLog_Get in the same way as the other pairs. The first
-        /// string is the column list and the second is the SET list.
-        /// </summary>
-        string strPurchaseReturn_ItemsLog2;
 
 
         #region//PURCHASE ORDER
 
 
-        private System.Timers.Timer tmrPurchaseOrder;
         /// <summary>
         /// One upload cycle for PurchaseOrder: read one unsent local row, upsert it on the server
         /// through Z_Temp_PurchaseOrder, and flag it locally only if the server reported enough
@@ -274,7 +237,6 @@ namespace TelvaRio
         //PURCHASE ORDER TRANSACTION
         #region//PURCHASE ORDER TRANSACTION
 
-        private System.Timers.Timer tmrPurchaseOrderTrans;
         /// <summary>
         /// Loads the column list from table 0 and the SET list from table 1 of the
         /// Set_XMLdata1_TypeIUD result for PurchaseOrderTrans. Both result sets must contain at
@@ -472,7 +434,6 @@ namespace TelvaRio
         //PURCHASE RETURN
         #region//PURCHASE RETURN
 
-        private System.Timers.Timer tmrPurchaseReturn;
         /// <summary>
         /// Loads the PurchaseReturn column list from table 0 and the SET list from table 1. Both
         /// tables must each have a row.
@@ -657,7 +618,6 @@ namespace TelvaRio
         //PURCHASE RETURN_ITEMS
         #region//PURCHASE RETURN_ITEMS
 
-        private System.Timers.Timer tmrPurchaseReturn_Items;
         /// <summary>
         /// Loads the PurchaseReturn_Items column list and SET list. The procedure must return two
         /// non-empty result sets.

@@ -12,20 +12,9 @@ namespace TelvaRio
 {
     public partial class Service1 : ServiceBase
     {
-        Connection cn = new Connection();
 
 
         #region Services_Transaction
-        /// <summary>
-        /// Runs tmrServices_Transaction_Tick. The handler disables the timer while it works and
-        /// enables it again afterwards, so at most one upload of this table is in flight at a time.
-        /// </summary>
-        System.Timers.Timer tmrServices_Transaction;
-        /// <summary>
-        /// Column list for SELECT/INSERT and SET clause for UPDATE, filled by
-        /// tmrServices_Transaction_Get and pasted verbatim into the SQL text of every tick.
-        /// </summary>
-        string strServices_Transaction1 = "", strServices_Transaction2 = "";
 
         /// <summary>
         /// Loads the two SQL fragments that drive the Services_Transaction sync from the stored
@@ -320,16 +309,6 @@ namespace TelvaRio
         #endregion
 
         #region SettlementDepartment
-        /// <summary>
-        /// Runs tmrSettlementDepartment_Tick. The handler disables it while running, so
-        /// SettlementDepartment uploads never overlap.
-        /// </summary>
-        System.Timers.Timer tmrSettlementDepartment;
-        /// <summary>
-        /// Column list and SET clause for SettlementDepartment, filled by
-        /// tmrSettlementDepartment_Get.
-        /// </summary>
-        string strSettlementDepartment1 = "", strSettlementDepartment2 = "";
 
         /// <summary>
         /// Same as tmrServices_Transaction_Get but for SettlementDepartment. The procedure must
@@ -557,15 +536,6 @@ namespace TelvaRio
         #endregion
 
         #region SettlementDepartment2
-        /// <summary>
-        /// Runs tmrSettlementDepartment2_Tick, which disables it while working.
-        /// </summary>
-        System.Timers.Timer tmrSettlementDepartment2;
-        /// <summary>
-        /// Column list and SET clause for SettlementDepartment2, filled by
-        /// tmrSettlementDepartment2_Get.
-        /// </summary>
-        string strSettlementDepartment21 = "", strSettlementDepartment22 = "";
 
         /// <summary>
         /// Same as the other _Get methods, with 'SettlementDepartment2' passed to the procedure.
@@ -788,15 +758,6 @@ namespace TelvaRio
         #endregion
 
         #region SettlementDepartment2Log
-        /// <summary>
-        /// Runs tmrSettlementDepartment2Log_Tick, which disables it while working.
-        /// </summary>
-        System.Timers.Timer tmrSettlementDepartment2Log;
-        /// <summary>
-        /// Column list and SET clause for SettlementDepartment2Log, filled by
-        /// tmrSettlementDepartment2Log_Get.
-        /// </summary>
-        string strSettlementDepartment2Log1 = "", strSettlementDepartment2Log2 = "";
 
         /// <summary>
         /// Same as the other _Get methods, with 'SettlementDepartment2Log'. The two result tables

@@ -5,7 +5,6 @@ using System.ServiceProcess;
 using System.Timers;
 using System.Data.SqlClient;
 using System.Xml.XPath;
-using solnoniaGeneralFunction;
 
 
 namespace TelvaRio

@@ -202,11 +202,5 @@ namespace TelvaRio
             }
             base.Dispose(disposing);
         }
-
-        private void InitializeComponent()
-        {
-            this.components = new System.ComponentModel.Container();
-            this.ServiceName = "Service1";
-        }
     }
 }

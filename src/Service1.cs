@@ -63,6 +63,78 @@ namespace TelvaRio
         private System.Timers.Timer timer2 = null;
         private System.Timers.Timer timer3 = null;
         private System.Timers.Timer timer5 = null;
+
+        /// <summary>
+        /// Sets the business date from the branch's latest night audit; today's date when the
+        /// branch has none yet.
+        /// </summary>
+        private void _CommonVariable()
+        {
+            string auditDate = cn.SelectScalar("SELECT TOP 1 NightAuditDate FROM NightAudit WHERE BranchId=" + PageBase.BranchId + " ORDER BY NightAuditDate DESC");
+            PageBase.NightAuditDate = auditDate == "" ? DateTime.Today : Convert.ToDateTime(auditDate);
+        }
+
+        protected override void OnStart(string[] args)
+        {
+            if (PageBase.DBSynchro == 1)
+                ServerUploadStart();
+            double interval = Convert.ToDouble(System.Configuration.ConfigurationManager.AppSettings["GeneralTimerInterval"]);
+            timer1 = GeneralTimer(interval, "insert_Delivery_Resv", insert_Delivery_Resv);
+            timer2 = GeneralTimer(interval, "AdvanceBookingAmount", AdvanceBookingAmount);
+            timer3 = GeneralTimer(interval, "Send_Email_Msg", delegate { _CommonVariable(); Send_Email_Msg(); });
+        }
+
+        protected override void OnStop()
+        {
+            if (PageBase.DBSynchro == 1)
+                ServerUploadStop();
+            GeneralTimersEnabled(false);
+        }
+
+        protected override void OnPause()
+        {
+            OnStop();
+        }
+
+        protected override void OnContinue()
+        {
+            if (PageBase.DBSynchro == 1)
+                ServerUploadStart();
+            GeneralTimersEnabled(true);
+        }
+
+        /// <summary>
+        /// A general job's timer: like the table timers it is off while its job runs, and a failure
+        /// is logged under the job's name with code "5".
+        /// </summary>
+        private System.Timers.Timer GeneralTimer(double interval, string name, Action job)
+        {
+            System.Timers.Timer timer = new System.Timers.Timer(interval);
+            timer.Elapsed += delegate
+            {
+                try
+                {
+                    timer.Enabled = false;
+                    job();
+                }
+                catch (Exception ex)
+                {
+                    cn.write_Log(name, "5", "***Error Found******" + ex.ToString() + "******Error Found***");
+                }
+                timer.Enabled = true;
+            };
+            timer.Enabled = true;
+            return timer;
+        }
+
+        private void GeneralTimersEnabled(bool enabled)
+        {
+            foreach (System.Timers.Timer timer in new[] { timer1, timer2, timer3, timer5 })
+            {
+                if (timer != null)
+                    timer.Enabled = enabled;
+            }
+        }
         /// <summary>
         /// Field initializers run before the constructor body, so this connection already exists
         /// when line 51 uses it. Turning it into a field assigned inside the constructor would
