@@ -480,7 +480,7 @@ class Executor
                 command.ExecuteNonQuery();
             }
             transaction.Commit();
-            tokens.Done(0xFD, TokenWriter.DoneCount, 0xF0, rows.Count);
+            tokens.Done(0xFD, TokenWriter.DoneCount, TokenWriter.CmdInsert, rows.Count);
         }
         catch (NpgsqlException ex)
         {
