@@ -122,9 +122,8 @@ class Session
                     case 0x03: tds.WriteMessage(0x04, Rpc(payload)); break;
                     case 0x07: tds.WriteMessage(0x04, BulkLoad(payload)); break;
                     case 0x06:
-                    case 0x0E:
                         var done = new TokenWriter();
-                        done.Done(0xFD, type == 0x06 ? TokenWriter.DoneAttention : TokenWriter.DoneFinal, 0, 0);
+                        done.Done(0xFD, TokenWriter.DoneAttention, 0, 0);
                         tds.WriteMessage(0x04, done.ToArray());
                         break;
                     default: throw new NotSupportedException($"TDS message type 0x{type:X2}");
@@ -218,17 +217,10 @@ class Session
             values.Add((name, type.ReadValue(r)));
         }
         var tokens = new TokenWriter();
-        if (procedure.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
-        {
-            var parameters = values.Skip(2).ToDictionary(v => v.Name.TrimStart('@'), v => v.Value, StringComparer.OrdinalIgnoreCase);
-            executor.RunBatch((string)values[0].Value, parameters, tokens, true);
-        }
-        else
-        {
-            // A stored procedure called by name: its parameters in order.
-            string call = "EXEC " + procedure + " " + string.Join(",", values.Select(v => Executor.Literal(v.Value)));
-            executor.RunBatch(call, null, tokens, true);
-        }
+        if (!procedure.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
+            throw new NotSupportedException("RPC " + procedure);
+        var parameters = values.Skip(2).ToDictionary(v => v.Name.TrimStart('@'), v => v.Value, StringComparer.OrdinalIgnoreCase);
+        executor.RunBatch((string)values[0].Value, parameters, tokens, true);
         return tokens.ToArray();
     }
 
@@ -250,23 +242,13 @@ class Session
                 {
                     r.UInt(); r.UShort();
                     var type = TdsType.Read(r);
-                    if (type.Code is TdsType.Text or TdsType.NText or TdsType.Image) r.Unicode(r.UShort());
                     columns.Add((r.BVarChar(), type));
                 }
             }
             else if (token == 0xD1)
             {
                 var row = new object[columns.Count];
-                for (int i = 0; i < columns.Count; i++)
-                {
-                    if (columns[i].Type.Code is TdsType.Text or TdsType.NText or TdsType.Image)
-                    {
-                        int pointerLength = r.Byte();
-                        if (pointerLength == 0) { row[i] = DBNull.Value; continue; }
-                        r.Bytes(pointerLength + 8);
-                    }
-                    row[i] = columns[i].Type.ReadValue(r);
-                }
+                for (int i = 0; i < columns.Count; i++) row[i] = columns[i].Type.ReadValue(r);
                 rows.Add(row);
             }
             else break;
@@ -358,7 +340,7 @@ class Executor
             {
                 if (exec.Success)
                 {
-                    if (!Exec(connection, ProcedureName(exec.Groups[1].Value), Translator.SplitArgs(exec.Groups[2].Value), parameters, tokens)) return false;
+                    if (!Exec(connection, ProcedureName(exec.Groups[1].Value), Translator.SplitArgs(exec.Groups[2].Value), tokens)) return false;
                 }
                 else Run(connection, Translator.Translate(statement), parameters, tokens, doneToken, statement);
             }
@@ -374,7 +356,7 @@ class Executor
     /// <summary>The object's own name: no brackets, database or schema.</summary>
     static string ProcedureName(string name) => Regex.Replace(name, @"^.*\.", "").Trim('[', ']').ToLowerInvariant();
 
-    bool Exec(NpgsqlConnection connection, string name, List<string> args, Dictionary<string, object> parameters, TokenWriter tokens)
+    bool Exec(NpgsqlConnection connection, string name, List<string> args, TokenWriter tokens)
     {
         if (name.StartsWith("sp_tablecollations"))
         {
@@ -402,23 +384,11 @@ class Executor
         {
             var declaration = Regex.Match(declarations[i].Trim(), @"^(@\w+)\s+(.*)$", RegexOptions.Singleline);
             string value = i < args.Count ? args[i].Trim() : "NULL";
-            if (value.StartsWith("@") && parameters != null && parameters.TryGetValue(value.TrimStart('@'), out var given)) value = Literal(given);
             string replacement = $"CAST({value} AS {declaration.Groups[2].Value.Trim()})";
             body = Regex.Replace(body, Regex.Escape(declaration.Groups[1].Value) + @"\b", _ => replacement, RegexOptions.IgnoreCase);
         }
         return RunStatements(connection, body, null, tokens, 0xFF);
     }
-
-    /// <summary>A value as a T-SQL literal.</summary>
-    public static string Literal(object value) => value switch
-    {
-        null or DBNull => "NULL",
-        string s => "N'" + s.Replace("'", "''") + "'",
-        DateTime d => "'" + d.ToString("yyyy-MM-dd HH:mm:ss.fff") + "'",
-        bool b => b ? "1" : "0",
-        IFormattable f => f.ToString(null, System.Globalization.CultureInfo.InvariantCulture),
-        _ => "N'" + value.ToString().Replace("'", "''") + "'",
-    };
 
     void Run(NpgsqlConnection connection, string sql, Dictionary<string, object> parameters, TokenWriter tokens, byte doneToken, string original)
     {

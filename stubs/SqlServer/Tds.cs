@@ -73,54 +73,37 @@ class TdsReader
     public byte[] Bytes(int n) { var b = Data.AsSpan(Pos, n).ToArray(); Pos += n; return b; }
     public string Unicode(int chars) { var s = Encoding.Unicode.GetString(Data, Pos, chars * 2); Pos += chars * 2; return s; }
     public string BVarChar() => Unicode(Byte());
-    public string UsVarChar() => Unicode(UShort());
 }
 
-/// <summary>A column's TDS type as sent in COLMETADATA, RPC parameters and bulk loads.</summary>
+/// <summary>
+/// A column's TDS type: the types ForPostgres sends in COLMETADATA, which SqlBulkCopy sends back
+/// for its rows (decimal as NUMERICN), and those of the service's RPC parameters (NTEXT for a long sp_executesql text).
+/// </summary>
 class TdsType
 {
     public byte Code;
     public int MaxLength;
     public byte Precision, Scale;
-    public string Name = "";
 
-    public const byte IntN = 0x26, BitN = 0x68, FloatN = 0x6D, MoneyN = 0x6E, DateTimeN = 0x6F, DecimalN = 0x6A, NumericN = 0x6C,
-        DateN = 0x28, TimeN = 0x29, DateTime2N = 0x2A, DateTimeOffsetN = 0x2B, Guid = 0x24,
-        NVarChar = 0xE7, NChar = 0xEF, BigVarChar = 0xA7, BigChar = 0xAF, BigVarBinary = 0xA5, BigBinary = 0xAD,
-        Text = 0x23, NText = 0x63, Image = 0x22;
-
-    static readonly Dictionary<byte, int> FixedLengths = new()
-    {
-        [0x30] = 1, [0x32] = 1, [0x34] = 2, [0x38] = 4, [0x3A] = 4, [0x3B] = 4, [0x3C] = 8, [0x3D] = 8, [0x3E] = 8, [0x7A] = 4, [0x7F] = 8, [0x1F] = 0,
-    };
+    public const byte IntN = 0x26, BitN = 0x68, FloatN = 0x6D, DateTimeN = 0x6F, DecimalN = 0x6A, NumericN = 0x6C, DateN = 0x28, NVarChar = 0xE7, NText = 0x63;
 
     public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
-
-    bool IsPlp => MaxLength == 0xFFFF && Code is NVarChar or BigVarChar or BigVarBinary;
-    bool IsLong => Code is Text or NText or Image;
 
     /// <summary>Reads a TYPE_INFO.</summary>
     public static TdsType Read(TdsReader r)
     {
         var t = new TdsType { Code = r.Byte() };
-        if (FixedLengths.TryGetValue(t.Code, out int fixedLength)) { t.MaxLength = fixedLength; return t; }
         switch (t.Code)
         {
-            case IntN: case BitN: case FloatN: case MoneyN: case DateTimeN: case Guid:
+            case IntN: case BitN: case FloatN: case DateTimeN:
                 t.MaxLength = r.Byte(); break;
             case DecimalN: case NumericN:
                 t.MaxLength = r.Byte(); t.Precision = r.Byte(); t.Scale = r.Byte(); break;
             case DateN: break;
-            case TimeN: case DateTime2N: case DateTimeOffsetN:
-                t.Scale = r.Byte(); break;
-            case NVarChar: case NChar: case BigVarChar: case BigChar:
+            case NVarChar:
                 t.MaxLength = r.UShort(); r.Bytes(5); break;
-            case BigVarBinary: case BigBinary:
-                t.MaxLength = r.UShort(); break;
-            case Text: case NText:
+            case NText:
                 t.MaxLength = r.Int(); r.Bytes(5); break;
-            case Image:
-                t.MaxLength = r.Int(); break;
             default: throw new NotSupportedException($"TDS type 0x{t.Code:X2}");
         }
         return t;
@@ -130,15 +113,13 @@ class TdsType
     public object ReadValue(TdsReader r)
     {
         byte[] raw;
-        if (FixedLengths.TryGetValue(Code, out int fixedLength)) raw = r.Bytes(fixedLength);
-        else if (IsPlp) raw = ReadPlp(r);
-        else if (IsLong)
+        if (Code == NVarChar && MaxLength == 0xFFFF) raw = ReadPlp(r);
+        else if (Code == NText)
         {
-            // In a bulk load a text value starts with its text pointer; an RPC parameter has none.
             int length = r.Int();
             raw = length == -1 ? null : r.Bytes(length);
         }
-        else if (Code is NVarChar or NChar or BigVarChar or BigChar or BigVarBinary or BigBinary)
+        else if (Code == NVarChar)
         {
             int length = r.UShort();
             raw = length == 0xFFFF ? null : r.Bytes(length);
@@ -164,48 +145,18 @@ class TdsType
     {
         switch (Code)
         {
-            case 0x30: return b[0];
-            case 0x32: return b[0] != 0;
-            case 0x34: return BitConverter.ToInt16(b);
-            case 0x38: return BitConverter.ToInt32(b);
-            case 0x7F: return BitConverter.ToInt64(b);
-            case 0x3B: return BitConverter.ToSingle(b);
-            case 0x3E: return BitConverter.ToDouble(b);
-            case 0x3D: case 0x3A: return DecodeDateTime(b);
-            case 0x3C: case 0x7A: return DecodeMoney(b);
             case IntN: return b.Length switch { 1 => (object)b[0], 2 => BitConverter.ToInt16(b), 4 => BitConverter.ToInt32(b), _ => BitConverter.ToInt64(b) };
             case BitN: return b[0] != 0;
             case FloatN: return b.Length == 4 ? BitConverter.ToSingle(b) : BitConverter.ToDouble(b);
-            case MoneyN: return DecodeMoney(b);
-            case DateTimeN: return DecodeDateTime(b);
+            case DateTimeN: return new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(b)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(b, 4) * 10 / 3.0));
             case DecimalN: case NumericN:
                 var magnitude = new BigInteger(b.AsSpan(1), isUnsigned: true);
                 var value = (decimal)magnitude / (decimal)BigInteger.Pow(10, Scale);
                 return b[0] == 1 ? value : -value;
             case DateN: return new DateTime(1, 1, 1).AddDays(b[0] | (b[1] << 8) | (b[2] << 16));
-            case DateTime2N: case DateTimeOffsetN: case TimeN:
-                int timeLength = Scale <= 2 ? 3 : Scale <= 4 ? 4 : 5;
-                long units = 0;
-                for (int i = timeLength - 1; i >= 0; i--) units = (units << 8) | b[i];
-                var time = TimeSpan.FromTicks(units * (long)Math.Pow(10, 7 - Scale));
-                if (Code == TimeN) return time;
-                int d = timeLength;
-                var date = new DateTime(1, 1, 1).AddDays(b[d] | (b[d + 1] << 8) | (b[d + 2] << 16)).Add(time);
-                return Code == DateTime2N ? date : new DateTimeOffset(date, TimeSpan.Zero).ToOffset(TimeSpan.FromMinutes(BitConverter.ToInt16(b, d + 3)));
-            case Guid: return new Guid(b);
-            case NVarChar: case NChar: case NText: return Encoding.Unicode.GetString(b);
-            case BigVarChar: case BigChar: case Text: return Encoding.Latin1.GetString(b);
-            default: return b;
+            default: return Encoding.Unicode.GetString(b);
         }
     }
-
-    static DateTime DecodeDateTime(byte[] b) => b.Length == 4
-        ? new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(b)).AddMinutes(BitConverter.ToUInt16(b, 2))
-        : new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(b)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(b, 4) * 10 / 3.0));
-
-    static decimal DecodeMoney(byte[] b) => b.Length == 4
-        ? BitConverter.ToInt32(b) / 10000m
-        : (((long)BitConverter.ToInt32(b) << 32) | BitConverter.ToUInt32(b, 4)) / 10000m;
 
     /// <summary>The TDS type that a PostgreSQL result column is sent as.</summary>
     public static TdsType ForPostgres(string pgType, int? size, int? precision, int? scale) => pgType switch

@@ -131,7 +131,7 @@ static class Translator
         return sql;
     }
 
-    static readonly string[] Functions = { "CONVERT", "GETDATE", "ISNULL", "LEN", "DATEADD", "DATEDIFF", "STRING_AGG" };
+    static readonly string[] Functions = { "CONVERT", "GETDATE", "ISNULL", "DATEADD", "DATEDIFF", "STRING_AGG" };
 
     /// <summary>Rewrites the T-SQL functions whose PostgreSQL form differs, arguments first.</summary>
     static string RewriteFunctions(string sql)
@@ -165,7 +165,6 @@ static class Translator
                         break;
                     case "GETDATE": result.Append("LOCALTIMESTAMP(3)"); break;
                     case "ISNULL": result.Append($"COALESCE({args[0]}, {args[1]})"); break;
-                    case "LEN": result.Append($"length({args[0]})"); break;
                     case "DATEADD": result.Append($"({args[2]} + ({args[1]}) * INTERVAL '1 {args[0].Trim()}')"); break;
                     case "DATEDIFF": result.Append($"(CAST({args[2]} AS date) - CAST({args[1]} AS date))"); break;
                     case "STRING_AGG":

@@ -23,7 +23,8 @@ namespace TelvaRio.Tests
                     WaitForPort(port);
                     string result = MailSender.SendMail("guest@hotel.test", "Advance alert", "desk@hotel.test", "Your booking 42", "", "branch@hotel.test", "secret", "127.0.0.1", port);
                     Assert.Equal("Successfully", result);
-                    string received = WaitForText(output, "Your booking 42");
+                    Assert.True(Wait.Until(() => Wait.Text(output).Contains("Your booking 42"), 10));
+                    string received = Wait.Text(output);
                     Assert.Contains("recip: guest@hotel.test", received);
                     Assert.Contains("recip: desk@hotel.test", received);
                     Assert.Contains("Subject: Advance alert", received);
@@ -77,7 +78,7 @@ namespace TelvaRio.Tests
             Assert.False(string.IsNullOrEmpty(noServer));
         }
 
-        internal static int FreePort()
+        static int FreePort()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
@@ -86,7 +87,7 @@ namespace TelvaRio.Tests
             return port;
         }
 
-        internal static void WaitForPort(int port)
+        static void WaitForPort(int port)
         {
             for (int i = 0; i < 100; i++)
             {
@@ -100,18 +101,6 @@ namespace TelvaRio.Tests
                 }
             }
             throw new TimeoutException("nothing listens on " + port);
-        }
-
-        internal static string WaitForText(string file, string text)
-        {
-            for (int i = 0; i < 100; i++)
-            {
-                string content = File.ReadAllText(file);
-                if (content.Contains(text))
-                    return content;
-                Thread.Sleep(100);
-            }
-            throw new TimeoutException(text + " not seen in " + file);
         }
     }
 }
