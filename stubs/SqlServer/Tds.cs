@@ -77,7 +77,8 @@ class TdsReader
 
 /// <summary>
 /// A column's TDS type: the types ForPostgres sends in COLMETADATA, which SqlBulkCopy sends back
-/// for its rows (decimal as NUMERICN), and those of the service's RPC parameters (NTEXT for a long sp_executesql text).
+/// for its rows (decimal as NUMERICN), and those of the service's RPC parameters (NTEXT for a
+/// long sp_executesql text).
 /// </summary>
 class TdsType
 {
