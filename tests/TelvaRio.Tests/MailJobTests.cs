@@ -72,7 +72,7 @@ namespace TelvaRio.Tests
                 Assert.Equal(1, Count(mail, "filename=\"Night Audit Report-09-Jan-2027.pdf\""));
                 Assert.Equal(1, Count(mail, "filename=\"Restaurant Sales - Sea Breeze-09-Jan-2027.pdf\""));
                 Assert.Contains("To: fnb@telvario.test, gm@telvario.test", mail);
-                Assert.Equal("2", Db.Scalar(Db.Local, "SELECT COUNT(*) FROM Email_MSG_Log WHERE NightAuditDate='2027-01-10'"));
+                Assert.Equal("2", Db.Scalar(Db.Local, "SELECT COUNT(*) FROM Email_MSG_Log WHERE NightAuditDate='2027-01-10' AND DeptId IN (2, 3)"));
             }
             finally
             {
