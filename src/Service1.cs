@@ -129,11 +129,8 @@ namespace TelvaRio
 
         private void GeneralTimersEnabled(bool enabled)
         {
-            foreach (System.Timers.Timer timer in new[] { timer1, timer2, timer3, timer5 })
-            {
-                if (timer != null)
-                    timer.Enabled = enabled;
-            }
+            foreach (System.Timers.Timer timer in new[] { timer1, timer2, timer3 })
+                timer.Enabled = enabled;
         }
         /// <summary>
         /// Field initializers run before the constructor body, so this connection already exists

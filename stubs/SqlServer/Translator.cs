@@ -7,10 +7,9 @@ namespace SqlServerStandIn;
 
 static class Translator
 {
-    /// <summary>Splits a batch into statements on the semicolons outside literals and parentheses; drops -- comments.</summary>
+    /// <summary>Splits a batch, its comments stripped, into statements on the semicolons outside literals and parentheses.</summary>
     public static List<string> SplitStatements(string batch)
     {
-        batch = StripComments(batch);
         var statements = new List<string>();
         var current = new StringBuilder();
         int depth = 0;
