@@ -43,11 +43,12 @@ namespace TelvaRio
         }
 
         /// <summary>First column of the first row as text; "" when there is no row or it is NULL.</summary>
-        public string SelectScalar(string sql)
+        public string SelectScalar(string sql, params SqlParameter[] parameters)
         {
             using (SqlConnection con = new SqlConnection(getConnection()))
             using (SqlCommand cmd = new SqlCommand(sql, con))
             {
+                cmd.Parameters.AddRange(parameters);
                 con.Open();
                 return Convert.ToString(cmd.ExecuteScalar());
             }

@@ -70,7 +70,7 @@ namespace TelvaRio
         /// </summary>
         private void _CommonVariable()
         {
-            string auditDate = cn.SelectScalar("SELECT TOP 1 NightAuditDate FROM NightAudit WHERE BranchId=" + PageBase.BranchId + " ORDER BY NightAuditDate DESC");
+            string auditDate = cn.SelectScalar("SELECT TOP 1 NightAuditDate FROM NightAudit WHERE BranchId=@BranchId ORDER BY NightAuditDate DESC", new System.Data.SqlClient.SqlParameter("@BranchId", PageBase.BranchId));
             PageBase.NightAuditDate = auditDate == "" ? DateTime.Today : Convert.ToDateTime(auditDate);
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -43,15 +44,15 @@ namespace TelvaRio.Tests
         {
             string folder = Path.Combine(Path.GetTempPath(), "telvario-reports-" + date);
             Directory.CreateDirectory(folder);
-            Db.Exec(Db.Local, "INSERT INTO NightAudit (NightAuditId, BranchId, NightAuditDate) VALUES (8001, 1, '" + date + "')");
-            Db.Exec(Db.Local, "UPDATE ImagePathSetting SET ImagePath=N'" + folder + "/' WHERE BranchId=1");
+            Db.Exec(Db.Local, "INSERT INTO NightAudit (NightAuditId, BranchId, NightAuditDate) VALUES (8001, 1, @Date)", new SqlParameter("@Date", DateTime.Parse(date)));
+            Db.Exec(Db.Local, "UPDATE ImagePathSetting SET ImagePath=@Folder WHERE BranchId=1", new SqlParameter("@Folder", folder + "/"));
             return folder;
         }
 
         static void EndAuditDay(string folder, string date)
         {
-            Db.Exec(Db.Local, "DELETE FROM NightAudit WHERE NightAuditId=8001; DELETE FROM Email_MSG_Log WHERE NightAuditDate='" + date + "'");
-            Db.Exec(Db.Local, "UPDATE ImagePathSetting SET ImagePath=N'" + Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/reports")) + "/' WHERE BranchId=1");
+            Db.Exec(Db.Local, "DELETE FROM NightAudit WHERE NightAuditId=8001; DELETE FROM Email_MSG_Log WHERE NightAuditDate=@Date", new SqlParameter("@Date", DateTime.Parse(date)));
+            Db.Exec(Db.Local, "UPDATE ImagePathSetting SET ImagePath=@Folder WHERE BranchId=1", new SqlParameter("@Folder", Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/reports")) + "/"));
             Directory.Delete(folder, true);
         }
 
