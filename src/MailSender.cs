@@ -18,9 +18,9 @@ public class MailSender
             objEmail.From = new MailAddress(senderId);
             objEmail.Subject = mailSubject;
             objEmail.To.Add(mailTo);
-            // CC.Add throws on an empty or null string, which lands in the catch and returns its
-            // message, so a copy recipient is effectively required.
-            objEmail.CC.Add(mailToCC);
+            // CC.Add throws on an empty or null string, so the copy recipient is added only when given.
+            if (!string.IsNullOrEmpty(mailToCC))
+                objEmail.CC.Add(mailToCC);
             objEmail.IsBodyHtml = true;
             objEmail.Body = mailBody;
             // Only the final value counts: the body is sent as plain text.
@@ -59,7 +59,8 @@ public class MailSender
             objEmail.From = new MailAddress(senderId);
             objEmail.Subject = mailSubject;
             objEmail.To.Add(mailTo);
-            objEmail.CC.Add(mailToCC);
+            if (!string.IsNullOrEmpty(mailToCC))
+                objEmail.CC.Add(mailToCC);
             objEmail.IsBodyHtml = true;
             objEmail.Body = mailBody;
             objEmail.IsBodyHtml = false;

@@ -28,6 +28,10 @@ namespace TelvaRio.Tests
                     Assert.Contains("recip: guest@hotel.test", received);
                     Assert.Contains("recip: desk@hotel.test", received);
                     Assert.Contains("Subject: Advance alert", received);
+
+                    // No copy recipient is configured: the mail still goes out.
+                    Assert.Equal("Successfully", MailSender.SendMail("guest@hotel.test", "Advance alert", "", "Your booking 43", "", "branch@hotel.test", "secret", "127.0.0.1", port));
+                    Assert.True(Wait.Until(() => Wait.Text(output).Contains("Your booking 43"), 10));
                 }
                 finally
                 {
