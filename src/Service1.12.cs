@@ -112,7 +112,7 @@ namespace TelvaRio
                                                 // EXISTS test below then skips it. strCheckOut2 is
                                                 // the SET clause, made of assignments from d2 to d1.
                                                 sql = "UPDATE d1 SET " + strCheckOut2 +
-                                                        " FROM CheckOut d1 INNER JOIN Z_Temp_CheckOut d2 ON d1.COId=d2.COId AND d1.BranchId=d2.BranchId;";
+                                                        " FROM CheckOut d1 INNER JOIN Z_Temp_CheckOut d2 ON d1.COId=d2.COId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdU.CommandText = sql;
                                                 // Example: for an existing row the UPDATE gives 1
                                                 // and the INSERT gives 0, so i = 1. For a new row
@@ -125,7 +125,7 @@ namespace TelvaRio
                                                 // COId with BranchId is the match key. Without the
                                                 // BranchId test, equal COIds from different branches
                                                 // would be taken for one row.
-                                                sql = sql + " FROM Z_Temp_CheckOut tb WHERE NOT EXISTS " +
+                                                sql = sql + " FROM Z_Temp_CheckOut tb WHERE tb.BranchId=@BranchId AND NOT EXISTS " +
                                                                 " (SELECT COId,BranchId FROM CheckOut tbl WHERE tbl.COId=tb.COId AND tbl.BranchId=tb.BranchId)";
                                                 cmdU.CommandText = sql;
                                                 i += cmdU.ExecuteNonQuery();
@@ -359,7 +359,7 @@ namespace TelvaRio
                                                 // existing row is counted once and then skipped by
                                                 // NOT EXISTS.
                                                 sql = "UPDATE d1 SET " + strCheckOutLog2 +
-                                                        " FROM CheckOutLog d1 INNER JOIN Z_Temp_CheckOutLog d2 ON d1.COIdLog=d2.COIdLog AND d1.BranchId=d2.BranchId;";
+                                                        " FROM CheckOutLog d1 INNER JOIN Z_Temp_CheckOutLog d2 ON d1.COIdLog=d2.COIdLog AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdU.CommandText = sql;
                                                 // For one row, either the UPDATE or the INSERT adds
                                                 // 1, so i = 1 on success.
@@ -367,7 +367,7 @@ namespace TelvaRio
 
                                                 sql = " INSERT INTO CheckOutLog (" + strCheckOutLog1 + ")";
                                                 sql = sql + " SELECT " + strCheckOutLog1;
-                                                sql = sql + " FROM Z_Temp_CheckOutLog tb WHERE NOT EXISTS " +
+                                                sql = sql + " FROM Z_Temp_CheckOutLog tb WHERE tb.BranchId=@BranchId AND NOT EXISTS " +
                                                                 " (SELECT COIdLog,BranchId FROM CheckOutLog tbl WHERE tbl.COIdLog=tb.COIdLog AND tbl.BranchId=tb.BranchId)";
                                                 cmdU.CommandText = sql;
                                                 i += cmdU.ExecuteNonQuery();
@@ -579,13 +579,13 @@ namespace TelvaRio
                                                 // The UPDATE comes first so an existing row is
                                                 // counted once and then skipped by NOT EXISTS.
                                                 sql = "UPDATE d1 SET " + strcommonId_Master2 +
-                                                        " FROM commonId_Master d1 INNER JOIN Z_Temp_commonId_Master d2 ON d1.commonId=d2.commonId AND d1.BranchId=d2.BranchId;";
+                                                        " FROM commonId_Master d1 INNER JOIN Z_Temp_commonId_Master d2 ON d1.commonId=d2.commonId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdU.CommandText = sql;
                                                 i += cmdU.ExecuteNonQuery();
 
                                                 sql = " INSERT INTO commonId_Master (" + strcommonId_Master1 + ")";
                                                 sql = sql + " SELECT " + strcommonId_Master1;
-                                                sql = sql + " FROM Z_Temp_commonId_Master tb WHERE NOT EXISTS " +
+                                                sql = sql + " FROM Z_Temp_commonId_Master tb WHERE tb.BranchId=@BranchId AND NOT EXISTS " +
                                                                 " (SELECT commonId,BranchId FROM commonId_Master tbl WHERE tbl.commonId=tb.commonId AND tbl.BranchId=tb.BranchId)";
                                                 cmdU.CommandText = sql;
                                                 // For one row, i ends at 1 whether the row was
@@ -796,13 +796,13 @@ namespace TelvaRio
                                                 // on C_Id with BranchId keeps the INSERT from adding
                                                 // a second copy.
                                                 sql = "UPDATE d1 SET " + strCompanyInfo2 +
-                                                        " FROM CompanyInfo d1 INNER JOIN Z_Temp_CompanyInfo d2 ON d1.C_Id=d2.C_Id AND d1.BranchId=d2.BranchId;";
+                                                        " FROM CompanyInfo d1 INNER JOIN Z_Temp_CompanyInfo d2 ON d1.C_Id=d2.C_Id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdU.CommandText = sql;
                                                 i += cmdU.ExecuteNonQuery();
 
                                                 sql = " INSERT INTO CompanyInfo (" + strCompanyInfo1 + ")";
                                                 sql = sql + " SELECT " + strCompanyInfo1;
-                                                sql = sql + " FROM Z_Temp_CompanyInfo tb WHERE NOT EXISTS " +
+                                                sql = sql + " FROM Z_Temp_CompanyInfo tb WHERE tb.BranchId=@BranchId AND NOT EXISTS " +
                                                                 " (SELECT C_Id,BranchId FROM CompanyInfo tbl WHERE tbl.C_Id=tb.C_Id AND tbl.BranchId=tb.BranchId)";
                                                 cmdU.CommandText = sql;
                                                 // For one row, i is 1 after either an update or an

@@ -122,11 +122,12 @@ static class Translator
         if (top.Success)
             sql = "SELECT " + sql.Substring(top.Length) + " LIMIT " + top.Groups[1].Value;
 
-        // UPDATE alias SET .. FROM table alias INNER JOIN other alias2 ON cond
-        var update = Regex.Match(sql, @"^\s*UPDATE\s+(\w+)\s+SET\s+(.*?)\s+FROM\s+(\w+)\s+(?:AS\s+)?(\w+)\s+(?:INNER\s+)?JOIN\s+(\w+)\s+(?:AS\s+)?(\w+)\s+ON\s+(.*)$",
+        // UPDATE alias SET .. FROM table alias INNER JOIN other alias2 ON cond [WHERE cond2]
+        var update = Regex.Match(sql, @"^\s*UPDATE\s+(\w+)\s+SET\s+(.*?)\s+FROM\s+(\w+)\s+(?:AS\s+)?(\w+)\s+(?:INNER\s+)?JOIN\s+(\w+)\s+(?:AS\s+)?(\w+)\s+ON\s+(.*?)(?:\s+WHERE\s+(.*))?$",
             RegexOptions.IgnoreCase | RegexOptions.Singleline);
         if (update.Success && update.Groups[1].Value.Equals(update.Groups[4].Value, StringComparison.OrdinalIgnoreCase))
-            sql = $"UPDATE {update.Groups[3].Value} AS {update.Groups[4].Value} SET {update.Groups[2].Value} FROM {update.Groups[5].Value} AS {update.Groups[6].Value} WHERE {update.Groups[7].Value}";
+            sql = $"UPDATE {update.Groups[3].Value} AS {update.Groups[4].Value} SET {update.Groups[2].Value} FROM {update.Groups[5].Value} AS {update.Groups[6].Value} WHERE {update.Groups[7].Value}"
+                + (update.Groups[8].Success ? $" AND ({update.Groups[8].Value})" : "");
         return sql;
     }
 
