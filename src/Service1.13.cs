@@ -94,7 +94,7 @@ namespace TelvaRio
                                                     // clause, so it must be written against the aliases
                                                     // d1 (target) and d2 (staged row). The UPDATE count
                                                     // counts toward i.
-                                                    strQuery = "UPDATE d1 SET " + strDeliveryOrderMaster2 + " FROM DeliveryOrderMaster d1 INNER JOIN Z_Temp_DeliveryOrderMaster d2 ON d1.DeliveryID=d2.DeliveryID AND d1.BranchId=d2.BranchId;";
+                                                    strQuery = "UPDATE d1 SET " + strDeliveryOrderMaster2 + " FROM DeliveryOrderMaster d1 INNER JOIN Z_Temp_DeliveryOrderMaster d2 ON d1.DeliveryID=d2.DeliveryID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd1.CommandText = strQuery;
                                                     i = i + cmd1.ExecuteNonQuery();
 
@@ -105,7 +105,7 @@ namespace TelvaRio
                                                     // just inserted and count it twice.
                                                     strQuery = " INSERT INTO DeliveryOrderMaster (" + strDeliveryOrderMaster1 + ")";
                                                     strQuery = strQuery + " SELECT " + strDeliveryOrderMaster1;
-                                                    strQuery = strQuery + " FROM Z_Temp_DeliveryOrderMaster tb WHERE NOT EXISTS (SELECT DeliveryID,BranchId FROM DeliveryOrderMaster tbl WHERE tbl.DeliveryID=tb.DeliveryID AND tbl.BranchId=tb.BranchId)";
+                                                    strQuery = strQuery + " FROM Z_Temp_DeliveryOrderMaster tb WHERE NOT EXISTS (SELECT DeliveryID,BranchId FROM DeliveryOrderMaster tbl WHERE tbl.DeliveryID=tb.DeliveryID AND tbl.BranchId=tb.BranchId) AND tb.BranchId=@BranchId";
                                                     cmd1.CommandText = strQuery;
                                                     i = i + cmd1.ExecuteNonQuery();
 
