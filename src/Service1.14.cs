@@ -128,7 +128,7 @@ namespace TelvaRio
                                                 // Set_XMLdata1_TypeIUD, and it is spliced into the
                                                 // text as is. The join on DepartmentId and BranchId
                                                 // limits the update to rows staged for this branch.
-                                                strSql = "UPDATE " + "d1 SET " + strDepartmentMaster2 + " FROM DepartmentMaster d1 INNER JOIN Z_Temp_DepartmentMaster d2 ON d1.DepartmentId=d2.DepartmentId AND d1.BranchId=d2.BranchId;";
+                                                strSql = "UPDATE " + "d1 SET " + strDepartmentMaster2 + " FROM DepartmentMaster d1 INNER JOIN Z_Temp_DepartmentMaster d2 ON d1.DepartmentId=d2.DepartmentId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd3.CommandText = strSql;
                                                 intRows += cmd3.ExecuteNonQuery();
                                                 // strDepartmentMaster1 serves as both the INSERT
@@ -136,7 +136,7 @@ namespace TelvaRio
                                                 // column order the same as the staged table.
                                                 strSql = " INSERT INTO DepartmentMaster (" + strDepartmentMaster1 + ")";
                                                 strSql += " SELECT " + strDepartmentMaster1;
-                                                strSql += " FROM Z_Temp_DepartmentMaster tb WHERE NOT EXISTS (SELECT DepartmentId,BranchId FROM DepartmentMaster tbl WHERE tbl.DepartmentId=tb.DepartmentId AND tbl.BranchId=tb.BranchId)";
+                                                strSql += " FROM Z_Temp_DepartmentMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT DepartmentId,BranchId FROM DepartmentMaster tbl WHERE tbl.DepartmentId=tb.DepartmentId AND tbl.BranchId=tb.BranchId)";
                                                 cmd3.CommandText = strSql;
                                                 intRows += cmd3.ExecuteNonQuery();
                                                 strSql = " ;" + "DELETE FROM Z_Temp_" + "DepartmentMaster" + " WHERE BranchId=@BranchId";
@@ -333,12 +333,12 @@ namespace TelvaRio
                                                 // Otherwise newly inserted rows would also be
                                                 // updated and counted twice.
                                                 cmd3.CommandTimeout = 60;
-                                                strSql = "UPDATE " + "d1 SET " + strDepartmentTaxsetting2 + " FROM DepartmentTaxsetting d1 INNER JOIN Z_Temp_DepartmentTaxsetting d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId;";
+                                                strSql = "UPDATE " + "d1 SET " + strDepartmentTaxsetting2 + " FROM DepartmentTaxsetting d1 INNER JOIN Z_Temp_DepartmentTaxsetting d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd3.CommandText = strSql;
                                                 intRows += cmd3.ExecuteNonQuery();
                                                 strSql = " INSERT INTO DepartmentTaxsetting (" + strDepartmentTaxsetting1 + ")";
                                                 strSql += " SELECT " + strDepartmentTaxsetting1;
-                                                strSql += " FROM Z_Temp_DepartmentTaxsetting tb WHERE NOT EXISTS (SELECT ID,BranchId FROM DepartmentTaxsetting tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
+                                                strSql += " FROM Z_Temp_DepartmentTaxsetting tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM DepartmentTaxsetting tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
                                                 cmd3.CommandText = strSql;
                                                 intRows += cmd3.ExecuteNonQuery();
                                                 strSql = " ;" + "DELETE FROM Z_Temp_" + "DepartmentTaxsetting" + " WHERE BranchId=@BranchId";
@@ -523,12 +523,12 @@ namespace TelvaRio
                                                 // UPDATE before INSERT, so newly inserted rows are
                                                 // not updated and counted again.
                                                 cmd3.CommandTimeout = 60;
-                                                strSql = "UPDATE " + "d1 SET " + strDept_AddLossDamage2 + " FROM Dept_AddLossDamage d1 INNER JOIN Z_Temp_Dept_AddLossDamage d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId;";
+                                                strSql = "UPDATE " + "d1 SET " + strDept_AddLossDamage2 + " FROM Dept_AddLossDamage d1 INNER JOIN Z_Temp_Dept_AddLossDamage d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd3.CommandText = strSql;
                                                 intRows += cmd3.ExecuteNonQuery();
                                                 strSql = " INSERT INTO Dept_AddLossDamage (" + strDept_AddLossDamage1 + ")";
                                                 strSql += " SELECT " + strDept_AddLossDamage1;
-                                                strSql += " FROM Z_Temp_Dept_AddLossDamage tb WHERE NOT EXISTS (SELECT ID,BranchId FROM Dept_AddLossDamage tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
+                                                strSql += " FROM Z_Temp_Dept_AddLossDamage tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM Dept_AddLossDamage tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
                                                 cmd3.CommandText = strSql;
                                                 intRows += cmd3.ExecuteNonQuery();
                                                 strSql = " ;" + "DELETE FROM Z_Temp_" + "Dept_AddLossDamage" + " WHERE BranchId=@BranchId";
