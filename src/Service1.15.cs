@@ -146,7 +146,7 @@ void tmrDocumentReportSetting_Get()
                                                     // This updates only central rows that match a staged
                                                     // row on both Id and BranchId. For one staged row
                                                     // that already exists centrally, it returns 1.
-                                                    strsql = "UPDATE d1 SET " + strDocumentReportSetting2 + " FROM DocumentReportSetting d1 INNER JOIN Z_Temp_DocumentReportSetting d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId;";
+                                                    strsql = "UPDATE d1 SET " + strDocumentReportSetting2 + " FROM DocumentReportSetting d1 INNER JOIN Z_Temp_DocumentReportSetting d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd1.CommandText = strsql;
                                                     count = count + cmd1.ExecuteNonQuery();
 
@@ -158,7 +158,7 @@ void tmrDocumentReportSetting_Get()
                                                     // exactly once. Example: a new row gives UPDATE 0 +
                                                     // INSERT 1 = 1. An existing row gives 1 + 0 = 1.
                                                     // Either way count equals the one row that was read.
-                                                    strsql = strsql + " FROM Z_Temp_DocumentReportSetting tb WHERE NOT EXISTS (SELECT Id,BranchId FROM DocumentReportSetting tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
+                                                    strsql = strsql + " FROM Z_Temp_DocumentReportSetting tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Id,BranchId FROM DocumentReportSetting tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
                                                     cmd1.CommandText = strsql;
                                                     count = count + cmd1.ExecuteNonQuery();
 
@@ -379,7 +379,7 @@ void tmrDocumentReportSetting_Get()
                                                     cmd1.CommandTimeout = 60;
                                                     // This matches on Id and BranchId and counts 1 when
                                                     // the row already exists centrally.
-                                                    strsql = "UPDATE d1 SET " + strEmail_MSG2 + " FROM Email_MSG d1 INNER JOIN Z_Temp_Email_MSG d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId;";
+                                                    strsql = "UPDATE d1 SET " + strEmail_MSG2 + " FROM Email_MSG d1 INNER JOIN Z_Temp_Email_MSG d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd1.CommandText = strsql;
                                                     count = count + cmd1.ExecuteNonQuery();
 
@@ -388,7 +388,7 @@ void tmrDocumentReportSetting_Get()
                                                     // This inserts only rows with no central match.
                                                     // UPDATE plus INSERT adds up to 1 for the single
                                                     // staged row.
-                                                    strsql = strsql + " FROM Z_Temp_Email_MSG tb WHERE NOT EXISTS (SELECT Id,BranchId FROM Email_MSG tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
+                                                    strsql = strsql + " FROM Z_Temp_Email_MSG tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Id,BranchId FROM Email_MSG tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
                                                     cmd1.CommandText = strsql;
                                                     count = count + cmd1.ExecuteNonQuery();
 
