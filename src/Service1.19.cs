@@ -106,7 +106,7 @@ namespace TelvaRio
                                                     // strIssueMasterReturn2 is the SET clause built by
                                                     // the procedure and pasted in as is. Rows are
                                                     // matched on IssueReturnID plus BranchId.
-                                                    strSql = "UPDATE d1 SET " + strIssueMasterReturn2 + " FROM IssueMasterReturn d1 INNER JOIN Z_Temp_IssueMasterReturn d2 ON d1.IssueReturnID=d2.IssueReturnID AND d1.BranchId=d2.BranchId;";
+                                                    strSql = "UPDATE d1 SET " + strIssueMasterReturn2 + " FROM IssueMasterReturn d1 INNER JOIN Z_Temp_IssueMasterReturn d2 ON d1.IssueReturnID=d2.IssueReturnID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     Cmd1.CommandText = strSql;
                                                     ins_upd = ins_upd + Cmd1.ExecuteNonQuery();
 
@@ -118,7 +118,7 @@ namespace TelvaRio
                                                     // same record again idempotent, so a record uploaded
                                                     // centrally but not marked locally can be resent
                                                     // safely.
-                                                    strSql = strSql + " FROM Z_Temp_IssueMasterReturn tb WHERE NOT EXISTS (SELECT IssueReturnID,BranchId FROM IssueMasterReturn tbl WHERE tbl.IssueReturnID=tb.IssueReturnID AND tbl.BranchId=tb.BranchId)";
+                                                    strSql = strSql + " FROM Z_Temp_IssueMasterReturn tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT IssueReturnID,BranchId FROM IssueMasterReturn tbl WHERE tbl.IssueReturnID=tb.IssueReturnID AND tbl.BranchId=tb.BranchId)";
                                                     Cmd1.CommandText = strSql;
                                                     ins_upd = ins_upd + Cmd1.ExecuteNonQuery();
 
@@ -352,7 +352,7 @@ namespace TelvaRio
                                                     // The UPDATE runs before the INSERT so that one
                                                     // record counts once in ins_upd, either as updated
                                                     // or as inserted.
-                                                    strSql = "UPDATE d1 SET " + strIssueMasterTransction2 + " FROM IssueMasterTransction d1 INNER JOIN Z_Temp_IssueMasterTransction d2 ON d1.TransID=d2.TransID AND d1.BranchId=d2.BranchId;";
+                                                    strSql = "UPDATE d1 SET " + strIssueMasterTransction2 + " FROM IssueMasterTransction d1 INNER JOIN Z_Temp_IssueMasterTransction d2 ON d1.TransID=d2.TransID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     Cmd1.CommandText = strSql;
                                                     ins_upd = ins_upd + Cmd1.ExecuteNonQuery();
 
@@ -361,7 +361,7 @@ namespace TelvaRio
                                                     // Inserts only TransID/BranchId pairs that are
                                                     // missing centrally. This keeps a resent record from
                                                     // creating a duplicate.
-                                                    strSql = strSql + " FROM Z_Temp_IssueMasterTransction tb WHERE NOT EXISTS (SELECT TransID,BranchId FROM IssueMasterTransction tbl WHERE tbl.TransID=tb.TransID AND tbl.BranchId=tb.BranchId)";
+                                                    strSql = strSql + " FROM Z_Temp_IssueMasterTransction tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TransID,BranchId FROM IssueMasterTransction tbl WHERE tbl.TransID=tb.TransID AND tbl.BranchId=tb.BranchId)";
                                                     Cmd1.CommandText = strSql;
                                                     ins_upd = ins_upd + Cmd1.ExecuteNonQuery();
 
@@ -567,7 +567,7 @@ namespace TelvaRio
                                                     // The UPDATE comes before the INSERT so a new row is
                                                     // not counted twice. The SET clause comes from the
                                                     // procedure.
-                                                    strSql = "UPDATE d1 SET " + strIssueMasterTransction_Laundary2 + " FROM IssueMasterTransction_Laundary d1 INNER JOIN Z_Temp_IssueMasterTransction_Laundary d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId;";
+                                                    strSql = "UPDATE d1 SET " + strIssueMasterTransction_Laundary2 + " FROM IssueMasterTransction_Laundary d1 INNER JOIN Z_Temp_IssueMasterTransction_Laundary d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     Cmd1.CommandText = strSql;
                                                     ins_upd = ins_upd + Cmd1.ExecuteNonQuery();
 
@@ -576,7 +576,7 @@ namespace TelvaRio
                                                     // Inserts only IDs that are absent centrally for
                                                     // this branch, which keeps a retried record from
                                                     // being duplicated.
-                                                    strSql = strSql + " FROM Z_Temp_IssueMasterTransction_Laundary tb WHERE NOT EXISTS (SELECT ID,BranchId FROM IssueMasterTransction_Laundary tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
+                                                    strSql = strSql + " FROM Z_Temp_IssueMasterTransction_Laundary tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM IssueMasterTransction_Laundary tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
                                                     Cmd1.CommandText = strSql;
                                                     ins_upd = ins_upd + Cmd1.ExecuteNonQuery();
 
@@ -778,7 +778,7 @@ namespace TelvaRio
 
                                                     // Update first, then insert, so ins_upd counts the
                                                     // record once whichever path applies.
-                                                    strSql = "UPDATE d1 SET " + strIssueMasterTransction_Maintainance2 + " FROM IssueMasterTransction_Maintainance d1 INNER JOIN Z_Temp_IssueMasterTransction_Maintainance d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId;";
+                                                    strSql = "UPDATE d1 SET " + strIssueMasterTransction_Maintainance2 + " FROM IssueMasterTransction_Maintainance d1 INNER JOIN Z_Temp_IssueMasterTransction_Maintainance d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     Cmd1.CommandText = strSql;
                                                     ins_upd = ins_upd + Cmd1.ExecuteNonQuery();
 
@@ -786,7 +786,7 @@ namespace TelvaRio
                                                     strSql = strSql + " SELECT " + strIssueMasterTransction_Maintainance1;
                                                     // A NOT EXISTS guard on ID plus BranchId prevents
                                                     // duplicate central rows when a record is resent.
-                                                    strSql = strSql + " FROM Z_Temp_IssueMasterTransction_Maintainance tb WHERE NOT EXISTS (SELECT ID,BranchId FROM IssueMasterTransction_Maintainance tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
+                                                    strSql = strSql + " FROM Z_Temp_IssueMasterTransction_Maintainance tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM IssueMasterTransction_Maintainance tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
                                                     Cmd1.CommandText = strSql;
                                                     ins_upd = ins_upd + Cmd1.ExecuteNonQuery();
 
