@@ -127,7 +127,7 @@ namespace TelvaRio
                                                 cmdLive.CommandTimeout = 60;
                                                 // Existing central rows, keyed on MId plus BranchId,
                                                 // take the staged values through the SET clause.
-                                                strCheckQuery = "UPDATE d1 SET " + strBanquetMenuSelection2 + " FROM BanquetMenuSelection d1 INNER JOIN Z_Temp_BanquetMenuSelection d2 ON d1.MId=d2.MId AND d1.BranchId=d2.BranchId;";
+                                                strCheckQuery = "UPDATE d1 SET " + strBanquetMenuSelection2 + " FROM BanquetMenuSelection d1 INNER JOIN Z_Temp_BanquetMenuSelection d2 ON d1.MId=d2.MId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdLive.CommandText = strCheckQuery; intCount += cmdLive.ExecuteNonQuery();
 
                                                 // NOT EXISTS restricts the insert to staged rows
@@ -135,7 +135,7 @@ namespace TelvaRio
                                                 // in intCount.
                                                 strCheckQuery = " INSERT INTO BanquetMenuSelection (" + strBanquetMenuSelection1 + ")";
                                                 strCheckQuery += " SELECT " + strBanquetMenuSelection1;
-                                                strCheckQuery += " FROM Z_Temp_BanquetMenuSelection tb WHERE NOT EXISTS (SELECT MId,BranchId FROM BanquetMenuSelection tbl WHERE tbl.MId=tb.MId AND tbl.BranchId=tb.BranchId)";
+                                                strCheckQuery += " FROM Z_Temp_BanquetMenuSelection tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT MId,BranchId FROM BanquetMenuSelection tbl WHERE tbl.MId=tb.MId AND tbl.BranchId=tb.BranchId)";
                                                 cmdLive.CommandText = strCheckQuery; intCount += cmdLive.ExecuteNonQuery();
 
                                                 // Clears the branch's central staging rows after the
