@@ -65,6 +65,7 @@ namespace TelvaRio
                                                 try
                                                 {
                                                     connOnLine.Open();
+                                                    cmdOnLine.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                     // Staging rows are cleared for this branch only, so
                                                     // other branches sharing the server table keep their
                                                     // staged rows. Clearing first means leftover rows
@@ -105,7 +106,7 @@ namespace TelvaRio
                                                     cmdOnLine.CommandTimeout = 60;
                                                     //Update
                                                     strSQL = "UPDATE d1 SET " + strMasterLevel32 + " ";
-                                                    strSQL = strSQL + " FROM MasterLevel3 d1 INNER JOIN Z_Temp_MasterLevel3 d2 ON d1.CommonId2=d2.CommonId2 AND d1.BranchId=d2.BranchId;";
+                                                    strSQL = strSQL + " FROM MasterLevel3 d1 INNER JOIN Z_Temp_MasterLevel3 d2 ON d1.CommonId2=d2.CommonId2 AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmdOnLine.CommandText = strSQL;
                                                     countResult = countResult + cmdOnLine.ExecuteNonQuery();
 
@@ -116,7 +117,7 @@ namespace TelvaRio
                                                     // BranchId), the same key the UPDATE joins on. The
                                                     // two statements therefore split the staged rows
                                                     // into existing and new without overlap.
-                                                    strSQL = strSQL + " FROM Z_Temp_MasterLevel3 tb WHERE NOT EXISTS (SELECT CommonId2,BranchId FROM MasterLevel3 tbl WHERE tbl.CommonId2=tb.CommonId2 AND tbl.BranchId=tb.BranchId)";
+                                                    strSQL = strSQL + " FROM Z_Temp_MasterLevel3 tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT CommonId2,BranchId FROM MasterLevel3 tbl WHERE tbl.CommonId2=tb.CommonId2 AND tbl.BranchId=tb.BranchId)";
                                                     cmdOnLine.CommandText = strSQL;
                                                     countResult = countResult + cmdOnLine.ExecuteNonQuery();
 
