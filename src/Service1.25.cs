@@ -100,7 +100,7 @@ namespace TelvaRio
                                                     // strMembership_Query2 must be a SET list, like
                                                     // "a=d2.a, b=d2.b", filled from the second result
                                                     // set of Set_XMLdata1_TypeIUD.
-                                                    strSqlCmd = "UPDATE d1 SET " + strMembership_Query2 + " FROM Membership_Query d1 INNER JOIN Z_Temp_Membership_Query d2 ON d1.QueryID=d2.QueryID AND d1.BranchId=d2.BranchId;";
+                                                    strSqlCmd = "UPDATE d1 SET " + strMembership_Query2 + " FROM Membership_Query d1 INNER JOIN Z_Temp_Membership_Query d2 ON d1.QueryID=d2.QueryID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd1.CommandText = strSqlCmd;
                                                     iInt1 = iInt1 + cmd1.ExecuteNonQuery();
                                                     strSqlCmd = " INSERT INTO Membership_Query (" + strMembership_Query1 + ")";
@@ -108,7 +108,7 @@ namespace TelvaRio
                                                     // NOT EXISTS on (QueryID, BranchId) keeps a repeated
                                                     // upload of the same row from inserting a duplicate
                                                     // into the central table.
-                                                    strSqlCmd = strSqlCmd + " FROM Z_Temp_Membership_Query tb WHERE NOT EXISTS (SELECT QueryID,BranchId FROM Membership_Query tbl WHERE tbl.QueryID=tb.QueryID AND tbl.BranchId=tb.BranchId)";
+                                                    strSqlCmd = strSqlCmd + " FROM Z_Temp_Membership_Query tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT QueryID,BranchId FROM Membership_Query tbl WHERE tbl.QueryID=tb.QueryID AND tbl.BranchId=tb.BranchId)";
                                                     cmd1.CommandText = strSqlCmd;
                                                     iInt1 = iInt1 + cmd1.ExecuteNonQuery();
                                                     strSqlCmd = " ;DELETE FROM Z_Temp_Membership_Query WHERE BranchId=@BranchId";
