@@ -91,7 +91,7 @@ namespace TelvaRio {
                                     // that do not. For the single staged row, rowat therefore ends
                                     // at 1 whether the row was updated or inserted.
                                     strQuery = "UPDATE d1 SET " + strMenuItemMasterLog2 +
-                                               " FROM MenuItemMasterLog d1 INNER JOIN Z_Temp_MenuItemMasterLog d2 ON d1.LogItemId=d2.LogItemId AND d1.BranchId=d2.BranchId;";
+                                               " FROM MenuItemMasterLog d1 INNER JOIN Z_Temp_MenuItemMasterLog d2 ON d1.LogItemId=d2.LogItemId AND d1.BranchId=d2.BranchId AND d2.BranchId=@BranchId;";
                                     cmdUpload.CommandText = strQuery;
                                     rowat += cmdUpload.ExecuteNonQuery();
 
@@ -101,7 +101,7 @@ namespace TelvaRio {
                                     strQuery = " INSERT INTO MenuItemMasterLog (" + strMenuItemMasterLog1 + ")";
                                     strQuery = strQuery + " SELECT " + strMenuItemMasterLog1;
                                     strQuery +=
-                                        " FROM Z_Temp_MenuItemMasterLog tb WHERE NOT EXISTS (SELECT LogItemId,BranchId FROM MenuItemMasterLog tbl WHERE tbl.LogItemId=tb.LogItemId AND tbl.BranchId=tb.BranchId)";
+                                        " FROM Z_Temp_MenuItemMasterLog tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT LogItemId,BranchId FROM MenuItemMasterLog tbl WHERE tbl.LogItemId=tb.LogItemId AND tbl.BranchId=tb.BranchId)";
                                     cmdUpload.CommandText = strQuery;
                                     rowat += cmdUpload.ExecuteNonQuery();
 
@@ -275,13 +275,13 @@ namespace TelvaRio {
                                 // BranchId), so a successfully merged single row gives rowat = 1.
                                 strQuery =
                                     "UPDATE d1 SET " + strMenuitemMasterRateLog2 +
-                                    " FROM MenuitemMasterRateLog d1 INNER JOIN Z_Temp_MenuitemMasterRateLog d2 ON d1.LogID=d2.LogID AND d1.BranchId=d2.BranchId;";
+                                    " FROM MenuitemMasterRateLog d1 INNER JOIN Z_Temp_MenuitemMasterRateLog d2 ON d1.LogID=d2.LogID AND d1.BranchId=d2.BranchId AND d2.BranchId=@BranchId;";
                                 cmdUpload.CommandText = strQuery;
                                 rowat += cmdUpload.ExecuteNonQuery();
 
                                 strQuery = " INSERT INTO MenuitemMasterRateLog (" + strMenuitemMasterRateLog1 + ")";
                                 strQuery = strQuery + " SELECT " + strMenuitemMasterRateLog1;
-                                strQuery += " FROM Z_Temp_MenuitemMasterRateLog tb WHERE NOT EXISTS (SELECT LogID,BranchId FROM MenuitemMasterRateLog tbl WHERE tbl.LogID=tb.LogID AND tbl.BranchId=tb.BranchId)";
+                                strQuery += " FROM Z_Temp_MenuitemMasterRateLog tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT LogID,BranchId FROM MenuitemMasterRateLog tbl WHERE tbl.LogID=tb.LogID AND tbl.BranchId=tb.BranchId)";
                                 cmdUpload.CommandText = strQuery;
                                 rowat += cmdUpload.ExecuteNonQuery();
 
@@ -434,7 +434,7 @@ namespace TelvaRio {
                                         }
                                     cmdUpload.CommandTimeout = 60;
                                     strQuery = "UPDATE d1 SET " + strMenuItemRateLog2 +
-                                               " FROM MenuItemRateLog d1 INNER JOIN Z_Temp_MenuItemRateLog d2 ON d1.LogId=d2.LogId AND d1.BranchId=d2.BranchId;";
+                                               " FROM MenuItemRateLog d1 INNER JOIN Z_Temp_MenuItemRateLog d2 ON d1.LogId=d2.LogId AND d1.BranchId=d2.BranchId AND d2.BranchId=@BranchId;";
                                     cmdUpload.CommandText = strQuery;
                                     // The update count and insert count are summed. For one staged
                                     // row, exactly one of them can be 1.
@@ -443,7 +443,7 @@ namespace TelvaRio {
                                     strQuery = " INSERT INTO MenuItemRateLog (" + strMenuItemRateLog1 + ")";
                                     strQuery = strQuery + " SELECT " + strMenuItemRateLog1;
                                     strQuery +=
-                                        " FROM Z_Temp_MenuItemRateLog tb WHERE NOT EXISTS (SELECT LogId,BranchId FROM MenuItemRateLog tbl WHERE tbl.LogId=tb.LogId AND tbl.BranchId=tb.BranchId)";
+                                        " FROM Z_Temp_MenuItemRateLog tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT LogId,BranchId FROM MenuItemRateLog tbl WHERE tbl.LogId=tb.LogId AND tbl.BranchId=tb.BranchId)";
                                     cmdUpload.CommandText = strQuery;
                                     rowat += cmdUpload.ExecuteNonQuery();
 
@@ -595,7 +595,7 @@ namespace TelvaRio {
                                         }
                                     cmdUpload.CommandTimeout = 60;
                                     strQuery = "UPDATE d1 SET " + strMenuItemSetting2 +
-                                               " FROM MenuItemSetting d1 INNER JOIN Z_Temp_MenuItemSetting d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId;";
+                                               " FROM MenuItemSetting d1 INNER JOIN Z_Temp_MenuItemSetting d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId AND d2.BranchId=@BranchId;";
                                     cmdUpload.CommandText = strQuery;
                                     // UPDATE and INSERT are exclusive on (ID, BranchId), so a
                                     // merged row contributes exactly 1 to rowat.
@@ -604,7 +604,7 @@ namespace TelvaRio {
                                     strQuery = " INSERT INTO MenuItemSetting (" + strMenuItemSetting1 + ")";
                                     strQuery = strQuery + " SELECT " + strMenuItemSetting1;
                                     strQuery +=
-                                        " FROM Z_Temp_MenuItemSetting tb WHERE NOT EXISTS (SELECT ID,BranchId FROM MenuItemSetting tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
+                                        " FROM Z_Temp_MenuItemSetting tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM MenuItemSetting tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
                                     cmdUpload.CommandText = strQuery;
                                     rowat += cmdUpload.ExecuteNonQuery();
 
