@@ -115,12 +115,12 @@ namespace TelvaRio
                                                 // straight after SET, so it must be a complete
                                                 // assignment list over the d1/d2 aliases.
                                                 data = "UPDATE d1 SET " + strMMS_AddLossDamage2 + " FROM MMS_AddLossDamage d1"
-                                                    + " INNER JOIN Z_Temp_MMS_AddLossDamage d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId;";
+                                                    + " INNER JOIN Z_Temp_MMS_AddLossDamage d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId AND d2.BranchId=@BranchId;";
                                                 com0.CommandText = data;
                                                 intstrcount += com0.ExecuteNonQuery();
                                                 data = " INSERT INTO MMS_AddLossDamage (" + strMMS_AddLossDamage1 + ")";
                                                 data += " SELECT " + strMMS_AddLossDamage1;
-                                                data += " FROM Z_Temp_MMS_AddLossDamage tb WHERE NOT EXISTS (SELECT ID,BranchId FROM MMS_AddLossDamage tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
+                                                data += " FROM Z_Temp_MMS_AddLossDamage tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM MMS_AddLossDamage tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
                                                 com0.CommandText = data;
                                                 intstrcount += com0.ExecuteNonQuery();
                                                 // This clears this branch's staging rows after a
@@ -378,12 +378,12 @@ namespace TelvaRio
                                                 // adds 1 through the UPDATE, and a new row adds 1
                                                 // through the INSERT.
                                                 data = "UPDATE d1 SET " + strMobile_MSG2 + " FROM Mobile_MSG d1"
-                                                    + " INNER JOIN Z_Temp_Mobile_MSG d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId;";
+                                                    + " INNER JOIN Z_Temp_Mobile_MSG d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId AND d2.BranchId=@BranchId;";
                                                 com0.CommandText = data;
                                                 intstrcount += com0.ExecuteNonQuery();
                                                 data = " INSERT INTO Mobile_MSG (" + strMobile_MSG1 + ")";
                                                 data += " SELECT " + strMobile_MSG1;
-                                                data += " FROM Z_Temp_Mobile_MSG tb WHERE NOT EXISTS (SELECT Id,BranchId FROM Mobile_MSG tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
+                                                data += " FROM Z_Temp_Mobile_MSG tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Id,BranchId FROM Mobile_MSG tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
                                                 com0.CommandText = data;
                                                 intstrcount += com0.ExecuteNonQuery();
                                                 data = " ;DELETE FROM Z_Temp_Mobile_MSG WHERE BranchId=@BranchId";
@@ -614,12 +614,12 @@ namespace TelvaRio
                                                 // row exists, so the two counts never both include
                                                 // the same row.
                                                 data = "UPDATE d1 SET " + strMobile_MSG_Log2 + " FROM Mobile_MSG_Log d1"
-                                                    + " INNER JOIN Z_Temp_Mobile_MSG_Log d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId;";
+                                                    + " INNER JOIN Z_Temp_Mobile_MSG_Log d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId AND d2.BranchId=@BranchId;";
                                                 com0.CommandText = data;
                                                 intstrcount += com0.ExecuteNonQuery();
                                                 data = " INSERT INTO Mobile_MSG_Log (" + strMobile_MSG_Log1 + ")";
                                                 data += " SELECT " + strMobile_MSG_Log1;
-                                                data += " FROM Z_Temp_Mobile_MSG_Log tb WHERE NOT EXISTS (SELECT Id,BranchId FROM Mobile_MSG_Log tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
+                                                data += " FROM Z_Temp_Mobile_MSG_Log tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Id,BranchId FROM Mobile_MSG_Log tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
                                                 com0.CommandText = data;
                                                 intstrcount += com0.ExecuteNonQuery();
                                                 data = " ;DELETE FROM Z_Temp_Mobile_MSG_Log WHERE BranchId=@BranchId";
@@ -848,12 +848,12 @@ namespace TelvaRio
                                                 // separate rows. UPDATE comes before INSERT, so each
                                                 // row is counted once.
                                                 data = "UPDATE d1 SET " + strNCDepartmentMaster2 + " FROM NCDepartmentMaster d1"
-                                                    + " INNER JOIN Z_Temp_NCDepartmentMaster d2 ON d1.DepartmentID=d2.DepartmentID AND d1.BranchId=d2.BranchId;";
+                                                    + " INNER JOIN Z_Temp_NCDepartmentMaster d2 ON d1.DepartmentID=d2.DepartmentID AND d1.BranchId=d2.BranchId AND d2.BranchId=@BranchId;";
                                                 com0.CommandText = data;
                                                 intstrcount += com0.ExecuteNonQuery();
                                                 data = " INSERT INTO NCDepartmentMaster (" + strNCDepartmentMaster1 + ")";
                                                 data += " SELECT " + strNCDepartmentMaster1;
-                                                data += " FROM Z_Temp_NCDepartmentMaster tb WHERE NOT EXISTS (SELECT DepartmentID,BranchId FROM NCDepartmentMaster tbl WHERE tbl.DepartmentID=tb.DepartmentID AND tbl.BranchId=tb.BranchId)";
+                                                data += " FROM Z_Temp_NCDepartmentMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT DepartmentID,BranchId FROM NCDepartmentMaster tbl WHERE tbl.DepartmentID=tb.DepartmentID AND tbl.BranchId=tb.BranchId)";
                                                 com0.CommandText = data;
                                                 intstrcount += com0.ExecuteNonQuery();
                                                 data = " ;DELETE FROM Z_Temp_NCDepartmentMaster WHERE BranchId=@BranchId";
