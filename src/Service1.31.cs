@@ -101,7 +101,7 @@ namespace TelvaRio
                                                     // the server are overwritten with strNightAudit2,
                                                     // the SET list loaded by the _Get method, matched on
                                                     // NightAuditId plus BranchId.
-                                                    qrStr = "UPDATE d1 SET " + strNightAudit2 + " FROM NightAudit d1 INNER JOIN Z_Temp_NightAudit d2 ON d1.NightAuditId=d2.NightAuditId AND d1.BranchId=d2.BranchId;";
+                                                    qrStr = "UPDATE d1 SET " + strNightAudit2 + " FROM NightAudit d1 INNER JOIN Z_Temp_NightAudit d2 ON d1.NightAuditId=d2.NightAuditId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd1.CommandText = qrStr;
                                                     // cnt adds up the rows affected by both the update
                                                     // and the insert. It is the only signal used later
@@ -115,7 +115,7 @@ namespace TelvaRio
                                                     // is not inserted again. For one staged row that is
                                                     // new on the server, the update gives 0 and the
                                                     // insert gives 1, so cnt ends at 1.
-                                                    qrStr = qrStr + " FROM Z_Temp_NightAudit tb WHERE NOT EXISTS (SELECT NightAuditId,BranchId FROM NightAudit tbl WHERE tbl.NightAuditId=tb.NightAuditId AND tbl.BranchId=tb.BranchId)";
+                                                    qrStr = qrStr + " FROM Z_Temp_NightAudit tb WHERE NOT EXISTS (SELECT NightAuditId,BranchId FROM NightAudit tbl WHERE tbl.NightAuditId=tb.NightAuditId AND tbl.BranchId=tb.BranchId) AND tb.BranchId=@BranchId";
                                                     cmd1.CommandText = qrStr;
                                                     cnt = cnt + cmd1.ExecuteNonQuery();
                                                     // The staging rows for this branch are removed once
