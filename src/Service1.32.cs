@@ -53,6 +53,7 @@ namespace TelvaRio
                                             try
                                             {
                                                 cnn11.Open();
+                                                cmd11.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                 // The server staging table is shared and filtered by
                                                 // BranchId, so this clears only this branch's
                                                 // leftovers from an earlier failed tick. Without it,
@@ -91,7 +92,7 @@ namespace TelvaRio
                                                 // BranchId together, because ids are only unique
                                                 // within a branch. The SET clause is the second
                                                 // string from the _Get step.
-                                                strSQL = "UPDATE d1 SET " + strOrderMasterLog2 + " FROM OrderMasterLog d1 INNER JOIN Z_Temp_OrderMasterLog d2 ON d1.OMIdLog=d2.OMIdLog AND d1.BranchId=d2.BranchId;";
+                                                strSQL = "UPDATE d1 SET " + strOrderMasterLog2 + " FROM OrderMasterLog d1 INNER JOIN Z_Temp_OrderMasterLog d2 ON d1.OMIdLog=d2.OMIdLog AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd11.CommandText = strSQL; cntAll = cntAll + cmd11.ExecuteNonQuery();
 
                                                 strSQL = " INSERT INTO OrderMasterLog (" + strOrderMasterLog1 + ")";
@@ -100,7 +101,7 @@ namespace TelvaRio
                                                 // server does not yet hold. Re-sending a record that
                                                 // was uploaded but never marked locally therefore
                                                 // updates it instead of duplicating it.
-                                                strSQL = strSQL + " FROM Z_Temp_OrderMasterLog tb WHERE NOT EXISTS (SELECT OMIdLog,BranchId FROM OrderMasterLog tbl WHERE tbl.OMIdLog=tb.OMIdLog AND tbl.BranchId=tb.BranchId)";
+                                                strSQL = strSQL + " FROM Z_Temp_OrderMasterLog tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT OMIdLog,BranchId FROM OrderMasterLog tbl WHERE tbl.OMIdLog=tb.OMIdLog AND tbl.BranchId=tb.BranchId)";
                                                 cmd11.CommandText = strSQL; cntAll = cntAll + cmd11.ExecuteNonQuery();
 
                                                 // This clears the staging rows once the upsert is
