@@ -85,7 +85,7 @@ namespace TelvaRio
                                 // Rows that already exist centrally, matched on OTId plus
                                 // BranchId, get their columns overwritten with the assignment list
                                 // from strOrderTransactionCopy2.
-                                strSQL = @"UPDATE d1 SET " + strOrderTransactionCopy2 + " FROM OrderTransactionCopy d1 INNER JOIN Z_Temp_OrderTransactionCopy d2 ON d1.OTId=d2.OTId AND d1.BranchId=d2.BranchId;";
+                                strSQL = @"UPDATE d1 SET " + strOrderTransactionCopy2 + " FROM OrderTransactionCopy d1 INNER JOIN Z_Temp_OrderTransactionCopy d2 ON d1.OTId=d2.OTId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                 cmdServer.CommandText = strSQL;
                                 // The affected-row counts of the UPDATE and the INSERT are added
                                 // together. The NOT EXISTS below keeps the same row from being
@@ -97,7 +97,7 @@ namespace TelvaRio
                                 // Only staged rows with no central match on OTId plus BranchId are
                                 // inserted. Together with the UPDATE above, this acts as an
                                 // upsert.
-                                strSQL = strSQL + @" FROM Z_Temp_OrderTransactionCopy tb WHERE NOT EXISTS (SELECT OTId,BranchId FROM OrderTransactionCopy tbl WHERE tbl.OTId=tb.OTId AND tbl.BranchId=tb.BranchId)";
+                                strSQL = strSQL + @" FROM Z_Temp_OrderTransactionCopy tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT OTId,BranchId FROM OrderTransactionCopy tbl WHERE tbl.OTId=tb.OTId AND tbl.BranchId=tb.BranchId)";
                                 cmdServer.CommandText = strSQL;
                                 intRecordsAffected = intRecordsAffected + cmdServer.ExecuteNonQuery();
 
@@ -260,7 +260,7 @@ namespace TelvaRio
 
                                 // Existing central rows matched on OTIdLog plus BranchId are
                                 // overwritten with the strOrderTransactionLog2 assignments.
-                                strSQL = @"UPDATE d1 SET " + strOrderTransactionLog2 + " FROM OrderTransactionLog d1 INNER JOIN Z_Temp_OrderTransactionLog d2 ON d1.OTIdLog=d2.OTIdLog AND d1.BranchId=d2.BranchId;";
+                                strSQL = @"UPDATE d1 SET " + strOrderTransactionLog2 + " FROM OrderTransactionLog d1 INNER JOIN Z_Temp_OrderTransactionLog d2 ON d1.OTIdLog=d2.OTIdLog AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                 cmdServer.CommandText = strSQL;
                                 intRecordsAffected = intRecordsAffected + cmdServer.ExecuteNonQuery();
 
@@ -268,7 +268,7 @@ namespace TelvaRio
                                 strSQL = strSQL + " SELECT " + strOrderTransactionLog1;
                                 // NOT EXISTS inserts only rows with no central match, so the row
                                 // is counted by either the UPDATE or the INSERT, not both.
-                                strSQL = strSQL + @" FROM Z_Temp_OrderTransactionLog tb WHERE NOT EXISTS (SELECT OTIdLog,BranchId FROM OrderTransactionLog tbl WHERE tbl.OTIdLog=tb.OTIdLog AND tbl.BranchId=tb.BranchId)";
+                                strSQL = strSQL + @" FROM Z_Temp_OrderTransactionLog tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT OTIdLog,BranchId FROM OrderTransactionLog tbl WHERE tbl.OTIdLog=tb.OTIdLog AND tbl.BranchId=tb.BranchId)";
                                 cmdServer.CommandText = strSQL;
                                 intRecordsAffected = intRecordsAffected + cmdServer.ExecuteNonQuery();
 
