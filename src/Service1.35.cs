@@ -97,7 +97,7 @@ namespace TelvaRio
                                                 // order were reversed, a freshly inserted row would
                                                 // also be counted by the UPDATE, and id1 would
                                                 // double-count it against the row total.
-                                                path = "UPDATE d1 SET " + strOutletMasterBill2 + " FROM OutletMasterBill d1 INNER JOIN Z_Temp_OutletMasterBill d2 ON d1.OMBId=d2.OMBId AND d1.BranchId=d2.BranchId;";
+                                                path = "UPDATE d1 SET " + strOutletMasterBill2 + " FROM OutletMasterBill d1 INNER JOIN Z_Temp_OutletMasterBill d2 ON d1.OMBId=d2.OMBId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 SqlCmd2.CommandText = path;
                                                 id1 += SqlCmd2.ExecuteNonQuery();
                                                 path = " INSERT INTO OutletMasterBill (" + strOutletMasterBill1 + ")";
@@ -106,7 +106,7 @@ namespace TelvaRio
                                                 // insert idempotent, so re-sending a row that
                                                 // already reached the server updates it and never
                                                 // duplicates it.
-                                                path = path + " FROM Z_Temp_OutletMasterBill tb WHERE NOT EXISTS (SELECT OMBId,BranchId FROM OutletMasterBill tbl WHERE tbl.OMBId=tb.OMBId AND tbl.BranchId=tb.BranchId)";
+                                                path = path + " FROM Z_Temp_OutletMasterBill tb WHERE NOT EXISTS (SELECT OMBId,BranchId FROM OutletMasterBill tbl WHERE tbl.OMBId=tb.OMBId AND tbl.BranchId=tb.BranchId) AND tb.BranchId=@BranchId";
                                                 SqlCmd2.CommandText = path;
                                                 id1 += SqlCmd2.ExecuteNonQuery();
                                                 // Clearing the staging rows afterwards leaves the
@@ -284,12 +284,12 @@ namespace TelvaRio
                                                 SqlCmd2.CommandTimeout = 60;
                                                 // The UPDATE runs before the INSERT so a newly
                                                 // inserted row is not also counted by the UPDATE.
-                                                path = "UPDATE d1 SET " + strPo_Instruction_Details2 + " FROM Po_Instruction_Details d1 INNER JOIN Z_Temp_Po_Instruction_Details d2 ON d1.InsID=d2.InsID AND d1.BranchId=d2.BranchId;";
+                                                path = "UPDATE d1 SET " + strPo_Instruction_Details2 + " FROM Po_Instruction_Details d1 INNER JOIN Z_Temp_Po_Instruction_Details d2 ON d1.InsID=d2.InsID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 SqlCmd2.CommandText = path;
                                                 id1 += SqlCmd2.ExecuteNonQuery();
                                                 path = " INSERT INTO Po_Instruction_Details (" + strPo_Instruction_Details1 + ")";
                                                 path = path + " SELECT " + strPo_Instruction_Details1;
-                                                path = path + " FROM Z_Temp_Po_Instruction_Details tb WHERE NOT EXISTS (SELECT InsID,BranchId FROM Po_Instruction_Details tbl WHERE tbl.InsID=tb.InsID AND tbl.BranchId=tb.BranchId)";
+                                                path = path + " FROM Z_Temp_Po_Instruction_Details tb WHERE NOT EXISTS (SELECT InsID,BranchId FROM Po_Instruction_Details tbl WHERE tbl.InsID=tb.InsID AND tbl.BranchId=tb.BranchId) AND tb.BranchId=@BranchId";
                                                 SqlCmd2.CommandText = path;
                                                 id1 += SqlCmd2.ExecuteNonQuery();
                                                 path = " ;DELETE FROM Z_Temp_Po_Instruction_Details WHERE BranchId=@BranchId";
@@ -447,12 +447,12 @@ namespace TelvaRio
                                                 SqlCmd2.CommandTimeout = 60;
                                                 // The UPDATE must precede the INSERT so each row is
                                                 // counted once in id1.
-                                                path = "UPDATE d1 SET " + strPrinterBSK2 + " FROM PrinterBSK d1 INNER JOIN Z_Temp_PrinterBSK d2 ON d1.PrinterId=d2.PrinterId AND d1.BranchId=d2.BranchId;";
+                                                path = "UPDATE d1 SET " + strPrinterBSK2 + " FROM PrinterBSK d1 INNER JOIN Z_Temp_PrinterBSK d2 ON d1.PrinterId=d2.PrinterId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 SqlCmd2.CommandText = path;
                                                 id1 += SqlCmd2.ExecuteNonQuery();
                                                 path = " INSERT INTO PrinterBSK (" + strPrinterBSK1 + ")";
                                                 path = path + " SELECT " + strPrinterBSK1;
-                                                path = path + " FROM Z_Temp_PrinterBSK tb WHERE NOT EXISTS (SELECT PrinterId,BranchId FROM PrinterBSK tbl WHERE tbl.PrinterId=tb.PrinterId AND tbl.BranchId=tb.BranchId)";
+                                                path = path + " FROM Z_Temp_PrinterBSK tb WHERE NOT EXISTS (SELECT PrinterId,BranchId FROM PrinterBSK tbl WHERE tbl.PrinterId=tb.PrinterId AND tbl.BranchId=tb.BranchId) AND tb.BranchId=@BranchId";
                                                 SqlCmd2.CommandText = path;
                                                 id1 += SqlCmd2.ExecuteNonQuery();
                                                 path = " ;DELETE FROM Z_Temp_PrinterBSK WHERE BranchId=@BranchId";
@@ -605,12 +605,12 @@ namespace TelvaRio
                                                 SqlCmd2.CommandTimeout = 60;
                                                 // The UPDATE must precede the INSERT so each row is
                                                 // counted once in id1.
-                                                path = "UPDATE d1 SET " + strPrinterMaster2 + " FROM PrinterMaster d1 INNER JOIN Z_Temp_PrinterMaster d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId;";
+                                                path = "UPDATE d1 SET " + strPrinterMaster2 + " FROM PrinterMaster d1 INNER JOIN Z_Temp_PrinterMaster d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 SqlCmd2.CommandText = path;
                                                 id1 += SqlCmd2.ExecuteNonQuery();
                                                 path = " INSERT INTO PrinterMaster (" + strPrinterMaster1 + ")";
                                                 path = path + " SELECT " + strPrinterMaster1;
-                                                path = path + " FROM Z_Temp_PrinterMaster tb WHERE NOT EXISTS (SELECT Id,BranchId FROM PrinterMaster tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
+                                                path = path + " FROM Z_Temp_PrinterMaster tb WHERE NOT EXISTS (SELECT Id,BranchId FROM PrinterMaster tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId) AND tb.BranchId=@BranchId";
                                                 SqlCmd2.CommandText = path;
                                                 id1 += SqlCmd2.ExecuteNonQuery();
                                                 path = " ;DELETE FROM Z_Temp_PrinterMaster WHERE BranchId=@BranchId";
