@@ -125,14 +125,14 @@ namespace TelvaRio
                                                 cmdLive.CommandTimeout = 60;
                                                 // Updates central rows matched on VRId plus BranchId
                                                 // using the SET clause from the Get method.
-                                                strCheckQuery = "UPDATE d1 SET " + strBanquetVendorRate2 + " FROM BanquetVendorRate d1 INNER JOIN Z_Temp_BanquetVendorRate d2 ON d1.VRId=d2.VRId AND d1.BranchId=d2.BranchId;";
+                                                strCheckQuery = "UPDATE d1 SET " + strBanquetVendorRate2 + " FROM BanquetVendorRate d1 INNER JOIN Z_Temp_BanquetVendorRate d2 ON d1.VRId=d2.VRId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdLive.CommandText = strCheckQuery; intCount += cmdLive.ExecuteNonQuery();
 
                                                 // Inserts staged rows with no central match, so
                                                 // intCount never counts a row twice.
                                                 strCheckQuery = " INSERT INTO BanquetVendorRate (" + strBanquetVendorRate1 + ")";
                                                 strCheckQuery += " SELECT " + strBanquetVendorRate1;
-                                                strCheckQuery += " FROM Z_Temp_BanquetVendorRate tb WHERE NOT EXISTS (SELECT VRId,BranchId FROM BanquetVendorRate tbl WHERE tbl.VRId=tb.VRId AND tbl.BranchId=tb.BranchId)";
+                                                strCheckQuery += " FROM Z_Temp_BanquetVendorRate tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT VRId,BranchId FROM BanquetVendorRate tbl WHERE tbl.VRId=tb.VRId AND tbl.BranchId=tb.BranchId)";
                                                 cmdLive.CommandText = strCheckQuery; intCount += cmdLive.ExecuteNonQuery();
 
                                                 // Removes the branch's central staging rows.
