@@ -112,7 +112,7 @@ namespace TelvaRio
                                                 // form of column assignments from d2 to d1. Matching
                                                 // on Req_Id plus BranchId means the same Req_Id from
                                                 // another branch is never overwritten.
-                                                sSql = "UPDATE d1 SET " + strRequirementDepartment2 + " FROM RequirementDepartment d1 INNER JOIN Z_Temp_RequirementDepartment d2 ON d1.Req_Id=d2.Req_Id AND d1.BranchId=d2.BranchId;";
+                                                sSql = "UPDATE d1 SET " + strRequirementDepartment2 + " FROM RequirementDepartment d1 INNER JOIN Z_Temp_RequirementDepartment d2 ON d1.Req_Id=d2.Req_Id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 SqlCmdOnline.CommandText = sSql;
                                                 // The row counts of the UPDATE and the INSERT are
                                                 // summed. For the single fetched row, exactly one of
@@ -127,7 +127,7 @@ namespace TelvaRio
                                                 // already on the server.
                                                 sSql = " INSERT INTO RequirementDepartment (" + strRequirementDepartment1 + ")";
                                                 sSql = sSql + " SELECT " + strRequirementDepartment1;
-                                                sSql += " FROM Z_Temp_RequirementDepartment tb WHERE NOT EXISTS (SELECT Req_Id,BranchId FROM RequirementDepartment tbl WHERE tbl.Req_Id=tb.Req_Id AND tbl.BranchId=tb.BranchId)";
+                                                sSql += " FROM Z_Temp_RequirementDepartment tb WHERE NOT EXISTS (SELECT Req_Id,BranchId FROM RequirementDepartment tbl WHERE tbl.Req_Id=tb.Req_Id AND tbl.BranchId=tb.BranchId) AND tb.BranchId=@BranchId";
                                                 SqlCmdOnline.CommandText = sSql;
                                                 iRetVal += SqlCmdOnline.ExecuteNonQuery();
 
