@@ -104,7 +104,7 @@ namespace TelvaRio
                                                 cn2.Open();
                                                 // This one parameter stays on the command and serves
                                                 // every statement below that mentions @BranchId. The
-                                                // UPDATE and INSERT ignore it.
+                                                // UPDATE and INSERT also use it.
                                                 cmdAdmin.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                 //DELETE PREVIOUS DATA
                                                 cmdAdmin.CommandText = "DELETE FROM Z_Temp_Service_Booking_MasterBill WHERE BranchId=@BranchId";
@@ -146,7 +146,7 @@ namespace TelvaRio
                                                 //************************UPDATE IN ORIGINAL TABLE *******************
                                                 strSql = "UPDATE d1 SET " +
                                                          strService_Booking_MasterBill2 +
-                                                         " FROM Service_Booking_MasterBill d1 INNER JOIN Z_Temp_Service_Booking_MasterBill d2 ON d1.Booking_idBill=d2.Booking_idBill AND d1.BranchId=d2.BranchId;";
+                                                         " FROM Service_Booking_MasterBill d1 INNER JOIN Z_Temp_Service_Booking_MasterBill d2 ON d1.Booking_idBill=d2.Booking_idBill AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 // The UPDATE runs before the INSERT on purpose. If
                                                 // the order were reversed, a newly inserted row
                                                 // would be updated as well and counted twice in
@@ -169,7 +169,7 @@ namespace TelvaRio
                                                 // UPDATE 0 plus INSERT 1 gives irow 1. For an
                                                 // existing row: UPDATE 1 plus INSERT 0 also gives 1.
                                                 strSql = strSql +
-                                                         " FROM Z_Temp_Service_Booking_MasterBill tb WHERE NOT EXISTS (SELECT Booking_idBill,BranchId FROM Service_Booking_MasterBill tbl WHERE tbl.Booking_idBill=tb.Booking_idBill AND tbl.BranchId=tb.BranchId)";
+                                                         " FROM Z_Temp_Service_Booking_MasterBill tb WHERE NOT EXISTS (SELECT Booking_idBill,BranchId FROM Service_Booking_MasterBill tbl WHERE tbl.Booking_idBill=tb.Booking_idBill AND tbl.BranchId=tb.BranchId) AND tb.BranchId=@BranchId";
                                                 cmdAdmin.CommandText = strSql;
                                                 irow += cmdAdmin.ExecuteNonQuery();
                                                 //DELETE DATA FROM TEMP TABLE
