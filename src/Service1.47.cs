@@ -162,7 +162,7 @@ namespace TelvaRio
                                                 // within a branch.
                                                 strQry = "UPDATE d1 SET " + strServices_Transaction2 + " FROM Services_Transaction d1 INNER JOIN ";
                                                 strQry += "Z_Temp_Services_Transaction d2 ON ";
-                                                strQry += "d1.ST_id=d2.ST_id AND d1.BranchId=d2.BranchId;";
+                                                strQry += "d1.ST_id=d2.ST_id AND d1.BranchId=d2.BranchId AND d2.BranchId=@BranchId;";
                                                 cmdRemotet.CommandText = strQry;
                                                 // totalCnt adds up affected rows from both
                                                 // statements. Example: the row already exists on the
@@ -178,7 +178,7 @@ namespace TelvaRio
                                                 strQry = " INSERT INTO Services_Transaction (" + strServices_Transaction1 + ")";
                                                 strQry += " SELECT " + strServices_Transaction1;
                                                 strQry += " FROM Z_Temp_Services_Transaction tb";
-                                                strQry += " WHERE NOT EXISTS (SELECT ST_id,BranchId FROM Services_Transaction tbl WHERE tbl.ST_id=tb.ST_id AND tbl.BranchId=tb.BranchId)";
+                                                strQry += " WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ST_id,BranchId FROM Services_Transaction tbl WHERE tbl.ST_id=tb.ST_id AND tbl.BranchId=tb.BranchId)";
                                                 cmdRemotet.CommandText = strQry;
                                                 totalCnt = totalCnt + cmdRemotet.ExecuteNonQuery();
 
