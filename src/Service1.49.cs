@@ -130,7 +130,7 @@ namespace TelvaRio
                                                 // UPDATE runs before INSERT. The INSERT's NOT EXISTS
                                                 // then skips the row just updated, so a row already
                                                 // on the server adds 1 to n, not 2.
-                                                strSql = "UPDATE d1 SET " + strSubCategoryMaster2 + " FROM SubCategoryMaster d1 INNER JOIN Z_Temp_SubCategoryMaster d2 ON d1.SubCategoryid=d2.SubCategoryid AND d1.BranchId=d2.BranchId;";
+                                                strSql = "UPDATE d1 SET " + strSubCategoryMaster2 + " FROM SubCategoryMaster d1 INNER JOIN Z_Temp_SubCategoryMaster d2 ON d1.SubCategoryid=d2.SubCategoryid AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd1.CommandText = strSql;
                                                 // n adds up the rows affected on the server. For
                                                 // example, if an existing row is updated, the update
@@ -141,7 +141,7 @@ namespace TelvaRio
                                                 // Inserts only staged rows whose (SubCategoryid,
                                                 // BranchId) pair is not yet on the server. A new row
                                                 // gives 0 from the update and 1 here, so n = 1.
-                                                strSql = strSql + " FROM Z_Temp_SubCategoryMaster tb WHERE NOT EXISTS (SELECT SubCategoryid,BranchId FROM SubCategoryMaster tbl WHERE tbl.SubCategoryid=tb.SubCategoryid AND tbl.BranchId=tb.BranchId)";
+                                                strSql = strSql + " FROM Z_Temp_SubCategoryMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT SubCategoryid,BranchId FROM SubCategoryMaster tbl WHERE tbl.SubCategoryid=tb.SubCategoryid AND tbl.BranchId=tb.BranchId)";
                                                 cmd1.CommandText = strSql;
                                                 n = n + cmd1.ExecuteNonQuery();
                                                 // Leaves the server staging table empty for this
