@@ -85,7 +85,7 @@ namespace TelvaRio
                                                 // and d2 columns. It is filled by the Get step for
                                                 // the same table, so an empty value makes this
                                                 // statement fail and no row is marked uploaded.
-                                                queryMsgL = "UPDATE d1 SET " + strTableAccess2 + " FROM TableAccess d1 INNER JOIN Z_Temp_TableAccess d2 ON d1.TAId=d2.TAId AND d1.BranchId=d2.BranchId;";
+                                                queryMsgL = "UPDATE d1 SET " + strTableAccess2 + " FROM TableAccess d1 INNER JOIN Z_Temp_TableAccess d2 ON d1.TAId=d2.TAId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdE.CommandText = queryMsgL;
                                                 sucVal = sucVal + cmdE.ExecuteNonQuery();
 
@@ -95,7 +95,7 @@ namespace TelvaRio
                                                 // counts once in sucVal, either updated or inserted.
                                                 queryMsgL = " INSERT INTO TableAccess (" + strTableAccess1 + ")";
                                                 queryMsgL += " SELECT " + strTableAccess1;
-                                                queryMsgL += " FROM Z_Temp_TableAccess tb WHERE NOT EXISTS (SELECT TAId,BranchId FROM TableAccess tbl WHERE tbl.TAId=tb.TAId AND tbl.BranchId=tb.BranchId)";
+                                                queryMsgL += " FROM Z_Temp_TableAccess tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TAId,BranchId FROM TableAccess tbl WHERE tbl.TAId=tb.TAId AND tbl.BranchId=tb.BranchId)";
                                                 cmdE.CommandText = queryMsgL;
                                                 sucVal = sucVal + cmdE.ExecuteNonQuery();
 
