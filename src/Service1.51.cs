@@ -97,7 +97,7 @@ namespace TelvaRio
                                                 // strTaxLogTrans2 is the SET list loaded from the
                                                 // database.
                                                 strSQL = "UPDATE d1 SET " + strTaxLogTrans2 + " FROM TaxLogTrans d1 " +
-                                                         "INNER JOIN Z_Temp_TaxLogTrans d2 ON d1.TaxLogTransId=d2.TaxLogTransId AND d1.BranchId=d2.BranchId;";
+                                                         "INNER JOIN Z_Temp_TaxLogTrans d2 ON d1.TaxLogTransId=d2.TaxLogTransId AND d1.BranchId=d2.BranchId AND d2.BranchId=@BranchId;";
                                                 // ExecuteNonQuery returns the rows affected. For one
                                                 // staged row that already exists on the server, this
                                                 // adds 1.
@@ -109,7 +109,7 @@ namespace TelvaRio
                                                 // adds 1, so TblcntRows is 1.
                                                 strSQL = " INSERT INTO TaxLogTrans (" + strTaxLogTrans1 + ")" +
                                                          " SELECT " + strTaxLogTrans1 +
-                                                         " FROM Z_Temp_TaxLogTrans tb WHERE NOT EXISTS (SELECT TaxLogTransId,BranchId FROM TaxLogTrans tbl WHERE tbl.TaxLogTransId=tb.TaxLogTransId AND tbl.BranchId=tb.BranchId)";
+                                                         " FROM Z_Temp_TaxLogTrans tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TaxLogTransId,BranchId FROM TaxLogTrans tbl WHERE tbl.TaxLogTransId=tb.TaxLogTransId AND tbl.BranchId=tb.BranchId)";
                                                 cmd1.CommandText = strSQL; TblcntRows = TblcntRows + cmd1.ExecuteNonQuery();
                                                 // Leaves the server staging table empty for this
                                                 // branch once the merge is done.
