@@ -107,6 +107,7 @@ namespace TelvaRio
                                             try
                                             {
                                                 Cn.Open();
+                                                CmdTemp.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
 
                                                 // Staging rows for this branch are cleared first.
                                                 // Leftovers from an earlier tick that failed part
@@ -149,7 +150,7 @@ namespace TelvaRio
                                                 // staged row is counted at most once across the two
                                                 // statements. The join is on head_id plus BranchId,
                                                 // because ids are only unique within a branch.
-                                                strRemote = "UPDATE d1 SET " + strtbl_primaryGroup_heads2 + " FROM tbl_primaryGroup_heads d1 INNER JOIN Z_Temp_tbl_primaryGroup_heads d2 ON d1.head_id=d2.head_id AND d1.BranchId=d2.BranchId;";
+                                                strRemote = "UPDATE d1 SET " + strtbl_primaryGroup_heads2 + " FROM tbl_primaryGroup_heads d1 INNER JOIN Z_Temp_tbl_primaryGroup_heads d2 ON d1.head_id=d2.head_id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 CmdTemp.CommandText = strRemote;
                                                 // ExecuteNonQuery returns the rows affected, and
                                                 // that number is added to the running count.
@@ -162,7 +163,7 @@ namespace TelvaRio
                                                 // staged row that the UPDATE matched gives UPDATE 1
                                                 // + INSERT 0 = 1. A new row gives UPDATE 0 + INSERT
                                                 // 1 = 1. Either way i = 1.
-                                                strRemote += " FROM Z_Temp_tbl_primaryGroup_heads tb WHERE NOT EXISTS (SELECT head_id,BranchId FROM tbl_primaryGroup_heads tbl WHERE tbl.head_id=tb.head_id AND tbl.BranchId=tb.BranchId)";
+                                                strRemote += " FROM Z_Temp_tbl_primaryGroup_heads tb WHERE NOT EXISTS (SELECT head_id,BranchId FROM tbl_primaryGroup_heads tbl WHERE tbl.head_id=tb.head_id AND tbl.BranchId=tb.BranchId) AND tb.BranchId=@BranchId";
                                                 CmdTemp.CommandText = strRemote;
                                                 i = i + CmdTemp.ExecuteNonQuery();
 
@@ -359,6 +360,7 @@ namespace TelvaRio
                                             try
                                             {
                                                 Cn.Open();
+                                                CmdTemp.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
 
                                                 // Clears this branch's leftover staging rows before
                                                 // the new row is copied in.
@@ -386,7 +388,7 @@ namespace TelvaRio
                                                 // The UPDATE runs before the INSERT, so a row that
                                                 // already exists centrally is counted once, here,
                                                 // and skipped by the NOT EXISTS insert.
-                                                strRemote = "UPDATE d1 SET " + strTBL_Recipe_Consumption2 + " FROM TBL_Recipe_Consumption d1 INNER JOIN Z_Temp_TBL_Recipe_Consumption d2 ON d1.TRCId=d2.TRCId AND d1.BranchId=d2.BranchId;";
+                                                strRemote = "UPDATE d1 SET " + strTBL_Recipe_Consumption2 + " FROM TBL_Recipe_Consumption d1 INNER JOIN Z_Temp_TBL_Recipe_Consumption d2 ON d1.TRCId=d2.TRCId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 CmdTemp.CommandText = strRemote;
                                                 i = i + CmdTemp.ExecuteNonQuery();
 
@@ -394,7 +396,7 @@ namespace TelvaRio
                                                 strRemote += " SELECT " + this.strTBL_Recipe_Consumption1;
                                                 // Inserts only staged rows whose (TRCId, BranchId)
                                                 // pair is not yet in the central table.
-                                                strRemote += " FROM Z_Temp_TBL_Recipe_Consumption tb WHERE NOT EXISTS (SELECT TRCId,BranchId FROM TBL_Recipe_Consumption tbl WHERE tbl.TRCId=tb.TRCId AND tbl.BranchId=tb.BranchId)";
+                                                strRemote += " FROM Z_Temp_TBL_Recipe_Consumption tb WHERE NOT EXISTS (SELECT TRCId,BranchId FROM TBL_Recipe_Consumption tbl WHERE tbl.TRCId=tb.TRCId AND tbl.BranchId=tb.BranchId) AND tb.BranchId=@BranchId";
                                                 CmdTemp.CommandText = strRemote;
                                                 i = i + CmdTemp.ExecuteNonQuery();
 
@@ -561,6 +563,7 @@ namespace TelvaRio
                                             try
                                             {
                                                 Cn.Open();
+                                                CmdTemp.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
 
                                                 // Clears this branch's leftover staging rows before
                                                 // the new row is copied in.
@@ -588,7 +591,7 @@ namespace TelvaRio
                                                 // The UPDATE runs before the INSERT, so an existing
                                                 // central row is counted once and then excluded by
                                                 // NOT EXISTS.
-                                                strRemote = "UPDATE d1 SET " + strtbl_recipe_items_master2 + " FROM tbl_recipe_items_master d1 INNER JOIN Z_Temp_tbl_recipe_items_master d2 ON d1.Tid=d2.Tid AND d1.BranchId=d2.BranchId;";
+                                                strRemote = "UPDATE d1 SET " + strtbl_recipe_items_master2 + " FROM tbl_recipe_items_master d1 INNER JOIN Z_Temp_tbl_recipe_items_master d2 ON d1.Tid=d2.Tid AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 CmdTemp.CommandText = strRemote;
                                                 i = i + CmdTemp.ExecuteNonQuery();
 
@@ -596,7 +599,7 @@ namespace TelvaRio
                                                 strRemote += " SELECT " + this.strtbl_recipe_items_master1;
                                                 // Inserts only staged rows whose (Tid, BranchId)
                                                 // pair is not yet in the central table.
-                                                strRemote += " FROM Z_Temp_tbl_recipe_items_master tb WHERE NOT EXISTS (SELECT Tid,BranchId FROM tbl_recipe_items_master tbl WHERE tbl.Tid=tb.Tid AND tbl.BranchId=tb.BranchId)";
+                                                strRemote += " FROM Z_Temp_tbl_recipe_items_master tb WHERE NOT EXISTS (SELECT Tid,BranchId FROM tbl_recipe_items_master tbl WHERE tbl.Tid=tb.Tid AND tbl.BranchId=tb.BranchId) AND tb.BranchId=@BranchId";
                                                 CmdTemp.CommandText = strRemote;
                                                 i = i + CmdTemp.ExecuteNonQuery();
 
