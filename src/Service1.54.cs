@@ -106,7 +106,7 @@ namespace TelvaRio
                                                 // earlier would also be matched here, and the same
                                                 // row would be counted twice in intCnt. The SET
                                                 // clause comes from strtbl_recipe_items_master_log2.
-                                                qry = "UPDATE d1 SET " + strtbl_recipe_items_master_log2 + " FROM tbl_recipe_items_master_log d1 INNER JOIN Z_Temp_tbl_recipe_items_master_log d2 ON d1.Tid=d2.Tid AND d1.BranchId=d2.BranchId;";
+                                                qry = "UPDATE d1 SET " + strtbl_recipe_items_master_log2 + " FROM tbl_recipe_items_master_log d1 INNER JOIN Z_Temp_tbl_recipe_items_master_log d2 ON d1.Tid=d2.Tid AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd2server.CommandText = qry;
                                                 intCnt = intCnt + cmd2server.ExecuteNonQuery();
                                                 qry = " INSERT INTO tbl_recipe_items_master_log (" + strtbl_recipe_items_master_log1 + ")";
@@ -114,7 +114,7 @@ namespace TelvaRio
                                                 // Only staging rows whose (Tid, BranchId) key is not
                                                 // yet on the server are inserted, so a row the
                                                 // update already handled is not duplicated.
-                                                qry = qry + " FROM Z_Temp_tbl_recipe_items_master_log tb WHERE NOT EXISTS (SELECT Tid,BranchId FROM tbl_recipe_items_master_log tbl WHERE tbl.Tid=tb.Tid AND tbl.BranchId=tb.BranchId)";
+                                                qry = qry + " FROM Z_Temp_tbl_recipe_items_master_log tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Tid,BranchId FROM tbl_recipe_items_master_log tbl WHERE tbl.Tid=tb.Tid AND tbl.BranchId=tb.BranchId)";
                                                 cmd2server.CommandText = qry;
                                                 intCnt = intCnt + cmd2server.ExecuteNonQuery();
 
@@ -307,14 +307,14 @@ namespace TelvaRio
                                                 cmd2server.CommandTimeout = 60;
                                                 // The update runs before the insert so that each row
                                                 // is counted once in intCnt.
-                                                qry = "UPDATE d1 SET " + strtbl_recipe_items_master_Report2 + " FROM tbl_recipe_items_master_Report d1 INNER JOIN Z_Temp_tbl_recipe_items_master_Report d2 ON d1.Tid=d2.Tid AND d1.BranchId=d2.BranchId;";
+                                                qry = "UPDATE d1 SET " + strtbl_recipe_items_master_Report2 + " FROM tbl_recipe_items_master_Report d1 INNER JOIN Z_Temp_tbl_recipe_items_master_Report d2 ON d1.Tid=d2.Tid AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd2server.CommandText = qry;
                                                 intCnt = intCnt + cmd2server.ExecuteNonQuery();
                                                 qry = " INSERT INTO tbl_recipe_items_master_Report (" + strtbl_recipe_items_master_Report1 + ")";
                                                 qry = qry + " SELECT " + strtbl_recipe_items_master_Report1;
                                                 // NOT EXISTS on (Tid, BranchId) inserts only the
                                                 // rows that the update could not match.
-                                                qry = qry + " FROM Z_Temp_tbl_recipe_items_master_Report tb WHERE NOT EXISTS (SELECT Tid,BranchId FROM tbl_recipe_items_master_Report tbl WHERE tbl.Tid=tb.Tid AND tbl.BranchId=tb.BranchId)";
+                                                qry = qry + " FROM Z_Temp_tbl_recipe_items_master_Report tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Tid,BranchId FROM tbl_recipe_items_master_Report tbl WHERE tbl.Tid=tb.Tid AND tbl.BranchId=tb.BranchId)";
                                                 cmd2server.CommandText = qry;
                                                 intCnt = intCnt + cmd2server.ExecuteNonQuery();
 
