@@ -91,7 +91,7 @@ namespace TelvaRio
                                     // the server is overwritten and counted here, and then skipped
                                     // by the NOT EXISTS in the INSERT. Reversing them would insert
                                     // the new row and then update it again, counting it twice.
-                                    strQry = "UPDATE d1 SET " + strTbl_Voucher_MasterLog2 + " FROM Tbl_Voucher_MasterLog d1 INNER JOIN Z_Temp_Tbl_Voucher_MasterLog d2 ON d1.VoucheridLog=d2.VoucheridLog AND d1.BranchId=d2.BranchId;";
+                                    strQry = "UPDATE d1 SET " + strTbl_Voucher_MasterLog2 + " FROM Tbl_Voucher_MasterLog d1 INNER JOIN Z_Temp_Tbl_Voucher_MasterLog d2 ON d1.VoucheridLog=d2.VoucheridLog AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                     cmdU.CommandText = strQry;
                                     intTransFun += cmdU.ExecuteNonQuery();
 
@@ -101,7 +101,7 @@ namespace TelvaRio
                                     // INSERT from duplicating a row the UPDATE has just merged;
                                     // together the two statements touch each staged row exactly
                                     // once.
-                                    strQry += " FROM Z_Temp_Tbl_Voucher_MasterLog tb WHERE NOT EXISTS (SELECT VoucheridLog,BranchId FROM Tbl_Voucher_MasterLog tbl WHERE tbl.VoucheridLog=tb.VoucheridLog AND tbl.BranchId=tb.BranchId)";
+                                    strQry += " FROM Z_Temp_Tbl_Voucher_MasterLog tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT VoucheridLog,BranchId FROM Tbl_Voucher_MasterLog tbl WHERE tbl.VoucheridLog=tb.VoucheridLog AND tbl.BranchId=tb.BranchId)";
                                     cmdU.CommandText = strQry;
                                     intTransFun += cmdU.ExecuteNonQuery();
                                     // The leading semicolon only ends the statement before it; the
@@ -282,13 +282,13 @@ namespace TelvaRio
                                     // The UPDATE must come before the INSERT, for the same reason
                                     // as in the voucher log flow: each staged row is counted once
                                     // in intTransFun.
-                                    strQry = "UPDATE d1 SET " + strtblBooking2 + " FROM tblBooking d1 INNER JOIN Z_Temp_tblBooking d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId;";
+                                    strQry = "UPDATE d1 SET " + strtblBooking2 + " FROM tblBooking d1 INNER JOIN Z_Temp_tblBooking d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                     cmdU.CommandText = strQry;
                                     intTransFun += cmdU.ExecuteNonQuery();
 
                                     strQry = " INSERT INTO tblBooking (" + strtblBooking1 + ")";
                                     strQry += " SELECT " + strtblBooking1;
-                                    strQry += " FROM Z_Temp_tblBooking tb WHERE NOT EXISTS (SELECT Id,BranchId FROM tblBooking tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
+                                    strQry += " FROM Z_Temp_tblBooking tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Id,BranchId FROM tblBooking tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
                                     cmdU.CommandText = strQry;
                                     intTransFun += cmdU.ExecuteNonQuery();
                                     strQry = " ;DELETE FROM Z_Temp_tblBooking WHERE BranchId=@BranchId";
@@ -452,13 +452,13 @@ namespace TelvaRio
                                     cmdU.CommandTimeout = 60;
                                     // Runs before the INSERT so that existing server rows are
                                     // updated and then excluded by NOT EXISTS.
-                                    strQry = "UPDATE d1 SET " + strtblClient2 + " FROM tblClient d1 INNER JOIN Z_Temp_tblClient d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId;";
+                                    strQry = "UPDATE d1 SET " + strtblClient2 + " FROM tblClient d1 INNER JOIN Z_Temp_tblClient d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                     cmdU.CommandText = strQry;
                                     intTransFun += cmdU.ExecuteNonQuery();
 
                                     strQry = " INSERT INTO tblClient (" + strtblClient1 + ")";
                                     strQry += " SELECT " + strtblClient1;
-                                    strQry += " FROM Z_Temp_tblClient tb WHERE NOT EXISTS (SELECT Id,BranchId FROM tblClient tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
+                                    strQry += " FROM Z_Temp_tblClient tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Id,BranchId FROM tblClient tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
                                     cmdU.CommandText = strQry;
                                     intTransFun += cmdU.ExecuteNonQuery();
                                     strQry = " ;DELETE FROM Z_Temp_tblClient WHERE BranchId=@BranchId";
@@ -620,13 +620,13 @@ namespace TelvaRio
                                     cmdU.CommandTimeout = 60;
                                     // Runs before the INSERT so each staged row is merged once and
                                     // counted once.
-                                    strQry = "UPDATE d1 SET " + strtblClientRenew2 + " FROM tblClientRenew d1 INNER JOIN Z_Temp_tblClientRenew d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId;";
+                                    strQry = "UPDATE d1 SET " + strtblClientRenew2 + " FROM tblClientRenew d1 INNER JOIN Z_Temp_tblClientRenew d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                     cmdU.CommandText = strQry;
                                     intTransFun += cmdU.ExecuteNonQuery();
 
                                     strQry = " INSERT INTO tblClientRenew (" + strtblClientRenew1 + ")";
                                     strQry += " SELECT " + strtblClientRenew1;
-                                    strQry += " FROM Z_Temp_tblClientRenew tb WHERE NOT EXISTS (SELECT Id,BranchId FROM tblClientRenew tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
+                                    strQry += " FROM Z_Temp_tblClientRenew tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Id,BranchId FROM tblClientRenew tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
                                     cmdU.CommandText = strQry;
                                     intTransFun += cmdU.ExecuteNonQuery();
                                     strQry = " ;DELETE FROM Z_Temp_tblClientRenew WHERE BranchId=@BranchId";
