@@ -104,7 +104,7 @@ namespace TelvaRio
                                                 // EXISTS check in the insert skips rows the update
                                                 // has just matched, and each staged row is counted
                                                 // once, in one statement or the other.
-                                                strSQL = "UPDATE d1 SET " + strTelephoneDirectory2 + " FROM TelephoneDirectory d1 INNER JOIN Z_Temp_TelephoneDirectory d2 ON d1.TDId=d2.TDId AND d1.BranchId=d2.BranchId;";
+                                                strSQL = "UPDATE d1 SET " + strTelephoneDirectory2 + " FROM TelephoneDirectory d1 INNER JOIN Z_Temp_TelephoneDirectory d2 ON d1.TDId=d2.TDId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd_SU.CommandText = strSQL;
                                                 ctExcecute += cmd_SU.ExecuteNonQuery();
 
@@ -114,7 +114,7 @@ namespace TelvaRio
                                                 // The match uses TDId together with BranchId, so
                                                 // equal TDId values from different branches stay
                                                 // separate rows on the central server.
-                                                strSQL = strSQL + " FROM Z_Temp_TelephoneDirectory tb WHERE NOT EXISTS (SELECT TDId,BranchId FROM TelephoneDirectory tbl WHERE tbl.TDId=tb.TDId AND tbl.BranchId=tb.BranchId)";
+                                                strSQL = strSQL + " FROM Z_Temp_TelephoneDirectory tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TDId,BranchId FROM TelephoneDirectory tbl WHERE tbl.TDId=tb.TDId AND tbl.BranchId=tb.BranchId)";
                                                 cmd_SU.CommandText = strSQL;
                                                 ctExcecute += cmd_SU.ExecuteNonQuery();
 
