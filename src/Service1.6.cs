@@ -111,7 +111,7 @@ namespace TelvaRio
                                                     com1.CommandTimeout = 60;
 
                                                     //INSERT.
-                                                    sql = "UPDATE d1 SET " + strBanquet_Bill_Transaction2 + " FROM Banquet_Bill_Transaction d1 INNER JOIN Z_Temp_Banquet_Bill_Transaction d2 ON d1.TROrderId=d2.TROrderId AND d1.BranchId=d2.BranchId;";
+                                                    sql = "UPDATE d1 SET " + strBanquet_Bill_Transaction2 + " FROM Banquet_Bill_Transaction d1 INNER JOIN Z_Temp_Banquet_Bill_Transaction d2 ON d1.TROrderId=d2.TROrderId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     com1.CommandText = sql;
                                                     // For the single staged row, either this UPDATE
                                                     // returns 1 (the record already exists on the
@@ -124,7 +124,7 @@ namespace TelvaRio
                                                     // NOT EXISTS limits the insert to records the server
                                                     // does not have yet, which makes a repeated upload
                                                     // of the same record idempotent.
-                                                    sql += " FROM Z_Temp_Banquet_Bill_Transaction tb WHERE NOT EXISTS (SELECT TROrderId,BranchId FROM Banquet_Bill_Transaction tbl WHERE tbl.TROrderId=tb.TROrderId AND tbl.BranchId=tb.BranchId)";
+                                                    sql += " FROM Z_Temp_Banquet_Bill_Transaction tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TROrderId,BranchId FROM Banquet_Bill_Transaction tbl WHERE tbl.TROrderId=tb.TROrderId AND tbl.BranchId=tb.BranchId)";
                                                     com1.CommandText = sql;
                                                     cnt += com1.ExecuteNonQuery();
 
