@@ -107,7 +107,7 @@ namespace TelvaRio
                                                 // BranchId updates rows that already exist on the
                                                 // server, and the affected count goes into iCur.
                                                 query = "UPDATE d1 SET " + strUserMenu2 + " FROM UserMenu d1 INNER JOIN Z_Temp_UserMenu d2 " +
-                                                    "ON d1.MenuId=d2.MenuId AND d1.BranchId=d2.BranchId;";
+                                                    "ON d1.MenuId=d2.MenuId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd1.CommandText = query; iCur += cmd1.ExecuteNonQuery();
                                                 // Inserts only the staged rows whose MenuId/BranchId
                                                 // key is not already on the server. Together with
@@ -115,7 +115,7 @@ namespace TelvaRio
                                                 // exactly once, as either updated or inserted.
                                                 query = " INSERT INTO UserMenu (" + strUserMenu1 + ")"; ;
                                                 query += " SELECT " + strUserMenu1;
-                                                query += " FROM Z_Temp_UserMenu tb WHERE NOT EXISTS (SELECT MenuId,BranchId FROM UserMenu tbl WHERE tbl.MenuId=tb.MenuId AND tbl.BranchId=tb.BranchId)";
+                                                query += " FROM Z_Temp_UserMenu tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT MenuId,BranchId FROM UserMenu tbl WHERE tbl.MenuId=tb.MenuId AND tbl.BranchId=tb.BranchId)";
                                                 cmd1.CommandText = query; iCur += cmd1.ExecuteNonQuery();
                                                 // Empties this branch's staging rows after the
                                                 // merge. The local step below fills staging again on
