@@ -90,12 +90,12 @@ namespace TelvaRio
                                                     // insert then skips it through NOT EXISTS; with the
                                                     // order swapped a new row would be inserted and then
                                                     // updated, counting 2.
-                                                    strsql = "UPDATE d1 SET " + strWorkExcelSheet2 + " FROM WorkExcelSheet d1 INNER JOIN Z_Temp_WorkExcelSheet d2 ON d1.WorkId=d2.WorkId AND d1.BranchId=d2.BranchId;";
+                                                    strsql = "UPDATE d1 SET " + strWorkExcelSheet2 + " FROM WorkExcelSheet d1 INNER JOIN Z_Temp_WorkExcelSheet d2 ON d1.WorkId=d2.WorkId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmdServer.CommandText = strsql;
                                                     i += cmdServer.ExecuteNonQuery();
                                                     strsql = " INSERT INTO WorkExcelSheet (" + strWorkExcelSheet1 + ")";
                                                     strsql += " SELECT " + strWorkExcelSheet1;
-                                                    strsql += " FROM Z_Temp_WorkExcelSheet tb WHERE NOT EXISTS (SELECT WorkId,BranchId FROM WorkExcelSheet tbl WHERE tbl.WorkId=tb.WorkId AND tbl.BranchId=tb.BranchId)";
+                                                    strsql += " FROM Z_Temp_WorkExcelSheet tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT WorkId,BranchId FROM WorkExcelSheet tbl WHERE tbl.WorkId=tb.WorkId AND tbl.BranchId=tb.BranchId)";
                                                     cmdServer.CommandText = strsql;
                                                     i += cmdServer.ExecuteNonQuery();
                                                     // The staging rows are removed after the merge so
