@@ -135,7 +135,7 @@ namespace TelvaRio
                                                 // Rows that already exist centrally, matched on
                                                 // LogId plus BranchId, are overwritten using the SET
                                                 // clause from the Get method.
-                                                strCheckQuery = "UPDATE d1 SET " + strBanquet_TransactionLog2 + " FROM Banquet_TransactionLog d1 INNER JOIN Z_Temp_Banquet_TransactionLog d2 ON d1.LogId=d2.LogId AND d1.BranchId=d2.BranchId;";
+                                                strCheckQuery = "UPDATE d1 SET " + strBanquet_TransactionLog2 + " FROM Banquet_TransactionLog d1 INNER JOIN Z_Temp_Banquet_TransactionLog d2 ON d1.LogId=d2.LogId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdLive.CommandText = strCheckQuery; intCount += cmdLive.ExecuteNonQuery();
 
                                                 // Inserts only the staged rows with no central
@@ -143,7 +143,7 @@ namespace TelvaRio
                                                 // update or the insert, not both.
                                                 strCheckQuery = " INSERT INTO Banquet_TransactionLog (" + strBanquet_TransactionLog1 + ")";
                                                 strCheckQuery += " SELECT " + strBanquet_TransactionLog1;
-                                                strCheckQuery += " FROM Z_Temp_Banquet_TransactionLog tb WHERE NOT EXISTS (SELECT LogId,BranchId FROM Banquet_TransactionLog tbl WHERE tbl.LogId=tb.LogId AND tbl.BranchId=tb.BranchId)";
+                                                strCheckQuery += " FROM Z_Temp_Banquet_TransactionLog tb WHERE NOT EXISTS (SELECT LogId,BranchId FROM Banquet_TransactionLog tbl WHERE tbl.LogId=tb.LogId AND tbl.BranchId=tb.BranchId) AND tb.BranchId=@BranchId";
                                                 cmdLive.CommandText = strCheckQuery; intCount += cmdLive.ExecuteNonQuery();
 
                                                 // Empties the branch's staging rows on the central
