@@ -94,7 +94,7 @@ namespace TelvaRio
                                                 // the timer first fires. Otherwise the SQL ends up
                                                 // as "SET  FROM" or "SELECT TOP 1  FROM" and fails,
                                                 // and the failure goes to the outer log with code 5.
-                                                CommandText = "UPDATE d1 SET " + this.strGuest_Master2 + " FROM Guest_Master d1 INNER JOIN Z_Temp_Guest_Master d2 ON d1.GuestId=d2.GuestId AND d1.BranchId=d2.BranchId;";
+                                                CommandText = "UPDATE d1 SET " + this.strGuest_Master2 + " FROM Guest_Master d1 INNER JOIN Z_Temp_Guest_Master d2 ON d1.GuestId=d2.GuestId AND d1.BranchId=d2.BranchId AND d2.BranchId=@BranchId;";
 
                                                 cmd_Server.CommandText = CommandText;
                                                 Counter += cmd_Server.ExecuteNonQuery();
@@ -108,7 +108,7 @@ namespace TelvaRio
                                                 // twice.
                                                 CommandText = " INSERT INTO Guest_Master (" + this.strGuest_Master1 + ")";
                                                 CommandText += " SELECT " + this.strGuest_Master1;
-                                                CommandText += " FROM Z_Temp_Guest_Master tb WHERE NOT EXISTS (SELECT GuestId,BranchId FROM Guest_Master tbl WHERE tbl.GuestId=tb.GuestId AND tbl.BranchId=tb.BranchId)";
+                                                CommandText += " FROM Z_Temp_Guest_Master tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT GuestId,BranchId FROM Guest_Master tbl WHERE tbl.GuestId=tb.GuestId AND tbl.BranchId=tb.BranchId)";
 
                                                 cmd_Server.CommandText = CommandText;
                                                 Counter += cmd_Server.ExecuteNonQuery();
