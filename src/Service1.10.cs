@@ -154,7 +154,7 @@ namespace TelvaRio
                                                     // staged row is counted exactly once. Example: one
                                                     // staged row already on the server gives 1 + 0. A
                                                     // new one gives 0 + 1. Either way intCount equals 1.
-                                                    strQuery = "UPDATE d1 SET " + strBillingDetails2 + " FROM BillingDetails d1 INNER JOIN Z_Temp_BillingDetails d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId;";
+                                                    strQuery = "UPDATE d1 SET " + strBillingDetails2 + " FROM BillingDetails d1 INNER JOIN Z_Temp_BillingDetails d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd1.CommandText = strQuery;
                                                     intCount += cmd1.ExecuteNonQuery();
 
@@ -164,7 +164,7 @@ namespace TelvaRio
                                                     // yet on the server are inserted. Rerunning the same
                                                     // row after a partial failure therefore updates it
                                                     // rather than duplicating it.
-                                                    strQuery = strQuery + " FROM Z_Temp_BillingDetails tb WHERE NOT EXISTS (SELECT ID,BranchId FROM BillingDetails tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
+                                                    strQuery = strQuery + " FROM Z_Temp_BillingDetails tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM BillingDetails tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
                                                     cmd1.CommandText = strQuery;
                                                     intCount += cmd1.ExecuteNonQuery();
 
@@ -393,7 +393,7 @@ namespace TelvaRio
                                                     // the server are counted by the UPDATE, and the
                                                     // INSERT's NOT EXISTS skips them. Each staged row
                                                     // adds exactly 1 to intCount.
-                                                    strQuery = "UPDATE d1 SET " + strBillingService2 + " FROM BillingService d1 INNER JOIN Z_Temp_BillingService d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId;";
+                                                    strQuery = "UPDATE d1 SET " + strBillingService2 + " FROM BillingService d1 INNER JOIN Z_Temp_BillingService d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd1.CommandText = strQuery;
                                                     intCount += cmd1.ExecuteNonQuery();
 
@@ -402,7 +402,7 @@ namespace TelvaRio
                                                     // The row is inserted only when no server row has
                                                     // the same ID and BranchId, so a retried row cannot
                                                     // be duplicated.
-                                                    strQuery = strQuery + " FROM Z_Temp_BillingService tb WHERE NOT EXISTS (SELECT ID,BranchId FROM BillingService tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
+                                                    strQuery = strQuery + " FROM Z_Temp_BillingService tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM BillingService tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
                                                     cmd1.CommandText = strQuery;
                                                     intCount += cmd1.ExecuteNonQuery();
 
@@ -604,7 +604,7 @@ namespace TelvaRio
                                                     // the INSERT's NOT EXISTS. Each staged row is
                                                     // therefore counted once, either by the UPDATE or by
                                                     // the INSERT.
-                                                    strQuery = "UPDATE d1 SET " + strBillingServiceBill2 + " FROM BillingServiceBill d1 INNER JOIN Z_Temp_BillingServiceBill d2 ON d1.BSBId=d2.BSBId AND d1.BranchId=d2.BranchId;";
+                                                    strQuery = "UPDATE d1 SET " + strBillingServiceBill2 + " FROM BillingServiceBill d1 INNER JOIN Z_Temp_BillingServiceBill d2 ON d1.BSBId=d2.BSBId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd1.CommandText = strQuery;
                                                     intCount += cmd1.ExecuteNonQuery();
 
@@ -613,7 +613,7 @@ namespace TelvaRio
                                                     // The row is inserted only when its BSBId and
                                                     // BranchId pair is absent on the server, so retries
                                                     // update instead of duplicating.
-                                                    strQuery = strQuery + " FROM Z_Temp_BillingServiceBill tb WHERE NOT EXISTS (SELECT BSBId,BranchId FROM BillingServiceBill tbl WHERE tbl.BSBId=tb.BSBId AND tbl.BranchId=tb.BranchId)";
+                                                    strQuery = strQuery + " FROM Z_Temp_BillingServiceBill tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT BSBId,BranchId FROM BillingServiceBill tbl WHERE tbl.BSBId=tb.BSBId AND tbl.BranchId=tb.BranchId)";
                                                     cmd1.CommandText = strQuery;
                                                     intCount += cmd1.ExecuteNonQuery();
 
@@ -813,7 +813,7 @@ namespace TelvaRio
                                                     cmd1.CommandTimeout = 60;
                                                     // The UPDATE runs before the INSERT, so a row
                                                     // already on the server adds 1 here and 0 below.
-                                                    strQuery = "UPDATE d1 SET " + strBillingServices2 + " FROM BillingServices d1 INNER JOIN Z_Temp_BillingServices d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId;";
+                                                    strQuery = "UPDATE d1 SET " + strBillingServices2 + " FROM BillingServices d1 INNER JOIN Z_Temp_BillingServices d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd1.CommandText = strQuery;
                                                     intCount += cmd1.ExecuteNonQuery();
 
@@ -821,7 +821,7 @@ namespace TelvaRio
                                                     strQuery = strQuery + " SELECT " + strBillingServices1;
                                                     // The row is inserted only when no row with this ID
                                                     // and BranchId exists on the server.
-                                                    strQuery = strQuery + " FROM Z_Temp_BillingServices tb WHERE NOT EXISTS (SELECT ID,BranchId FROM BillingServices tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
+                                                    strQuery = strQuery + " FROM Z_Temp_BillingServices tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM BillingServices tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
                                                     cmd1.CommandText = strQuery;
                                                     intCount += cmd1.ExecuteNonQuery();
 

@@ -115,7 +115,7 @@ namespace TelvaRio
                                                 // strBillingServicesBill2 supplies the SET list. The
                                                 // join on BSBId and BranchId means only rows of this
                                                 // branch in staging are touched.
-                                                sql = "UPDATE d1 SET " + strBillingServicesBill2 + " FROM BillingServicesBill d1 INNER JOIN Z_Temp_BillingServicesBill d2 ON d1.BSBId=d2.BSBId AND d1.BranchId=d2.BranchId;";
+                                                sql = "UPDATE d1 SET " + strBillingServicesBill2 + " FROM BillingServicesBill d1 INNER JOIN Z_Temp_BillingServicesBill d2 ON d1.BSBId=d2.BSBId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdUpload.CommandText = sql;
                                                 // The UPDATE count is added first and the INSERT
                                                 // count after. A row that already exists on the
@@ -133,7 +133,7 @@ namespace TelvaRio
                                                 // the UPDATE above has just matched from being
                                                 // inserted a second time. The UPDATE must therefore
                                                 // run before this INSERT.
-                                                sql += " FROM Z_Temp_BillingServicesBill tb WHERE NOT EXISTS (SELECT BSBId,BranchId FROM BillingServicesBill tbl WHERE tbl.BSBId=tb.BSBId AND tbl.BranchId=tb.BranchId)";
+                                                sql += " FROM Z_Temp_BillingServicesBill tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT BSBId,BranchId FROM BillingServicesBill tbl WHERE tbl.BSBId=tb.BSBId AND tbl.BranchId=tb.BranchId)";
 
                                                 cmdUpload.CommandText = sql;
                                                 _responseFromCloud1 = _responseFromCloud1 + cmdUpload.ExecuteNonQuery();// this variable was used if exception occur can i reupdate back to ServerUpdate=0 so that records will upload again
@@ -363,7 +363,7 @@ namespace TelvaRio
                                                 // The join repeats BranchId on both sides, so
                                                 // matching is by BranchId only. Every server row of
                                                 // this branch is updated from staging.
-                                                sql = "UPDATE d1 SET " + strBranchRegistration2 + " FROM BranchRegistration d1 INNER JOIN Z_Temp_BranchRegistration d2 ON d1.BranchId=d2.BranchId AND d1.BranchId=d2.BranchId;";
+                                                sql = "UPDATE d1 SET " + strBranchRegistration2 + " FROM BranchRegistration d1 INNER JOIN Z_Temp_BranchRegistration d2 ON d1.BranchId=d2.BranchId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdUpload.CommandText = sql;
                                                 _responseFromCloud1 = _responseFromCloud1 + cmdUpload.ExecuteNonQuery(); // this variable was used if exception occur can i reupdate back to ServerUpdate=0 so that records will upload again
 
@@ -375,7 +375,7 @@ namespace TelvaRio
                                                 // The existence test checks only BranchId, so once
                                                 // this branch has a row on the server, nothing more
                                                 // is inserted for it.
-                                                sql += " FROM Z_Temp_BranchRegistration tb WHERE NOT EXISTS (SELECT BranchId,BranchId FROM BranchRegistration tbl WHERE tbl.BranchId=tb.BranchId AND tbl.BranchId=tb.BranchId)";
+                                                sql += " FROM Z_Temp_BranchRegistration tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT BranchId,BranchId FROM BranchRegistration tbl WHERE tbl.BranchId=tb.BranchId AND tbl.BranchId=tb.BranchId)";
 
                                                 cmdUpload.CommandText = sql;
                                                 _responseFromCloud1 = _responseFromCloud1 + cmdUpload.ExecuteNonQuery();// this variable was used if exception occur can i reupdate back to ServerUpdate=0 so that records will upload again
@@ -578,7 +578,7 @@ namespace TelvaRio
                                                     }
                                                 }
                                                 cmdUpload.CommandTimeout = 60;
-                                                sql = "UPDATE d1 SET " + strCancelBSK2 + " FROM CancelBSK d1 INNER JOIN Z_Temp_CancelBSK d2 ON d1.CancelId=d2.CancelId AND d1.BranchId=d2.BranchId;";
+                                                sql = "UPDATE d1 SET " + strCancelBSK2 + " FROM CancelBSK d1 INNER JOIN Z_Temp_CancelBSK d2 ON d1.CancelId=d2.CancelId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdUpload.CommandText = sql;
                                                 _responseFromCloud1 = _responseFromCloud1 + cmdUpload.ExecuteNonQuery(); // this variable was used if exception occur can i reupdate back to ServerUpdate=0 so that records will upload again
 
@@ -590,7 +590,7 @@ namespace TelvaRio
                                                 // NOT EXISTS on CancelId and BranchId stops a
                                                 // cancellation that the UPDATE above has already
                                                 // applied from being inserted again.
-                                                sql += " FROM Z_Temp_CancelBSK tb WHERE NOT EXISTS (SELECT CancelId,BranchId FROM CancelBSK tbl WHERE tbl.CancelId=tb.CancelId AND tbl.BranchId=tb.BranchId)";
+                                                sql += " FROM Z_Temp_CancelBSK tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT CancelId,BranchId FROM CancelBSK tbl WHERE tbl.CancelId=tb.CancelId AND tbl.BranchId=tb.BranchId)";
 
                                                 cmdUpload.CommandText = sql;
                                                 _responseFromCloud1 = _responseFromCloud1 + cmdUpload.ExecuteNonQuery();// this variable was used if exception occur can i reupdate back to ServerUpdate=0 so that records will upload again
@@ -794,7 +794,7 @@ namespace TelvaRio
                                                     }
                                                 }
                                                 cmdUpload.CommandTimeout = 60;
-                                                sql = "UPDATE d1 SET " + strCategoryMaster2 + " FROM CategoryMaster d1 INNER JOIN Z_Temp_CategoryMaster d2 ON d1.CategoryID=d2.CategoryID AND d1.BranchId=d2.BranchId;";
+                                                sql = "UPDATE d1 SET " + strCategoryMaster2 + " FROM CategoryMaster d1 INNER JOIN Z_Temp_CategoryMaster d2 ON d1.CategoryID=d2.CategoryID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdUpload.CommandText = sql;
                                                 _responseFromCloud1 = _responseFromCloud1 + cmdUpload.ExecuteNonQuery(); // this variable was used if exception occur can i reupdate back to ServerUpdate=0 so that records will upload again
 
@@ -806,7 +806,7 @@ namespace TelvaRio
                                                 // NOT EXISTS on CategoryID and BranchId keeps a
                                                 // category already updated above from being inserted
                                                 // twice.
-                                                sql += " FROM Z_Temp_CategoryMaster tb WHERE NOT EXISTS (SELECT CategoryID,BranchId FROM CategoryMaster tbl WHERE tbl.CategoryID=tb.CategoryID AND tbl.BranchId=tb.BranchId)";
+                                                sql += " FROM Z_Temp_CategoryMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT CategoryID,BranchId FROM CategoryMaster tbl WHERE tbl.CategoryID=tb.CategoryID AND tbl.BranchId=tb.BranchId)";
 
                                                 cmdUpload.CommandText = sql;
                                                 _responseFromCloud1 = _responseFromCloud1 + cmdUpload.ExecuteNonQuery();// this variable was used if exception occur can i reupdate back to ServerUpdate=0 so that records will upload again

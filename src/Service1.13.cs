@@ -326,7 +326,7 @@ namespace TelvaRio
                                                     // strDepartment_Varification_Report2 is placed as
                                                     // the SET clause, using the aliases d1 (target) and
                                                     // d2 (staged row).
-                                                    strQuery = "UPDATE d1 SET " + strDepartment_Varification_Report2 + " FROM Department_Varification_Report d1 INNER JOIN Z_Temp_Department_Varification_Report d2 ON d1.StockID=d2.StockID AND d1.BranchId=d2.BranchId;";
+                                                    strQuery = "UPDATE d1 SET " + strDepartment_Varification_Report2 + " FROM Department_Varification_Report d1 INNER JOIN Z_Temp_Department_Varification_Report d2 ON d1.StockID=d2.StockID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd1.CommandText = strQuery;
                                                     i = i + cmd1.ExecuteNonQuery();
 
@@ -336,7 +336,7 @@ namespace TelvaRio
                                                     // order would count a new row twice.
                                                     strQuery = " INSERT INTO Department_Varification_Report (" + strDepartment_Varification_Report1 + ")";
                                                     strQuery = strQuery + " SELECT " + strDepartment_Varification_Report1;
-                                                    strQuery = strQuery + " FROM Z_Temp_Department_Varification_Report tb WHERE NOT EXISTS (SELECT StockID,BranchId FROM Department_Varification_Report tbl WHERE tbl.StockID=tb.StockID AND tbl.BranchId=tb.BranchId)";
+                                                    strQuery = strQuery + " FROM Z_Temp_Department_Varification_Report tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT StockID,BranchId FROM Department_Varification_Report tbl WHERE tbl.StockID=tb.StockID AND tbl.BranchId=tb.BranchId)";
                                                     cmd1.CommandText = strQuery;
                                                     i = i + cmd1.ExecuteNonQuery();
 
@@ -546,7 +546,7 @@ namespace TelvaRio
                                                     // strDepartmentIndentGenerate2 is placed as the SET
                                                     // clause, using the aliases d1 (target) and d2
                                                     // (staged row).
-                                                    strQuery = "UPDATE d1 SET " + strDepartmentIndentGenerate2 + " FROM DepartmentIndentGenerate d1 INNER JOIN Z_Temp_DepartmentIndentGenerate d2 ON d1.IndentID=d2.IndentID AND d1.BranchId=d2.BranchId;";
+                                                    strQuery = "UPDATE d1 SET " + strDepartmentIndentGenerate2 + " FROM DepartmentIndentGenerate d1 INNER JOIN Z_Temp_DepartmentIndentGenerate d2 ON d1.IndentID=d2.IndentID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd1.CommandText = strQuery;
                                                     i = i + cmd1.ExecuteNonQuery();
 
@@ -556,7 +556,7 @@ namespace TelvaRio
                                                     // order would count a new row twice.
                                                     strQuery = " INSERT INTO DepartmentIndentGenerate (" + strDepartmentIndentGenerate1 + ")";
                                                     strQuery = strQuery + " SELECT " + strDepartmentIndentGenerate1;
-                                                    strQuery = strQuery + " FROM Z_Temp_DepartmentIndentGenerate tb WHERE NOT EXISTS (SELECT IndentID,BranchId FROM DepartmentIndentGenerate tbl WHERE tbl.IndentID=tb.IndentID AND tbl.BranchId=tb.BranchId)";
+                                                    strQuery = strQuery + " FROM Z_Temp_DepartmentIndentGenerate tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT IndentID,BranchId FROM DepartmentIndentGenerate tbl WHERE tbl.IndentID=tb.IndentID AND tbl.BranchId=tb.BranchId)";
                                                     cmd1.CommandText = strQuery;
                                                     i = i + cmd1.ExecuteNonQuery();
 
@@ -766,7 +766,7 @@ namespace TelvaRio
                                                     // strDepartmentIndentGenerateTrans2 is placed as the
                                                     // SET clause, using the aliases d1 (target) and d2
                                                     // (staged row).
-                                                    strQuery = "UPDATE d1 SET " + strDepartmentIndentGenerateTrans2 + " FROM DepartmentIndentGenerateTrans d1 INNER JOIN Z_Temp_DepartmentIndentGenerateTrans d2 ON d1.TransId=d2.TransId AND d1.BranchId=d2.BranchId;";
+                                                    strQuery = "UPDATE d1 SET " + strDepartmentIndentGenerateTrans2 + " FROM DepartmentIndentGenerateTrans d1 INNER JOIN Z_Temp_DepartmentIndentGenerateTrans d2 ON d1.TransId=d2.TransId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd1.CommandText = strQuery;
                                                     i = i + cmd1.ExecuteNonQuery();
 
@@ -776,7 +776,7 @@ namespace TelvaRio
                                                     // order would count a new row twice.
                                                     strQuery = " INSERT INTO DepartmentIndentGenerateTrans (" + strDepartmentIndentGenerateTrans1 + ")";
                                                     strQuery = strQuery + " SELECT " + strDepartmentIndentGenerateTrans1;
-                                                    strQuery = strQuery + " FROM Z_Temp_DepartmentIndentGenerateTrans tb WHERE NOT EXISTS (SELECT TransId,BranchId FROM DepartmentIndentGenerateTrans tbl WHERE tbl.TransId=tb.TransId AND tbl.BranchId=tb.BranchId)";
+                                                    strQuery = strQuery + " FROM Z_Temp_DepartmentIndentGenerateTrans tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TransId,BranchId FROM DepartmentIndentGenerateTrans tbl WHERE tbl.TransId=tb.TransId AND tbl.BranchId=tb.BranchId)";
                                                     cmd1.CommandText = strQuery;
                                                     i = i + cmd1.ExecuteNonQuery();
 

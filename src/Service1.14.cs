@@ -712,12 +712,12 @@ namespace TelvaRio
                                                 // UPDATE before INSERT, so newly inserted rows are
                                                 // not updated and counted a second time.
                                                 cmd3.CommandTimeout = 60;
-                                                strSql = "UPDATE " + "d1 SET " + strDeptOpeningStock2 + " FROM DeptOpeningStock d1 INNER JOIN Z_Temp_DeptOpeningStock d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId;";
+                                                strSql = "UPDATE " + "d1 SET " + strDeptOpeningStock2 + " FROM DeptOpeningStock d1 INNER JOIN Z_Temp_DeptOpeningStock d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd3.CommandText = strSql;
                                                 intRows += cmd3.ExecuteNonQuery();
                                                 strSql = " INSERT INTO DeptOpeningStock (" + strDeptOpeningStock1 + ")";
                                                 strSql += " SELECT " + strDeptOpeningStock1;
-                                                strSql += " FROM Z_Temp_DeptOpeningStock tb WHERE NOT EXISTS (SELECT ID,BranchId FROM DeptOpeningStock tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
+                                                strSql += " FROM Z_Temp_DeptOpeningStock tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM DeptOpeningStock tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
                                                 cmd3.CommandText = strSql;
                                                 intRows += cmd3.ExecuteNonQuery();
                                                 strSql = " ;" + "DELETE FROM Z_Temp_" + "DeptOpeningStock" + " WHERE BranchId=@BranchId";

@@ -589,7 +589,7 @@ void tmrDocumentReportSetting_Get()
                                                     cmd1.CommandTimeout = 60;
                                                     // This updates the central row that matches on Id
                                                     // and BranchId.
-                                                    strsql = "UPDATE d1 SET " + strEmail_MSG_Log2 + " FROM Email_MSG_Log d1 INNER JOIN Z_Temp_Email_MSG_Log d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId;";
+                                                    strsql = "UPDATE d1 SET " + strEmail_MSG_Log2 + " FROM Email_MSG_Log d1 INNER JOIN Z_Temp_Email_MSG_Log d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd1.CommandText = strsql;
                                                     count = count + cmd1.ExecuteNonQuery();
 
@@ -598,7 +598,7 @@ void tmrDocumentReportSetting_Get()
                                                     // This inserts the row only if it is not already
                                                     // central. The two counts together give 1 for the
                                                     // single row.
-                                                    strsql = strsql + " FROM Z_Temp_Email_MSG_Log tb WHERE NOT EXISTS (SELECT Id,BranchId FROM Email_MSG_Log tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
+                                                    strsql = strsql + " FROM Z_Temp_Email_MSG_Log tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Id,BranchId FROM Email_MSG_Log tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
                                                     cmd1.CommandText = strsql;
                                                     count = count + cmd1.ExecuteNonQuery();
 
@@ -791,7 +791,7 @@ void tmrDocumentReportSetting_Get()
                                                     cmd1.CommandTimeout = 60;
                                                     // Rows are matched on ID and BranchId. One existing
                                                     // row counts 1.
-                                                    strsql = "UPDATE d1 SET " + strEmailSettingMaster2 + " FROM EmailSettingMaster d1 INNER JOIN Z_Temp_EmailSettingMaster d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId;";
+                                                    strsql = "UPDATE d1 SET " + strEmailSettingMaster2 + " FROM EmailSettingMaster d1 INNER JOIN Z_Temp_EmailSettingMaster d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd1.CommandText = strsql;
                                                     count = count + cmd1.ExecuteNonQuery();
 
@@ -800,7 +800,7 @@ void tmrDocumentReportSetting_Get()
                                                     // This inserts only rows missing centrally, so the
                                                     // update and the insert never both count the same
                                                     // row.
-                                                    strsql = strsql + " FROM Z_Temp_EmailSettingMaster tb WHERE NOT EXISTS (SELECT ID,BranchId FROM EmailSettingMaster tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
+                                                    strsql = strsql + " FROM Z_Temp_EmailSettingMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM EmailSettingMaster tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
                                                     cmd1.CommandText = strsql;
                                                     count = count + cmd1.ExecuteNonQuery();
 

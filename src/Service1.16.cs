@@ -162,7 +162,7 @@ namespace TelvaRio
                                                 // Ids are therefore treated as unique only within a
                                                 // branch.
                                                 strQuery = "UPDATE d1 SET " + strFinancialYearMaster2 +
-                                                            " FROM FinancialYearMaster d1 INNER JOIN Z_Temp_FinancialYearMaster d2 ON d1.FinancialYearID=d2.FinancialYearID AND d1.BranchId=d2.BranchId;";
+                                                            " FROM FinancialYearMaster d1 INNER JOIN Z_Temp_FinancialYearMaster d2 ON d1.FinancialYearID=d2.FinancialYearID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd1.CommandText = strQuery;
                                                 // With a single staged row, this adds 1 if the row
                                                 // already exists centrally and 0 if it does not.
@@ -174,7 +174,7 @@ namespace TelvaRio
                                                 // could not match. One staged row is therefore
                                                 // counted once in total: an update gives 1 + 0 and
                                                 // an insert gives 0 + 1.
-                                                strQuery = strQuery + " FROM Z_Temp_FinancialYearMaster tb WHERE NOT EXISTS (SELECT FinancialYearID,BranchId FROM FinancialYearMaster tbl WHERE tbl.FinancialYearID=tb.FinancialYearID AND tbl.BranchId=tb.BranchId)";
+                                                strQuery = strQuery + " FROM Z_Temp_FinancialYearMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT FinancialYearID,BranchId FROM FinancialYearMaster tbl WHERE tbl.FinancialYearID=tb.FinancialYearID AND tbl.BranchId=tb.BranchId)";
                                                 cmd1.CommandText = strQuery;
                                                 iRowAffected = iRowAffected + cmd1.ExecuteNonQuery();
 
@@ -434,7 +434,7 @@ namespace TelvaRio
                                                 // INSERT and the cleanup DELETE on cmd1.
                                                 cmd1.CommandTimeout = 60;
                                                 strQuery = "UPDATE d1 SET " + strFnBOfferSettingItem2 +
-                                                            " FROM FnBOfferSettingItem d1 INNER JOIN Z_Temp_FnBOfferSettingItem d2 ON d1.OSCId=d2.OSCId AND d1.BranchId=d2.BranchId;";
+                                                            " FROM FnBOfferSettingItem d1 INNER JOIN Z_Temp_FnBOfferSettingItem d2 ON d1.OSCId=d2.OSCId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd1.CommandText = strQuery;
                                                 iRowAffected = iRowAffected + cmd1.ExecuteNonQuery();
 
@@ -444,7 +444,7 @@ namespace TelvaRio
                                                 // the UPDATE already matched on OSCId and BranchId.
                                                 // One staged row therefore yields a total of exactly
                                                 // 1.
-                                                strQuery = strQuery + " FROM Z_Temp_FnBOfferSettingItem tb WHERE NOT EXISTS (SELECT OSCId,BranchId FROM FnBOfferSettingItem tbl WHERE tbl.OSCId=tb.OSCId AND tbl.BranchId=tb.BranchId)";
+                                                strQuery = strQuery + " FROM Z_Temp_FnBOfferSettingItem tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT OSCId,BranchId FROM FnBOfferSettingItem tbl WHERE tbl.OSCId=tb.OSCId AND tbl.BranchId=tb.BranchId)";
                                                 cmd1.CommandText = strQuery;
                                                 iRowAffected = iRowAffected + cmd1.ExecuteNonQuery();
 
@@ -679,7 +679,7 @@ namespace TelvaRio
                                                 // follows on cmd1.
                                                 cmd1.CommandTimeout = 60;
                                                 strQuery = "UPDATE d1 SET " + strFnBOfferSettingItemOffer2 +
-                                                            " FROM FnBOfferSettingItemOffer d1 INNER JOIN Z_Temp_FnBOfferSettingItemOffer d2 ON d1.OSCI_Id=d2.OSCI_Id AND d1.BranchId=d2.BranchId;";
+                                                            " FROM FnBOfferSettingItemOffer d1 INNER JOIN Z_Temp_FnBOfferSettingItemOffer d2 ON d1.OSCI_Id=d2.OSCI_Id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd1.CommandText = strQuery;
                                                 iRowAffected = iRowAffected + cmd1.ExecuteNonQuery();
 
@@ -688,7 +688,7 @@ namespace TelvaRio
                                                 // The INSERT only adds rows whose OSCI_Id and
                                                 // BranchId pair is absent centrally. Update and
                                                 // insert together count a staged row once.
-                                                strQuery = strQuery + " FROM Z_Temp_FnBOfferSettingItemOffer tb WHERE NOT EXISTS (SELECT OSCI_Id,BranchId FROM FnBOfferSettingItemOffer tbl WHERE tbl.OSCI_Id=tb.OSCI_Id AND tbl.BranchId=tb.BranchId)";
+                                                strQuery = strQuery + " FROM Z_Temp_FnBOfferSettingItemOffer tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT OSCI_Id,BranchId FROM FnBOfferSettingItemOffer tbl WHERE tbl.OSCI_Id=tb.OSCI_Id AND tbl.BranchId=tb.BranchId)";
                                                 cmd1.CommandText = strQuery;
                                                 iRowAffected = iRowAffected + cmd1.ExecuteNonQuery();
 
@@ -916,7 +916,7 @@ namespace TelvaRio
                                                 // INSERT and the cleanup on cmd1.
                                                 cmd1.CommandTimeout = 60;
                                                 strQuery = "UPDATE d1 SET " + strFnbSessionSetting2 +
-                                                            " FROM FnbSessionSetting d1 INNER JOIN Z_Temp_FnbSessionSetting d2 ON d1.sid=d2.sid AND d1.BranchId=d2.BranchId;";
+                                                            " FROM FnbSessionSetting d1 INNER JOIN Z_Temp_FnbSessionSetting d2 ON d1.sid=d2.sid AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd1.CommandText = strQuery;
                                                 iRowAffected = iRowAffected + cmd1.ExecuteNonQuery();
 
@@ -925,7 +925,7 @@ namespace TelvaRio
                                                 // The INSERT runs only for sid and BranchId pairs
                                                 // that the UPDATE could not match, so one staged row
                                                 // counts as exactly 1.
-                                                strQuery = strQuery + " FROM Z_Temp_FnbSessionSetting tb WHERE NOT EXISTS (SELECT sid,BranchId FROM FnbSessionSetting tbl WHERE tbl.sid=tb.sid AND tbl.BranchId=tb.BranchId)";
+                                                strQuery = strQuery + " FROM Z_Temp_FnbSessionSetting tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT sid,BranchId FROM FnbSessionSetting tbl WHERE tbl.sid=tb.sid AND tbl.BranchId=tb.BranchId)";
                                                 cmd1.CommandText = strQuery;
                                                 iRowAffected = iRowAffected + cmd1.ExecuteNonQuery();
 

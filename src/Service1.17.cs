@@ -126,7 +126,7 @@ namespace TelvaRio
                                                     // BranchId, because the same GuestId can exist in
                                                     // other branches.
                                                     str = @"UPDATE d1 SET " + strGuestMasterReservation2 + " FROM GuestMasterReservation d1 " +
-                                                        @"INNER JOIN Z_Temp_GuestMasterReservation d2 ON d1.GuestId=d2.GuestId AND d1.BranchId=d2.BranchId;";
+                                                        @"INNER JOIN Z_Temp_GuestMasterReservation d2 ON d1.GuestId=d2.GuestId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     ToCmdSC.CommandText = str;
                                                     // The UPDATE runs before the INSERT so that a row
                                                     // inserted in this tick is not updated and counted a
@@ -141,7 +141,7 @@ namespace TelvaRio
                                                     // no central row for the same GuestId and BranchId.
                                                     // An existing row is therefore changed only by the
                                                     // UPDATE above, never duplicated.
-                                                    str = str + @" FROM Z_Temp_GuestMasterReservation tb WHERE NOT EXISTS (SELECT GuestId,BranchId FROM GuestMasterReservation tbl WHERE tbl.GuestId=tb.GuestId AND tbl.BranchId=tb.BranchId)";
+                                                    str = str + @" FROM Z_Temp_GuestMasterReservation tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT GuestId,BranchId FROM GuestMasterReservation tbl WHERE tbl.GuestId=tb.GuestId AND tbl.BranchId=tb.BranchId)";
                                                     ToCmdSC.CommandText = str;
                                                     checkCount = checkCount + ToCmdSC.ExecuteNonQuery();
 
@@ -395,7 +395,7 @@ namespace TelvaRio
                                                     // inserted row is not counted twice. One staged row
                                                     // gives checkCount = 1 either way.
                                                     str = @"UPDATE d1 SET " + strGuestServicesStatus2 + " FROM GuestServicesStatus d1 " +
-                                                        @"INNER JOIN Z_Temp_GuestServicesStatus d2 ON d1.GSSId=d2.GSSId AND d1.BranchId=d2.BranchId;";
+                                                        @"INNER JOIN Z_Temp_GuestServicesStatus d2 ON d1.GSSId=d2.GSSId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     ToCmdSC.CommandText = str;
                                                     checkCount = checkCount + ToCmdSC.ExecuteNonQuery();
 
@@ -404,7 +404,7 @@ namespace TelvaRio
                                                     // Only keys missing centrally are inserted, so a
                                                     // repeated upload of the same GSSId updates it
                                                     // instead of duplicating it.
-                                                    str = str + @" FROM Z_Temp_GuestServicesStatus tb WHERE NOT EXISTS (SELECT GSSId,BranchId FROM GuestServicesStatus tbl WHERE tbl.GSSId=tb.GSSId AND tbl.BranchId=tb.BranchId)";
+                                                    str = str + @" FROM Z_Temp_GuestServicesStatus tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT GSSId,BranchId FROM GuestServicesStatus tbl WHERE tbl.GSSId=tb.GSSId AND tbl.BranchId=tb.BranchId)";
                                                     ToCmdSC.CommandText = str;
                                                     checkCount = checkCount + ToCmdSC.ExecuteNonQuery();
 
@@ -624,13 +624,13 @@ namespace TelvaRio
                                                     // EXISTS second. Each staged row then counts once,
                                                     // either as updated or as inserted.
                                                     str = @"UPDATE d1 SET " + strHouseKeeping2 + " FROM HouseKeeping d1 " +
-                                                        @"INNER JOIN Z_Temp_HouseKeeping d2 ON d1.HKId=d2.HKId AND d1.BranchId=d2.BranchId;";
+                                                        @"INNER JOIN Z_Temp_HouseKeeping d2 ON d1.HKId=d2.HKId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     ToCmdSC.CommandText = str;
                                                     checkCount = checkCount + ToCmdSC.ExecuteNonQuery();
 
                                                     str = @" INSERT INTO HouseKeeping (" + strHouseKeeping1 + ")";
                                                     str = str + @" SELECT " + strHouseKeeping1;
-                                                    str = str + @" FROM Z_Temp_HouseKeeping tb WHERE NOT EXISTS (SELECT HKId,BranchId FROM HouseKeeping tbl WHERE tbl.HKId=tb.HKId AND tbl.BranchId=tb.BranchId)";
+                                                    str = str + @" FROM Z_Temp_HouseKeeping tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT HKId,BranchId FROM HouseKeeping tbl WHERE tbl.HKId=tb.HKId AND tbl.BranchId=tb.BranchId)";
                                                     ToCmdSC.CommandText = str;
                                                     checkCount = checkCount + ToCmdSC.ExecuteNonQuery();
 
@@ -843,13 +843,13 @@ namespace TelvaRio
                                                     // The UPDATE precedes the INSERT so that a newly
                                                     // inserted path is not counted twice.
                                                     str = @"UPDATE d1 SET " + strImagePathSetting2 + " FROM ImagePathSetting d1 " +
-                                                        @"INNER JOIN Z_Temp_ImagePathSetting d2 ON d1.PathId=d2.PathId AND d1.BranchId=d2.BranchId;";
+                                                        @"INNER JOIN Z_Temp_ImagePathSetting d2 ON d1.PathId=d2.PathId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     ToCmdSC.CommandText = str;
                                                     checkCount = checkCount + ToCmdSC.ExecuteNonQuery();
 
                                                     str = @" INSERT INTO ImagePathSetting (" + strImagePathSetting1 + ")";
                                                     str = str + @" SELECT " + strImagePathSetting1;
-                                                    str = str + @" FROM Z_Temp_ImagePathSetting tb WHERE NOT EXISTS (SELECT PathId,BranchId FROM ImagePathSetting tbl WHERE tbl.PathId=tb.PathId AND tbl.BranchId=tb.BranchId)";
+                                                    str = str + @" FROM Z_Temp_ImagePathSetting tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT PathId,BranchId FROM ImagePathSetting tbl WHERE tbl.PathId=tb.PathId AND tbl.BranchId=tb.BranchId)";
                                                     ToCmdSC.CommandText = str;
                                                     checkCount = checkCount + ToCmdSC.ExecuteNonQuery();
 

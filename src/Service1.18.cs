@@ -65,6 +65,7 @@ namespace TelvaRio
                                             try
                                             {
                                                 con1.Open();
+                                                cmd1.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                 // Clears any staged rows this branch left behind
                                                 // from an earlier failed run, so the join below sees
                                                 // only the row fetched now. The BranchId filter
@@ -102,7 +103,7 @@ namespace TelvaRio
                                                 // alias d2. The row is matched on ILRDId together
                                                 // with BranchId, so equal ids from different
                                                 // branches never meet.
-                                                strSql = " UPDATE d1 SET " + strissue_laundry_rateDefine2 + " FROM issue_laundry_rateDefine d1 INNER JOIN Z_Temp_issue_laundry_rateDefine d2 ON d1.ILRDId=d2.ILRDId AND d1.BranchId=d2.BranchId;";
+                                                strSql = " UPDATE d1 SET " + strissue_laundry_rateDefine2 + " FROM issue_laundry_rateDefine d1 INNER JOIN Z_Temp_issue_laundry_rateDefine d2 ON d1.ILRDId=d2.ILRDId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd1.CommandText = strSql;
                                                 // intLast counts rows changed on the server by the
                                                 // UPDATE plus the INSERT.
@@ -114,7 +115,7 @@ namespace TelvaRio
                                                 // would be inserted and then updated, counting 2.
                                                 strSql = " INSERT INTO issue_laundry_rateDefine (" + strissue_laundry_rateDefine1 + ")";
                                                 strSql = strSql + " SELECT " + strissue_laundry_rateDefine1;
-                                                strSql = strSql + " FROM Z_Temp_issue_laundry_rateDefine tb WHERE NOT EXISTS (SELECT ILRDId,BranchId FROM issue_laundry_rateDefine tbl WHERE tbl.ILRDId=tb.ILRDId AND tbl.BranchId=tb.BranchId)";
+                                                strSql = strSql + " FROM Z_Temp_issue_laundry_rateDefine tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ILRDId,BranchId FROM issue_laundry_rateDefine tbl WHERE tbl.ILRDId=tb.ILRDId AND tbl.BranchId=tb.BranchId)";
                                                 cmd1.CommandText = strSql;
                                                 intLast += cmd1.ExecuteNonQuery();
                                                 // Empties the staging rows again so they do not
@@ -310,6 +311,7 @@ namespace TelvaRio
                                             try
                                             {
                                                 con1.Open();
+                                                cmd1.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                 // Clears leftover staged rows for this branch on the
                                                 // server before the new row is loaded.
                                                 cmd1.CommandText = "DELETE FROM Z_Temp_IssueMaster WHERE BranchId=" + PageBase.BranchId;
@@ -335,12 +337,12 @@ namespace TelvaRio
                                                 // The UPDATE runs before the INSERT so that an
                                                 // existing row is counted by the UPDATE alone and a
                                                 // new row by the INSERT alone.
-                                                strSql = " UPDATE d1 SET " + strIssueMaster2 + " FROM IssueMaster d1 INNER JOIN Z_Temp_IssueMaster d2 ON d1.IssueID=d2.IssueID AND d1.BranchId=d2.BranchId;";
+                                                strSql = " UPDATE d1 SET " + strIssueMaster2 + " FROM IssueMaster d1 INNER JOIN Z_Temp_IssueMaster d2 ON d1.IssueID=d2.IssueID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd1.CommandText = strSql;
                                                 intLast += cmd1.ExecuteNonQuery();
                                                 strSql = " INSERT INTO IssueMaster (" + strIssueMaster1 + ")";
                                                 strSql = strSql + " SELECT " + strIssueMaster1;
-                                                strSql = strSql + " FROM Z_Temp_IssueMaster tb WHERE NOT EXISTS (SELECT IssueID,BranchId FROM IssueMaster tbl WHERE tbl.IssueID=tb.IssueID AND tbl.BranchId=tb.BranchId)";
+                                                strSql = strSql + " FROM Z_Temp_IssueMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT IssueID,BranchId FROM IssueMaster tbl WHERE tbl.IssueID=tb.IssueID AND tbl.BranchId=tb.BranchId)";
                                                 cmd1.CommandText = strSql;
                                                 intLast += cmd1.ExecuteNonQuery();
                                                 strSql = " ;DELETE FROM Z_Temp_IssueMaster WHERE BranchId=" + PageBase.BranchId;
@@ -504,6 +506,7 @@ namespace TelvaRio
                                             try
                                             {
                                                 con1.Open();
+                                                cmd1.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                 // Removes this branch's leftover staging rows on the
                                                 // server so the merge sees only the current row.
                                                 cmd1.CommandText = "DELETE FROM Z_Temp_IssueMaster_Laundary WHERE BranchId=" + PageBase.BranchId;
@@ -529,12 +532,12 @@ namespace TelvaRio
                                                 // UPDATE then INSERT ... WHERE NOT EXISTS, so each
                                                 // staged row adds exactly 1 to intLast whether it
                                                 // was new or already on the server.
-                                                strSql = " UPDATE d1 SET " + strIssueMaster_Laundary2 + " FROM IssueMaster_Laundary d1 INNER JOIN Z_Temp_IssueMaster_Laundary d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId;";
+                                                strSql = " UPDATE d1 SET " + strIssueMaster_Laundary2 + " FROM IssueMaster_Laundary d1 INNER JOIN Z_Temp_IssueMaster_Laundary d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd1.CommandText = strSql;
                                                 intLast += cmd1.ExecuteNonQuery();
                                                 strSql = " INSERT INTO IssueMaster_Laundary (" + strIssueMaster_Laundary1 + ")";
                                                 strSql = strSql + " SELECT " + strIssueMaster_Laundary1;
-                                                strSql = strSql + " FROM Z_Temp_IssueMaster_Laundary tb WHERE NOT EXISTS (SELECT ID,BranchId FROM IssueMaster_Laundary tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
+                                                strSql = strSql + " FROM Z_Temp_IssueMaster_Laundary tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM IssueMaster_Laundary tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
                                                 cmd1.CommandText = strSql;
                                                 intLast += cmd1.ExecuteNonQuery();
                                                 strSql = " ;DELETE FROM Z_Temp_IssueMaster_Laundary WHERE BranchId=" + PageBase.BranchId;
@@ -694,6 +697,7 @@ namespace TelvaRio
                                             try
                                             {
                                                 con1.Open();
+                                                cmd1.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                 // Removes this branch's leftover staging rows on the
                                                 // server so the merge sees only the current row.
                                                 cmd1.CommandText = "DELETE FROM Z_Temp_IssueMaster_Maintainance WHERE BranchId=" + PageBase.BranchId;
@@ -719,12 +723,12 @@ namespace TelvaRio
                                                 // The UPDATE runs first so that the INSERT's NOT
                                                 // EXISTS skips rows that already existed, and each
                                                 // row counts once.
-                                                strSql = " UPDATE d1 SET " + strIssueMaster_Maintainance2 + " FROM IssueMaster_Maintainance d1 INNER JOIN Z_Temp_IssueMaster_Maintainance d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId;";
+                                                strSql = " UPDATE d1 SET " + strIssueMaster_Maintainance2 + " FROM IssueMaster_Maintainance d1 INNER JOIN Z_Temp_IssueMaster_Maintainance d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd1.CommandText = strSql;
                                                 intLast += cmd1.ExecuteNonQuery();
                                                 strSql = " INSERT INTO IssueMaster_Maintainance (" + strIssueMaster_Maintainance1 + ")";
                                                 strSql = strSql + " SELECT " + strIssueMaster_Maintainance1;
-                                                strSql = strSql + " FROM Z_Temp_IssueMaster_Maintainance tb WHERE NOT EXISTS (SELECT ID,BranchId FROM IssueMaster_Maintainance tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
+                                                strSql = strSql + " FROM Z_Temp_IssueMaster_Maintainance tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM IssueMaster_Maintainance tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
                                                 cmd1.CommandText = strSql;
                                                 intLast += cmd1.ExecuteNonQuery();
                                                 strSql = " ;DELETE FROM Z_Temp_IssueMaster_Maintainance WHERE BranchId=" + PageBase.BranchId;

@@ -45,6 +45,7 @@ namespace TelvaRio
                             try
                             {
                                 SDcn.Open();
+                                SDcmd.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                 // The staging table is shared per branch, so rows left by an
                                 // earlier failed run are cleared first. Otherwise they would be
                                 // merged again with this record.
@@ -80,7 +81,7 @@ namespace TelvaRio
                                 // The update runs before the insert, so an existing central row is
                                 // overwritten first. The insert then skips it through NOT EXISTS.
                                 // Reversing the order would count a newly inserted row twice.
-                                strSql = "UPDATE d1 SET " + strIssueSetting2 + " FROM IssueSetting d1 INNER JOIN Z_Temp_IssueSetting d2 ON d1.TransID=d2.TransID AND d1.BranchId=d2.BranchId;";
+                                strSql = "UPDATE d1 SET " + strIssueSetting2 + " FROM IssueSetting d1 INNER JOIN Z_Temp_IssueSetting d2 ON d1.TransID=d2.TransID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                 SDcmd.CommandText = strSql;
                                 iRowInsertedUpdated += SDcmd.ExecuteNonQuery();
                                 strSql = " INSERT INTO IssueSetting (" + strIssueSetting1 + ")";
@@ -88,7 +89,7 @@ namespace TelvaRio
                                 // NOT EXISTS on TransID and BranchId keeps a re-sent record from
                                 // being inserted twice when the local flag was not set after an
                                 // earlier upload.
-                                strSql += " FROM Z_Temp_IssueSetting tb WHERE NOT EXISTS (SELECT TransID,BranchId FROM IssueSetting tbl WHERE tbl.TransID=tb.TransID AND tbl.BranchId=tb.BranchId)";
+                                strSql += " FROM Z_Temp_IssueSetting tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TransID,BranchId FROM IssueSetting tbl WHERE tbl.TransID=tb.TransID AND tbl.BranchId=tb.BranchId)";
                                 SDcmd.CommandText = strSql;
                                 iRowInsertedUpdated += SDcmd.ExecuteNonQuery();
                                 strSql = " ;DELETE FROM Z_Temp_IssueSetting WHERE BranchId=" + PageBase.BranchId;
@@ -248,6 +249,7 @@ namespace TelvaRio
                             try
                             {
                                 SDcn.Open();
+                                SDcmd.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                 SDcmd.CommandText = "DELETE FROM Z_Temp_IssueTransctionReturn WHERE BranchId=" + PageBase.BranchId;
                                 SDcmd.ExecuteNonQuery();
                                 using (SqlBulkCopy SDbC = new SqlBulkCopy(SDcn))
@@ -268,12 +270,12 @@ namespace TelvaRio
                                     }
                                 }
                                 SDcmd.CommandTimeout = 60;
-                                strSql = "UPDATE d1 SET " + strIssueTransctionReturn2 + " FROM IssueTransctionReturn d1 INNER JOIN Z_Temp_IssueTransctionReturn d2 ON d1.TransID=d2.TransID AND d1.BranchId=d2.BranchId;";
+                                strSql = "UPDATE d1 SET " + strIssueTransctionReturn2 + " FROM IssueTransctionReturn d1 INNER JOIN Z_Temp_IssueTransctionReturn d2 ON d1.TransID=d2.TransID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                 SDcmd.CommandText = strSql;
                                 iRowInsertedUpdated += SDcmd.ExecuteNonQuery();
                                 strSql = " INSERT INTO IssueTransctionReturn (" + strIssueTransctionReturn1 + ")";
                                 strSql += " SELECT " + strIssueTransctionReturn1;
-                                strSql += " FROM Z_Temp_IssueTransctionReturn tb WHERE NOT EXISTS (SELECT TransID,BranchId FROM IssueTransctionReturn tbl WHERE tbl.TransID=tb.TransID AND tbl.BranchId=tb.BranchId)";
+                                strSql += " FROM Z_Temp_IssueTransctionReturn tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TransID,BranchId FROM IssueTransctionReturn tbl WHERE tbl.TransID=tb.TransID AND tbl.BranchId=tb.BranchId)";
                                 SDcmd.CommandText = strSql;
                                 iRowInsertedUpdated += SDcmd.ExecuteNonQuery();
                                 strSql = " ;DELETE FROM Z_Temp_IssueTransctionReturn WHERE BranchId=" + PageBase.BranchId;
@@ -416,6 +418,7 @@ namespace TelvaRio
                             try
                             {
                                 SDcn.Open();
+                                SDcmd.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                 SDcmd.CommandText = "DELETE FROM Z_Temp_ItemCategoryMaster WHERE BranchId=" + PageBase.BranchId;
                                 SDcmd.ExecuteNonQuery();
                                 using (SqlBulkCopy SDbC = new SqlBulkCopy(SDcn))
@@ -439,12 +442,12 @@ namespace TelvaRio
                                 // The join key must match the one in NOT EXISTS and in the local
                                 // flag update below. Otherwise a row could be both updated and
                                 // inserted, or flagged without being sent.
-                                strSql = "UPDATE d1 SET " + strItemCategoryMaster2 + " FROM ItemCategoryMaster d1 INNER JOIN Z_Temp_ItemCategoryMaster d2 ON d1.ItemCatID=d2.ItemCatID AND d1.BranchId=d2.BranchId;";
+                                strSql = "UPDATE d1 SET " + strItemCategoryMaster2 + " FROM ItemCategoryMaster d1 INNER JOIN Z_Temp_ItemCategoryMaster d2 ON d1.ItemCatID=d2.ItemCatID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                 SDcmd.CommandText = strSql;
                                 iRowInsertedUpdated += SDcmd.ExecuteNonQuery();
                                 strSql = " INSERT INTO ItemCategoryMaster (" + strItemCategoryMaster1 + ")";
                                 strSql += " SELECT " + strItemCategoryMaster1;
-                                strSql += " FROM Z_Temp_ItemCategoryMaster tb WHERE NOT EXISTS (SELECT ItemCatID,BranchId FROM ItemCategoryMaster tbl WHERE tbl.ItemCatID=tb.ItemCatID AND tbl.BranchId=tb.BranchId)";
+                                strSql += " FROM Z_Temp_ItemCategoryMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ItemCatID,BranchId FROM ItemCategoryMaster tbl WHERE tbl.ItemCatID=tb.ItemCatID AND tbl.BranchId=tb.BranchId)";
                                 SDcmd.CommandText = strSql;
                                 iRowInsertedUpdated += SDcmd.ExecuteNonQuery();
                                 strSql = " ;DELETE FROM Z_Temp_ItemCategoryMaster WHERE BranchId=" + PageBase.BranchId;
@@ -585,6 +588,7 @@ namespace TelvaRio
                             try
                             {
                                 SDcn.Open();
+                                SDcmd.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                 SDcmd.CommandText = "DELETE FROM Z_Temp_ItemCategorySetting WHERE BranchId=" + PageBase.BranchId;
                                 SDcmd.ExecuteNonQuery();
                                 using (SqlBulkCopy SDbC = new SqlBulkCopy(SDcn))
@@ -605,12 +609,12 @@ namespace TelvaRio
                                     }
                                 }
                                 SDcmd.CommandTimeout = 60;
-                                strSql = "UPDATE d1 SET " + strItemCategorySetting2 + " FROM ItemCategorySetting d1 INNER JOIN Z_Temp_ItemCategorySetting d2 ON d1.ICSId=d2.ICSId AND d1.BranchId=d2.BranchId;";
+                                strSql = "UPDATE d1 SET " + strItemCategorySetting2 + " FROM ItemCategorySetting d1 INNER JOIN Z_Temp_ItemCategorySetting d2 ON d1.ICSId=d2.ICSId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                 SDcmd.CommandText = strSql;
                                 iRowInsertedUpdated += SDcmd.ExecuteNonQuery();
                                 strSql = " INSERT INTO ItemCategorySetting (" + strItemCategorySetting1 + ")";
                                 strSql += " SELECT " + strItemCategorySetting1;
-                                strSql += " FROM Z_Temp_ItemCategorySetting tb WHERE NOT EXISTS (SELECT ICSId,BranchId FROM ItemCategorySetting tbl WHERE tbl.ICSId=tb.ICSId AND tbl.BranchId=tb.BranchId)";
+                                strSql += " FROM Z_Temp_ItemCategorySetting tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ICSId,BranchId FROM ItemCategorySetting tbl WHERE tbl.ICSId=tb.ICSId AND tbl.BranchId=tb.BranchId)";
                                 SDcmd.CommandText = strSql;
                                 iRowInsertedUpdated += SDcmd.ExecuteNonQuery();
                                 strSql = " ;DELETE FROM Z_Temp_ItemCategorySetting WHERE BranchId=" + PageBase.BranchId;

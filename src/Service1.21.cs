@@ -106,7 +106,7 @@ namespace TelvaRio
                                                 // already on the server gives update 1 and insert 0,
                                                 // so i=1; a new row gives update 0 and insert 1, so
                                                 // again i=1.
-                                                SQL = "UPDATE d1 SET " + strItemLedgerHeadLinking2 + " FROM ItemLedgerHeadLinking d1 INNER JOIN Z_Temp_ItemLedgerHeadLinking d2 ON d1.ItemID=d2.ItemID AND d1.BranchId=d2.BranchId;";
+                                                SQL = "UPDATE d1 SET " + strItemLedgerHeadLinking2 + " FROM ItemLedgerHeadLinking d1 INNER JOIN Z_Temp_ItemLedgerHeadLinking d2 ON d1.ItemID=d2.ItemID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmmS.CommandText = SQL; i = i + cmmS.ExecuteNonQuery();
 
                                                 SQL = " INSERT INTO ItemLedgerHeadLinking (" + strItemLedgerHeadLinking1 + ")";
@@ -114,7 +114,7 @@ namespace TelvaRio
                                                 // Inserts only key pairs (ItemID, BranchId) that the
                                                 // server does not have yet, so a row is never added
                                                 // twice.
-                                                SQL = SQL + " FROM Z_Temp_ItemLedgerHeadLinking tb WHERE NOT EXISTS (SELECT ItemID,BranchId FROM ItemLedgerHeadLinking tbl WHERE tbl.ItemID=tb.ItemID AND tbl.BranchId=tb.BranchId)";
+                                                SQL = SQL + " FROM Z_Temp_ItemLedgerHeadLinking tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ItemID,BranchId FROM ItemLedgerHeadLinking tbl WHERE tbl.ItemID=tb.ItemID AND tbl.BranchId=tb.BranchId)";
                                                 cmmS.CommandText = SQL; i = i + cmmS.ExecuteNonQuery();
 
                                                 // Empties this branch's staging rows on the server
@@ -318,14 +318,14 @@ namespace TelvaRio
                                                 cmmS.CommandTimeout = 60;
                                                 // Runs before the INSERT so newly inserted rows are
                                                 // not updated and counted a second time.
-                                                SQL = "UPDATE d1 SET " + strItemManualConsumtion2 + " FROM ItemManualConsumtion d1 INNER JOIN Z_Temp_ItemManualConsumtion d2 ON d1.IMCId=d2.IMCId AND d1.BranchId=d2.BranchId;";
+                                                SQL = "UPDATE d1 SET " + strItemManualConsumtion2 + " FROM ItemManualConsumtion d1 INNER JOIN Z_Temp_ItemManualConsumtion d2 ON d1.IMCId=d2.IMCId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmmS.CommandText = SQL; i = i + cmmS.ExecuteNonQuery();
 
                                                 SQL = " INSERT INTO ItemManualConsumtion (" + strItemManualConsumtion1 + ")";
                                                 SQL = SQL + " SELECT " + strItemManualConsumtion1;
                                                 // Only adds (IMCId, BranchId) pairs that are not on
                                                 // the server yet.
-                                                SQL = SQL + " FROM Z_Temp_ItemManualConsumtion tb WHERE NOT EXISTS (SELECT IMCId,BranchId FROM ItemManualConsumtion tbl WHERE tbl.IMCId=tb.IMCId AND tbl.BranchId=tb.BranchId)";
+                                                SQL = SQL + " FROM Z_Temp_ItemManualConsumtion tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT IMCId,BranchId FROM ItemManualConsumtion tbl WHERE tbl.IMCId=tb.IMCId AND tbl.BranchId=tb.BranchId)";
                                                 cmmS.CommandText = SQL; i = i + cmmS.ExecuteNonQuery();
 
                                                 SQL = " ;DELETE FROM Z_Temp_ItemManualConsumtion WHERE BranchId=@BranchId";
@@ -510,14 +510,14 @@ namespace TelvaRio
                                                 cmmS.CommandTimeout = 60;
                                                 // UPDATE goes first; if it came after the INSERT,
                                                 // new rows would be counted twice in i.
-                                                SQL = "UPDATE d1 SET " + strItemPrepareSale_Receving2 + " FROM ItemPrepareSale_Receving d1 INNER JOIN Z_Temp_ItemPrepareSale_Receving d2 ON d1.TransID=d2.TransID AND d1.BranchId=d2.BranchId;";
+                                                SQL = "UPDATE d1 SET " + strItemPrepareSale_Receving2 + " FROM ItemPrepareSale_Receving d1 INNER JOIN Z_Temp_ItemPrepareSale_Receving d2 ON d1.TransID=d2.TransID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmmS.CommandText = SQL; i = i + cmmS.ExecuteNonQuery();
 
                                                 SQL = " INSERT INTO ItemPrepareSale_Receving (" + strItemPrepareSale_Receving1 + ")";
                                                 SQL = SQL + " SELECT " + strItemPrepareSale_Receving1;
                                                 // Only inserts (TransID, BranchId) pairs the server
                                                 // lacks, so duplicates are never added.
-                                                SQL = SQL + " FROM Z_Temp_ItemPrepareSale_Receving tb WHERE NOT EXISTS (SELECT TransID,BranchId FROM ItemPrepareSale_Receving tbl WHERE tbl.TransID=tb.TransID AND tbl.BranchId=tb.BranchId)";
+                                                SQL = SQL + " FROM Z_Temp_ItemPrepareSale_Receving tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TransID,BranchId FROM ItemPrepareSale_Receving tbl WHERE tbl.TransID=tb.TransID AND tbl.BranchId=tb.BranchId)";
                                                 cmmS.CommandText = SQL; i = i + cmmS.ExecuteNonQuery();
 
                                                 SQL = " ;DELETE FROM Z_Temp_ItemPrepareSale_Receving WHERE BranchId=@BranchId";
@@ -700,14 +700,14 @@ namespace TelvaRio
                                                 cmmS.CommandTimeout = 60;
                                                 // Must run before the INSERT so rows added by it are
                                                 // not counted again.
-                                                SQL = "UPDATE d1 SET " + strKotPrinterSetting2 + " FROM KotPrinterSetting d1 INNER JOIN Z_Temp_KotPrinterSetting d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId;";
+                                                SQL = "UPDATE d1 SET " + strKotPrinterSetting2 + " FROM KotPrinterSetting d1 INNER JOIN Z_Temp_KotPrinterSetting d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmmS.CommandText = SQL; i = i + cmmS.ExecuteNonQuery();
 
                                                 SQL = " INSERT INTO KotPrinterSetting (" + strKotPrinterSetting1 + ")";
                                                 SQL = SQL + " SELECT " + strKotPrinterSetting1;
                                                 // Adds only (ID, BranchId) pairs that are missing on
                                                 // the server.
-                                                SQL = SQL + " FROM Z_Temp_KotPrinterSetting tb WHERE NOT EXISTS (SELECT ID,BranchId FROM KotPrinterSetting tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
+                                                SQL = SQL + " FROM Z_Temp_KotPrinterSetting tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM KotPrinterSetting tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
                                                 cmmS.CommandText = SQL; i = i + cmmS.ExecuteNonQuery();
 
                                                 SQL = " ;DELETE FROM Z_Temp_KotPrinterSetting WHERE BranchId=@BranchId";

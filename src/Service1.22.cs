@@ -101,7 +101,7 @@ namespace TelvaRio
                                                 // result set of Set_XMLdata1_TypeIUD. It updates
                                                 // rows that already exist on the server, matched on
                                                 // UserLoginId plus BranchId.
-                                                strSQLQuery = "UPDATE d1 SET " + strLogInlog2 + " FROM LogInlog d1 INNER JOIN Z_Temp_LogInlog d2 ON d1.UserLoginId=d2.UserLoginId AND d1.BranchId=d2.BranchId;";
+                                                strSQLQuery = "UPDATE d1 SET " + strLogInlog2 + " FROM LogInlog d1 INNER JOIN Z_Temp_LogInlog d2 ON d1.UserLoginId=d2.UserLoginId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdTemp.CommandText = strSQLQuery;
                                                 // Rows affected count toward iCount. One fetched row
                                                 // that already exists on the server gives 1 here.
@@ -112,7 +112,7 @@ namespace TelvaRio
                                                 // not yet on the server are inserted. Together with
                                                 // the UPDATE, this makes a re-sent row an update and
                                                 // not a duplicate.
-                                                strSQLQuery += " FROM Z_Temp_LogInlog tb WHERE NOT EXISTS (SELECT UserLoginId,BranchId FROM LogInlog tbl WHERE tbl.UserLoginId=tb.UserLoginId AND tbl.BranchId=tb.BranchId)";
+                                                strSQLQuery += " FROM Z_Temp_LogInlog tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT UserLoginId,BranchId FROM LogInlog tbl WHERE tbl.UserLoginId=tb.UserLoginId AND tbl.BranchId=tb.BranchId)";
                                                 cmdTemp.CommandText = strSQLQuery;
                                                 // For a single row, the UPDATE or the INSERT hits
                                                 // it, so iCount ends at 1 either way. Example:
@@ -333,7 +333,7 @@ namespace TelvaRio
                                                 // This updates the existing server row matched on
                                                 // UserId and BranchId, using the SET clause from the
                                                 // second result set.
-                                                strSQLQuery = "UPDATE d1 SET " + strLogInMaster2 + " FROM LogInMaster d1 INNER JOIN Z_Temp_LogInMaster d2 ON d1.UserId=d2.UserId AND d1.BranchId=d2.BranchId;";
+                                                strSQLQuery = "UPDATE d1 SET " + strLogInMaster2 + " FROM LogInMaster d1 INNER JOIN Z_Temp_LogInMaster d2 ON d1.UserId=d2.UserId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdTemp.CommandText = strSQLQuery;
                                                 iCount += cmdTemp.ExecuteNonQuery();
                                                 strSQLQuery = " INSERT INTO LogInMaster (" + strLogInMaster1 + ")";
@@ -341,7 +341,7 @@ namespace TelvaRio
                                                 // The row is inserted only if that UserId and
                                                 // BranchId pair is absent. UPDATE plus INSERT
                                                 // together give 1 for one fetched row.
-                                                strSQLQuery += " FROM Z_Temp_LogInMaster tb WHERE NOT EXISTS (SELECT UserId,BranchId FROM LogInMaster tbl WHERE tbl.UserId=tb.UserId AND tbl.BranchId=tb.BranchId)";
+                                                strSQLQuery += " FROM Z_Temp_LogInMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT UserId,BranchId FROM LogInMaster tbl WHERE tbl.UserId=tb.UserId AND tbl.BranchId=tb.BranchId)";
                                                 cmdTemp.CommandText = strSQLQuery;
                                                 iCount += cmdTemp.ExecuteNonQuery();
                                                 // The staging rows are cleared after merging.
@@ -539,14 +539,14 @@ namespace TelvaRio
                                                 cmdTemp.CommandTimeout = 60;
                                                 // This updates the server row that has the same ICId
                                                 // and BranchId.
-                                                strSQLQuery = "UPDATE d1 SET " + strMaintainanceItemConsumption2 + " FROM MaintainanceItemConsumption d1 INNER JOIN Z_Temp_MaintainanceItemConsumption d2 ON d1.ICId=d2.ICId AND d1.BranchId=d2.BranchId;";
+                                                strSQLQuery = "UPDATE d1 SET " + strMaintainanceItemConsumption2 + " FROM MaintainanceItemConsumption d1 INNER JOIN Z_Temp_MaintainanceItemConsumption d2 ON d1.ICId=d2.ICId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdTemp.CommandText = strSQLQuery;
                                                 iCount += cmdTemp.ExecuteNonQuery();
                                                 strSQLQuery = " INSERT INTO MaintainanceItemConsumption (" + strMaintainanceItemConsumption1 + ")";
                                                 strSQLQuery += " SELECT " + strMaintainanceItemConsumption1;
                                                 // The NOT EXISTS keeps a re-sent record from being
                                                 // inserted twice.
-                                                strSQLQuery += " FROM Z_Temp_MaintainanceItemConsumption tb WHERE NOT EXISTS (SELECT ICId,BranchId FROM MaintainanceItemConsumption tbl WHERE tbl.ICId=tb.ICId AND tbl.BranchId=tb.BranchId)";
+                                                strSQLQuery += " FROM Z_Temp_MaintainanceItemConsumption tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ICId,BranchId FROM MaintainanceItemConsumption tbl WHERE tbl.ICId=tb.ICId AND tbl.BranchId=tb.BranchId)";
                                                 cmdTemp.CommandText = strSQLQuery;
                                                 iCount += cmdTemp.ExecuteNonQuery();
                                                 strSQLQuery = " ;DELETE FROM Z_Temp_MaintainanceItemConsumption WHERE BranchId=@BranchId";
@@ -737,14 +737,14 @@ namespace TelvaRio
                                                 cmdTemp.CommandTimeout = 60;
                                                 // Updates the matching server row on CCMId and
                                                 // BranchId.
-                                                strSQLQuery = "UPDATE d1 SET " + strMasterCommonCode2 + " FROM MasterCommonCode d1 INNER JOIN Z_Temp_MasterCommonCode d2 ON d1.CCMId=d2.CCMId AND d1.BranchId=d2.BranchId;";
+                                                strSQLQuery = "UPDATE d1 SET " + strMasterCommonCode2 + " FROM MasterCommonCode d1 INNER JOIN Z_Temp_MasterCommonCode d2 ON d1.CCMId=d2.CCMId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdTemp.CommandText = strSQLQuery;
                                                 iCount += cmdTemp.ExecuteNonQuery();
                                                 strSQLQuery = " INSERT INTO MasterCommonCode (" + strMasterCommonCode1 + ")";
                                                 strSQLQuery += " SELECT " + strMasterCommonCode1;
                                                 // Inserts only when the key pair is absent, so a
                                                 // retry does not duplicate.
-                                                strSQLQuery += " FROM Z_Temp_MasterCommonCode tb WHERE NOT EXISTS (SELECT CCMId,BranchId FROM MasterCommonCode tbl WHERE tbl.CCMId=tb.CCMId AND tbl.BranchId=tb.BranchId)";
+                                                strSQLQuery += " FROM Z_Temp_MasterCommonCode tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT CCMId,BranchId FROM MasterCommonCode tbl WHERE tbl.CCMId=tb.CCMId AND tbl.BranchId=tb.BranchId)";
                                                 cmdTemp.CommandText = strSQLQuery;
                                                 iCount += cmdTemp.ExecuteNonQuery();
                                                 strSQLQuery = " ;DELETE FROM Z_Temp_MasterCommonCode WHERE BranchId=@BranchId";

@@ -105,7 +105,7 @@ namespace TelvaRio
                                                     // aliases d1 (server table) and d2 (staging). The
                                                     // join on CommonId plus BranchId limits the update
                                                     // to rows this branch just staged.
-                                                    strQuery = "UPDATE d1 SET " + strMasterLevel2 + " FROM MasterLevel d1 INNER JOIN Z_Temp_MasterLevel d2 ON d1.CommonId=d2.CommonId AND d1.BranchId=d2.BranchId;";
+                                                    strQuery = "UPDATE d1 SET " + strMasterLevel2 + " FROM MasterLevel d1 INNER JOIN Z_Temp_MasterLevel d2 ON d1.CommonId=d2.CommonId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmdt.CommandText = strQuery;
                                                     i += cmdt.ExecuteNonQuery();
 
@@ -117,7 +117,7 @@ namespace TelvaRio
                                                     // above already matched. Each staged row is
                                                     // therefore counted once in i, either as an update
                                                     // or as an insert.
-                                                    strQuery += " FROM Z_Temp_MasterLevel tb WHERE NOT EXISTS (SELECT CommonId,BranchId FROM MasterLevel tbl WHERE tbl.CommonId=tb.CommonId AND tbl.BranchId=tb.BranchId)";
+                                                    strQuery += " FROM Z_Temp_MasterLevel tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT CommonId,BranchId FROM MasterLevel tbl WHERE tbl.CommonId=tb.CommonId AND tbl.BranchId=tb.BranchId)";
                                                     cmdt.CommandText = strQuery;
                                                     i += cmdt.ExecuteNonQuery();
 
@@ -341,7 +341,7 @@ namespace TelvaRio
                                                     // strMasterLevel02 is the SET clause written against
                                                     // d1 (server table) and d2 (staging). The join
                                                     // restricts it to this branch's staged keys.
-                                                    strQuery = "UPDATE d1 SET " + strMasterLevel02 + " FROM MasterLevel0 d1 INNER JOIN Z_Temp_MasterLevel0 d2 ON d1.CommonId=d2.CommonId AND d1.BranchId=d2.BranchId;";
+                                                    strQuery = "UPDATE d1 SET " + strMasterLevel02 + " FROM MasterLevel0 d1 INNER JOIN Z_Temp_MasterLevel0 d2 ON d1.CommonId=d2.CommonId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmdt.CommandText = strQuery;
                                                     i += cmdt.ExecuteNonQuery();
 
@@ -350,7 +350,7 @@ namespace TelvaRio
                                                     strQuery += " SELECT " + strMasterLevel01;
                                                     // NOT EXISTS skips rows the UPDATE already matched,
                                                     // so each staged row adds exactly one to i.
-                                                    strQuery += " FROM Z_Temp_MasterLevel0 tb WHERE NOT EXISTS (SELECT CommonId,BranchId FROM MasterLevel0 tbl WHERE tbl.CommonId=tb.CommonId AND tbl.BranchId=tb.BranchId)";
+                                                    strQuery += " FROM Z_Temp_MasterLevel0 tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT CommonId,BranchId FROM MasterLevel0 tbl WHERE tbl.CommonId=tb.CommonId AND tbl.BranchId=tb.BranchId)";
                                                     cmdt.CommandText = strQuery;
                                                     i += cmdt.ExecuteNonQuery();
 
@@ -561,7 +561,7 @@ namespace TelvaRio
                                                     // strMasterLevel12 is the SET clause written against
                                                     // aliases d1 and d2. The update is limited to keys
                                                     // this branch staged.
-                                                    strQuery = "UPDATE d1 SET " + strMasterLevel12 + " FROM MasterLevel1 d1 INNER JOIN Z_Temp_MasterLevel1 d2 ON d1.CommonId=d2.CommonId AND d1.BranchId=d2.BranchId;";
+                                                    strQuery = "UPDATE d1 SET " + strMasterLevel12 + " FROM MasterLevel1 d1 INNER JOIN Z_Temp_MasterLevel1 d2 ON d1.CommonId=d2.CommonId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmdt.CommandText = strQuery;
                                                     i += cmdt.ExecuteNonQuery();
 
@@ -571,7 +571,7 @@ namespace TelvaRio
 
                                                     // NOT EXISTS prevents inserting rows the UPDATE
                                                     // already handled, so i counts each staged row once.
-                                                    strQuery += " FROM Z_Temp_MasterLevel1 tb WHERE NOT EXISTS (SELECT CommonId,BranchId FROM MasterLevel1 tbl WHERE tbl.CommonId=tb.CommonId AND tbl.BranchId=tb.BranchId)";
+                                                    strQuery += " FROM Z_Temp_MasterLevel1 tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT CommonId,BranchId FROM MasterLevel1 tbl WHERE tbl.CommonId=tb.CommonId AND tbl.BranchId=tb.BranchId)";
                                                     cmdt.CommandText = strQuery;
                                                     i += cmdt.ExecuteNonQuery();
 
@@ -773,7 +773,7 @@ namespace TelvaRio
                                                     // The SET clause from strMasterLevel22 applies only
                                                     // to server rows matching a staged CommonId1 and
                                                     // BranchId.
-                                                    strQuery = "UPDATE d1 SET " + strMasterLevel22 + " FROM MasterLevel2 d1 INNER JOIN Z_Temp_MasterLevel2 d2 ON d1.CommonId1=d2.CommonId1 AND d1.BranchId=d2.BranchId;";
+                                                    strQuery = "UPDATE d1 SET " + strMasterLevel22 + " FROM MasterLevel2 d1 INNER JOIN Z_Temp_MasterLevel2 d2 ON d1.CommonId1=d2.CommonId1 AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmdt.CommandText = strQuery;
                                                     i += cmdt.ExecuteNonQuery();
 
@@ -783,7 +783,7 @@ namespace TelvaRio
 
                                                     // NOT EXISTS on CommonId1 and BranchId keeps rows
                                                     // the UPDATE matched from being inserted again.
-                                                    strQuery += " FROM Z_Temp_MasterLevel2 tb WHERE NOT EXISTS (SELECT CommonId1,BranchId FROM MasterLevel2 tbl WHERE tbl.CommonId1=tb.CommonId1 AND tbl.BranchId=tb.BranchId)";
+                                                    strQuery += " FROM Z_Temp_MasterLevel2 tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT CommonId1,BranchId FROM MasterLevel2 tbl WHERE tbl.CommonId1=tb.CommonId1 AND tbl.BranchId=tb.BranchId)";
                                                     cmdt.CommandText = strQuery;
                                                     i += cmdt.ExecuteNonQuery();
 

@@ -296,6 +296,7 @@ namespace TelvaRio
                                                 try
                                                 {
                                                     connOnLine.Open();
+                                                    cmdOnLine.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                     cmdOnLine.CommandText = "DELETE FROM Z_Temp_MasterSetting WHERE BranchId=" + PageBase.BranchId + "";
                                                     cmdOnLine.ExecuteNonQuery();
 
@@ -322,14 +323,14 @@ namespace TelvaRio
                                                     cmdOnLine.CommandTimeout = 60;
                                                     //Update
                                                     strSQL = "UPDATE d1 SET " + strMasterSetting2 + " ";
-                                                    strSQL = strSQL + " FROM MasterSetting d1 INNER JOIN Z_Temp_MasterSetting d2 ON d1.MSId=d2.MSId AND d1.BranchId=d2.BranchId;";
+                                                    strSQL = strSQL + " FROM MasterSetting d1 INNER JOIN Z_Temp_MasterSetting d2 ON d1.MSId=d2.MSId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmdOnLine.CommandText = strSQL;
                                                     countResult = countResult + cmdOnLine.ExecuteNonQuery();
 
                                                     //Insert
                                                     strSQL = " INSERT INTO MasterSetting (" + strMasterSetting1 + ")";
                                                     strSQL = strSQL + " SELECT " + strMasterSetting1 + "";
-                                                    strSQL = strSQL + " FROM Z_Temp_MasterSetting tb WHERE NOT EXISTS (SELECT MSId,BranchId FROM MasterSetting tbl WHERE tbl.MSId=tb.MSId AND tbl.BranchId=tb.BranchId)";
+                                                    strSQL = strSQL + " FROM Z_Temp_MasterSetting tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT MSId,BranchId FROM MasterSetting tbl WHERE tbl.MSId=tb.MSId AND tbl.BranchId=tb.BranchId)";
                                                     cmdOnLine.CommandText = strSQL;
                                                     countResult = countResult + cmdOnLine.ExecuteNonQuery();
 
@@ -501,6 +502,7 @@ namespace TelvaRio
                                                 try
                                                 {
                                                     connOnLine.Open();
+                                                    cmdOnLine.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                     cmdOnLine.CommandText = "DELETE FROM Z_Temp_MasterSettings WHERE BranchId=" + PageBase.BranchId + "";
                                                     cmdOnLine.ExecuteNonQuery();
 
@@ -526,14 +528,14 @@ namespace TelvaRio
                                                     cmdOnLine.CommandTimeout = 60;
                                                     //Update
                                                     strSQL = "UPDATE d1 SET " + strMasterSettings2 + " ";
-                                                    strSQL = strSQL + " FROM MasterSettings d1 INNER JOIN Z_Temp_MasterSettings d2 ON d1.MSID=d2.MSID AND d1.BranchId=d2.BranchId;";
+                                                    strSQL = strSQL + " FROM MasterSettings d1 INNER JOIN Z_Temp_MasterSettings d2 ON d1.MSID=d2.MSID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmdOnLine.CommandText = strSQL;
                                                     countResult = countResult + cmdOnLine.ExecuteNonQuery();
 
                                                     //Insert
                                                     strSQL = " INSERT INTO MasterSettings (" + strMasterSettings1 + ")";
                                                     strSQL = strSQL + " SELECT " + strMasterSettings1 + "";
-                                                    strSQL = strSQL + " FROM Z_Temp_MasterSettings tb WHERE NOT EXISTS (SELECT MSID,BranchId FROM MasterSettings tbl WHERE tbl.MSID=tb.MSID AND tbl.BranchId=tb.BranchId)";
+                                                    strSQL = strSQL + " FROM Z_Temp_MasterSettings tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT MSID,BranchId FROM MasterSettings tbl WHERE tbl.MSID=tb.MSID AND tbl.BranchId=tb.BranchId)";
                                                     cmdOnLine.CommandText = strSQL;
                                                     countResult = countResult + cmdOnLine.ExecuteNonQuery();
 
@@ -703,6 +705,7 @@ namespace TelvaRio
                                                 try
                                                 {
                                                     connOnLine.Open();
+                                                    cmdOnLine.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                     cmdOnLine.CommandText = "DELETE FROM Z_Temp_Membership_Followup WHERE BranchId=" + PageBase.BranchId + "";
                                                     cmdOnLine.ExecuteNonQuery();
 
@@ -729,14 +732,14 @@ namespace TelvaRio
                                                     cmdOnLine.CommandTimeout = 60;
                                                     //Update
                                                     strSQL = "UPDATE d1 SET " + strMembership_Followup2 + " ";
-                                                    strSQL = strSQL + " FROM Membership_Followup d1 INNER JOIN Z_Temp_Membership_Followup d2 ON d1.Followupid=d2.Followupid AND d1.BranchId=d2.BranchId;";
+                                                    strSQL = strSQL + " FROM Membership_Followup d1 INNER JOIN Z_Temp_Membership_Followup d2 ON d1.Followupid=d2.Followupid AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmdOnLine.CommandText = strSQL;
                                                     countResult = countResult + cmdOnLine.ExecuteNonQuery();
 
                                                     //Insert
                                                     strSQL = " INSERT INTO Membership_Followup (" + strMembership_Followup1 + ")";
                                                     strSQL = strSQL + " SELECT " + strMembership_Followup1 + "";
-                                                    strSQL = strSQL + " FROM Z_Temp_Membership_Followup tb WHERE NOT EXISTS (SELECT Followupid,BranchId FROM Membership_Followup tbl WHERE tbl.Followupid=tb.Followupid AND tbl.BranchId=tb.BranchId)";
+                                                    strSQL = strSQL + " FROM Z_Temp_Membership_Followup tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Followupid,BranchId FROM Membership_Followup tbl WHERE tbl.Followupid=tb.Followupid AND tbl.BranchId=tb.BranchId)";
                                                     cmdOnLine.CommandText = strSQL;
                                                     countResult = countResult + cmdOnLine.ExecuteNonQuery();
 

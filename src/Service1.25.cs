@@ -274,12 +274,12 @@ namespace TelvaRio
                                                     // The update goes before the insert, so each fetched
                                                     // ServiceID is counted once in iInt1, either as
                                                     // updated or as newly inserted.
-                                                    strSqlCmd = "UPDATE d1 SET " + strMembership_Query_Service2 + " FROM Membership_Query_Service d1 INNER JOIN Z_Temp_Membership_Query_Service d2 ON d1.ServiceID=d2.ServiceID AND d1.BranchId=d2.BranchId;";
+                                                    strSqlCmd = "UPDATE d1 SET " + strMembership_Query_Service2 + " FROM Membership_Query_Service d1 INNER JOIN Z_Temp_Membership_Query_Service d2 ON d1.ServiceID=d2.ServiceID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd1.CommandText = strSqlCmd;
                                                     iInt1 = iInt1 + cmd1.ExecuteNonQuery();
                                                     strSqlCmd = " INSERT INTO Membership_Query_Service (" + strMembership_Query_Service1 + ")";
                                                     strSqlCmd = strSqlCmd + " SELECT " + strMembership_Query_Service1;
-                                                    strSqlCmd = strSqlCmd + " FROM Z_Temp_Membership_Query_Service tb WHERE NOT EXISTS (SELECT ServiceID,BranchId FROM Membership_Query_Service tbl WHERE tbl.ServiceID=tb.ServiceID AND tbl.BranchId=tb.BranchId)";
+                                                    strSqlCmd = strSqlCmd + " FROM Z_Temp_Membership_Query_Service tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ServiceID,BranchId FROM Membership_Query_Service tbl WHERE tbl.ServiceID=tb.ServiceID AND tbl.BranchId=tb.BranchId)";
                                                     cmd1.CommandText = strSqlCmd;
                                                     iInt1 = iInt1 + cmd1.ExecuteNonQuery();
                                                     strSqlCmd = " ;DELETE FROM Z_Temp_Membership_Query_Service WHERE BranchId=@BranchId";
@@ -467,12 +467,12 @@ namespace TelvaRio
                                                     // key changes, it must change here, in the NOT
                                                     // EXISTS test and in the local flag statement
                                                     // together.
-                                                    strSqlCmd = "UPDATE d1 SET " + strMembership_Query_Service_Delete2 + " FROM Membership_Query_Service_Delete d1 INNER JOIN Z_Temp_Membership_Query_Service_Delete d2 ON d1.ServiceIDLog=d2.ServiceIDLog AND d1.BranchId=d2.BranchId;";
+                                                    strSqlCmd = "UPDATE d1 SET " + strMembership_Query_Service_Delete2 + " FROM Membership_Query_Service_Delete d1 INNER JOIN Z_Temp_Membership_Query_Service_Delete d2 ON d1.ServiceIDLog=d2.ServiceIDLog AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd1.CommandText = strSqlCmd;
                                                     iInt1 = iInt1 + cmd1.ExecuteNonQuery();
                                                     strSqlCmd = " INSERT INTO Membership_Query_Service_Delete (" + strMembership_Query_Service_Delete1 + ")";
                                                     strSqlCmd = strSqlCmd + " SELECT " + strMembership_Query_Service_Delete1;
-                                                    strSqlCmd = strSqlCmd + " FROM Z_Temp_Membership_Query_Service_Delete tb WHERE NOT EXISTS (SELECT ServiceIDLog,BranchId FROM Membership_Query_Service_Delete tbl WHERE tbl.ServiceIDLog=tb.ServiceIDLog AND tbl.BranchId=tb.BranchId)";
+                                                    strSqlCmd = strSqlCmd + " FROM Z_Temp_Membership_Query_Service_Delete tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ServiceIDLog,BranchId FROM Membership_Query_Service_Delete tbl WHERE tbl.ServiceIDLog=tb.ServiceIDLog AND tbl.BranchId=tb.BranchId)";
                                                     cmd1.CommandText = strSqlCmd;
                                                     iInt1 = iInt1 + cmd1.ExecuteNonQuery();
                                                     strSqlCmd = " ;DELETE FROM Z_Temp_Membership_Query_Service_Delete WHERE BranchId=@BranchId";
@@ -655,12 +655,12 @@ namespace TelvaRio
                                                     // Refresh first, then insert missing rows. The two
                                                     // counts add up to the number of fetched rows that
                                                     // reached the central table.
-                                                    strSqlCmd = "UPDATE d1 SET " + strMembership_Query_Service_Details2 + " FROM Membership_Query_Service_Details d1 INNER JOIN Z_Temp_Membership_Query_Service_Details d2 ON d1.SDID=d2.SDID AND d1.BranchId=d2.BranchId;";
+                                                    strSqlCmd = "UPDATE d1 SET " + strMembership_Query_Service_Details2 + " FROM Membership_Query_Service_Details d1 INNER JOIN Z_Temp_Membership_Query_Service_Details d2 ON d1.SDID=d2.SDID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd1.CommandText = strSqlCmd;
                                                     iInt1 = iInt1 + cmd1.ExecuteNonQuery();
                                                     strSqlCmd = " INSERT INTO Membership_Query_Service_Details (" + strMembership_Query_Service_Details1 + ")";
                                                     strSqlCmd = strSqlCmd + " SELECT " + strMembership_Query_Service_Details1;
-                                                    strSqlCmd = strSqlCmd + " FROM Z_Temp_Membership_Query_Service_Details tb WHERE NOT EXISTS (SELECT SDID,BranchId FROM Membership_Query_Service_Details tbl WHERE tbl.SDID=tb.SDID AND tbl.BranchId=tb.BranchId)";
+                                                    strSqlCmd = strSqlCmd + " FROM Z_Temp_Membership_Query_Service_Details tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT SDID,BranchId FROM Membership_Query_Service_Details tbl WHERE tbl.SDID=tb.SDID AND tbl.BranchId=tb.BranchId)";
                                                     cmd1.CommandText = strSqlCmd;
                                                     iInt1 = iInt1 + cmd1.ExecuteNonQuery();
                                                     strSqlCmd = " ;DELETE FROM Z_Temp_Membership_Query_Service_Details WHERE BranchId=@BranchId";

@@ -94,7 +94,7 @@ namespace TelvaRio
                                         // such as d1.Col=d2.Col. The join on ID and BranchId
                                         // limits the update to rows already on the server for this
                                         // branch.
-                                        strsql = "UPDATE d1 SET " + strMembership_QueryRemark2 + " FROM Membership_QueryRemark d1 INNER JOIN Z_Temp_Membership_QueryRemark d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId;";
+                                        strsql = "UPDATE d1 SET " + strMembership_QueryRemark2 + " FROM Membership_QueryRemark d1 INNER JOIN Z_Temp_Membership_QueryRemark d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                         cmd1.CommandText = strsql;
                                         intCount = intCount + cmd1.ExecuteNonQuery();
                                         // Inserts only staged rows whose ID and BranchId pair is
@@ -104,7 +104,7 @@ namespace TelvaRio
                                         // is missed by the UPDATE and counted here.
                                         strsql = " INSERT INTO Membership_QueryRemark (" + strMembership_QueryRemark1 + ")";
                                         strsql = strsql + " SELECT " + strMembership_QueryRemark1;
-                                        strsql = strsql + " FROM Z_Temp_Membership_QueryRemark tb WHERE NOT EXISTS (SELECT ID,BranchId FROM Membership_QueryRemark tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
+                                        strsql = strsql + " FROM Z_Temp_Membership_QueryRemark tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM Membership_QueryRemark tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
                                         cmd1.CommandText = strsql;
                                         intCount = intCount + cmd1.ExecuteNonQuery();
                                         // The leading semicolon is harmless. This reuses the
@@ -304,12 +304,12 @@ namespace TelvaRio
                                         // BranchId. The same pair is used in the NOT EXISTS below
                                         // and in the local flag update, so all three must use the
                                         // same key.
-                                        strsql = "UPDATE d1 SET " + strMenuItem_Group_Master2 + " FROM MenuItem_Group_Master d1 INNER JOIN Z_Temp_MenuItem_Group_Master d2 ON d1.MenuGroupID=d2.MenuGroupID AND d1.BranchId=d2.BranchId;";
+                                        strsql = "UPDATE d1 SET " + strMenuItem_Group_Master2 + " FROM MenuItem_Group_Master d1 INNER JOIN Z_Temp_MenuItem_Group_Master d2 ON d1.MenuGroupID=d2.MenuGroupID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                         cmd1.CommandText = strsql;
                                         intCount = intCount + cmd1.ExecuteNonQuery();
                                         strsql = " INSERT INTO MenuItem_Group_Master (" + strMenuItem_Group_Master1 + ")";
                                         strsql = strsql + " SELECT " + strMenuItem_Group_Master1;
-                                        strsql = strsql + " FROM Z_Temp_MenuItem_Group_Master tb WHERE NOT EXISTS (SELECT MenuGroupID,BranchId FROM MenuItem_Group_Master tbl WHERE tbl.MenuGroupID=tb.MenuGroupID AND tbl.BranchId=tb.BranchId)";
+                                        strsql = strsql + " FROM Z_Temp_MenuItem_Group_Master tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT MenuGroupID,BranchId FROM MenuItem_Group_Master tbl WHERE tbl.MenuGroupID=tb.MenuGroupID AND tbl.BranchId=tb.BranchId)";
                                         cmd1.CommandText = strsql;
                                         intCount = intCount + cmd1.ExecuteNonQuery();
                                         strsql = " ;DELETE FROM Z_Temp_MenuItem_Group_Master WHERE BranchId=@BranchId";
@@ -491,12 +491,12 @@ namespace TelvaRio
                                         // The update key is Menu_GroupId and BranchId. This must
                                         // match the NOT EXISTS check and the local flag join
                                         // below, or a row could be inserted twice or never marked.
-                                        strsql = "UPDATE d1 SET " + strMenuItem_Group_Setting2 + " FROM MenuItem_Group_Setting d1 INNER JOIN Z_Temp_MenuItem_Group_Setting d2 ON d1.Menu_GroupId=d2.Menu_GroupId AND d1.BranchId=d2.BranchId;";
+                                        strsql = "UPDATE d1 SET " + strMenuItem_Group_Setting2 + " FROM MenuItem_Group_Setting d1 INNER JOIN Z_Temp_MenuItem_Group_Setting d2 ON d1.Menu_GroupId=d2.Menu_GroupId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                         cmd1.CommandText = strsql;
                                         intCount = intCount + cmd1.ExecuteNonQuery();
                                         strsql = " INSERT INTO MenuItem_Group_Setting (" + strMenuItem_Group_Setting1 + ")";
                                         strsql = strsql + " SELECT " + strMenuItem_Group_Setting1;
-                                        strsql = strsql + " FROM Z_Temp_MenuItem_Group_Setting tb WHERE NOT EXISTS (SELECT Menu_GroupId,BranchId FROM MenuItem_Group_Setting tbl WHERE tbl.Menu_GroupId=tb.Menu_GroupId AND tbl.BranchId=tb.BranchId)";
+                                        strsql = strsql + " FROM Z_Temp_MenuItem_Group_Setting tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Menu_GroupId,BranchId FROM MenuItem_Group_Setting tbl WHERE tbl.Menu_GroupId=tb.Menu_GroupId AND tbl.BranchId=tb.BranchId)";
                                         cmd1.CommandText = strsql;
                                         intCount = intCount + cmd1.ExecuteNonQuery();
                                         strsql = " ;DELETE FROM Z_Temp_MenuItem_Group_Setting WHERE BranchId=@BranchId";
@@ -676,12 +676,12 @@ namespace TelvaRio
                                         cmd1.CommandTimeout = 60;
                                         // Matches on ItemId and BranchId. The NOT EXISTS insert
                                         // and the local flag update use the same pair.
-                                        strsql = "UPDATE d1 SET " + strMenuItemMaster2 + " FROM MenuItemMaster d1 INNER JOIN Z_Temp_MenuItemMaster d2 ON d1.ItemId=d2.ItemId AND d1.BranchId=d2.BranchId;";
+                                        strsql = "UPDATE d1 SET " + strMenuItemMaster2 + " FROM MenuItemMaster d1 INNER JOIN Z_Temp_MenuItemMaster d2 ON d1.ItemId=d2.ItemId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                         cmd1.CommandText = strsql;
                                         intCount = intCount + cmd1.ExecuteNonQuery();
                                         strsql = " INSERT INTO MenuItemMaster (" + strMenuItemMaster1 + ")";
                                         strsql = strsql + " SELECT " + strMenuItemMaster1;
-                                        strsql = strsql + " FROM Z_Temp_MenuItemMaster tb WHERE NOT EXISTS (SELECT ItemId,BranchId FROM MenuItemMaster tbl WHERE tbl.ItemId=tb.ItemId AND tbl.BranchId=tb.BranchId)";
+                                        strsql = strsql + " FROM Z_Temp_MenuItemMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ItemId,BranchId FROM MenuItemMaster tbl WHERE tbl.ItemId=tb.ItemId AND tbl.BranchId=tb.BranchId)";
                                         cmd1.CommandText = strsql;
                                         intCount = intCount + cmd1.ExecuteNonQuery();
                                         strsql = " ;DELETE FROM Z_Temp_MenuItemMaster WHERE BranchId=@BranchId";

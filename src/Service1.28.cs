@@ -102,7 +102,7 @@ namespace TelvaRio
                                                     // with the column list. Rows already on the server
                                                     // are overwritten, matched on ID together with
                                                     // BranchId.
-                                                    strSQL = "UPDATE d1 SET "+ strMenuItemSetting_Laundry2 + " FROM MenuItemSetting_Laundry d1 INNER JOIN Z_Temp_MenuItemSetting_Laundry d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId;";
+                                                    strSQL = "UPDATE d1 SET "+ strMenuItemSetting_Laundry2 + " FROM MenuItemSetting_Laundry d1 INNER JOIN Z_Temp_MenuItemSetting_Laundry d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     
                                                     c.CommandText = strSQL;
                                                     // The affected-row counts from the UPDATE and the
@@ -116,7 +116,7 @@ namespace TelvaRio
                                                     // INSERT affects it.
                                                     strSQL = " INSERT INTO MenuItemSetting_Laundry ("+ strMenuItemSetting_Laundry1 + ")";
                                                     strSQL = strSQL + " SELECT " + strMenuItemSetting_Laundry1;
-                                                    strSQL = strSQL + " FROM Z_Temp_MenuItemSetting_Laundry tb WHERE NOT EXISTS (SELECT ID,BranchId FROM MenuItemSetting_Laundry tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
+                                                    strSQL = strSQL + " FROM Z_Temp_MenuItemSetting_Laundry tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM MenuItemSetting_Laundry tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
 
                                                     c.CommandText = strSQL;
                                                     i += c.ExecuteNonQuery();
@@ -357,7 +357,7 @@ namespace TelvaRio
                                                     // Existing server rows with the same IDLog and
                                                     // BranchId are overwritten using
                                                     // strMenuItemSettingLog2.
-                                                    strSQL = "UPDATE d1 SET " + strMenuItemSettingLog2 + " FROM MenuItemSettingLog d1 INNER JOIN Z_Temp_MenuItemSettingLog d2 ON d1.IDLog=d2.IDLog AND d1.BranchId=d2.BranchId;";
+                                                    strSQL = "UPDATE d1 SET " + strMenuItemSettingLog2 + " FROM MenuItemSettingLog d1 INNER JOIN Z_Temp_MenuItemSettingLog d2 ON d1.IDLog=d2.IDLog AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
 
                                                     c.CommandText = strSQL;
                                                     // i sums the UPDATE and INSERT counts. It gates the
@@ -369,7 +369,7 @@ namespace TelvaRio
                                                     // adds a second copy.
                                                     strSQL = " INSERT INTO MenuItemSettingLog (" + strMenuItemSettingLog1 + ")";
                                                     strSQL = strSQL + " SELECT " + strMenuItemSettingLog1;
-                                                    strSQL = strSQL + " FROM Z_Temp_MenuItemSettingLog tb WHERE NOT EXISTS (SELECT IDLog,BranchId FROM MenuItemSettingLog tbl WHERE tbl.IDLog=tb.IDLog AND tbl.BranchId=tb.BranchId)";
+                                                    strSQL = strSQL + " FROM Z_Temp_MenuItemSettingLog tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT IDLog,BranchId FROM MenuItemSettingLog tbl WHERE tbl.IDLog=tb.IDLog AND tbl.BranchId=tb.BranchId)";
 
                                                     c.CommandText = strSQL;
                                                     i += c.ExecuteNonQuery();
@@ -587,7 +587,7 @@ namespace TelvaRio
 
                                                     // An existing server row with the same ID and
                                                     // BranchId is overwritten.
-                                                    strSQL = "UPDATE d1 SET " + strMenuItemSettingUpdate2 + " FROM MenuItemSettingUpdate d1 INNER JOIN Z_Temp_MenuItemSettingUpdate d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId;";
+                                                    strSQL = "UPDATE d1 SET " + strMenuItemSettingUpdate2 + " FROM MenuItemSettingUpdate d1 INNER JOIN Z_Temp_MenuItemSettingUpdate d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
 
                                                     c.CommandText = strSQL;
                                                     // i adds up the rows touched by the UPDATE and the
@@ -598,7 +598,7 @@ namespace TelvaRio
                                                     // pair is absent on the server.
                                                     strSQL = " INSERT INTO MenuItemSettingUpdate (" + strMenuItemSettingUpdate1 + ")";
                                                     strSQL = strSQL + " SELECT " + strMenuItemSettingUpdate1;
-                                                    strSQL = strSQL + " FROM Z_Temp_MenuItemSettingUpdate tb WHERE NOT EXISTS (SELECT ID,BranchId FROM MenuItemSettingUpdate tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
+                                                    strSQL = strSQL + " FROM Z_Temp_MenuItemSettingUpdate tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM MenuItemSettingUpdate tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
 
                                                     c.CommandText = strSQL;
                                                     i += c.ExecuteNonQuery();
@@ -815,7 +815,7 @@ namespace TelvaRio
 
                                                     // A server row with the same MIGSId and BranchId is
                                                     // overwritten from staging.
-                                                    strSQL = "UPDATE d1 SET " + strMenuItemsGroupSetting2 + " FROM MenuItemsGroupSetting d1 INNER JOIN Z_Temp_MenuItemsGroupSetting d2 ON d1.MIGSId=d2.MIGSId AND d1.BranchId=d2.BranchId;";
+                                                    strSQL = "UPDATE d1 SET " + strMenuItemsGroupSetting2 + " FROM MenuItemsGroupSetting d1 INNER JOIN Z_Temp_MenuItemsGroupSetting d2 ON d1.MIGSId=d2.MIGSId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
 
                                                     c.CommandText = strSQL;
                                                     // i collects affected-row counts from the UPDATE and
@@ -827,7 +827,7 @@ namespace TelvaRio
                                                     // it.
                                                     strSQL = " INSERT INTO MenuItemsGroupSetting (" + strMenuItemsGroupSetting1 + ")";
                                                     strSQL = strSQL + " SELECT " + strMenuItemsGroupSetting1;
-                                                    strSQL = strSQL + " FROM Z_Temp_MenuItemsGroupSetting tb WHERE NOT EXISTS (SELECT MIGSId,BranchId FROM MenuItemsGroupSetting tbl WHERE tbl.MIGSId=tb.MIGSId AND tbl.BranchId=tb.BranchId)";
+                                                    strSQL = strSQL + " FROM Z_Temp_MenuItemsGroupSetting tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT MIGSId,BranchId FROM MenuItemsGroupSetting tbl WHERE tbl.MIGSId=tb.MIGSId AND tbl.BranchId=tb.BranchId)";
 
                                                     c.CommandText = strSQL;
                                                     i += c.ExecuteNonQuery();

@@ -97,7 +97,7 @@ namespace TelvaRio
                                                 // procedure's second result set. The join on
                                                 // MenuTypeID and BranchId updates the server copy
                                                 // when the row already exists there.
-                                                strSQL = "UPDATE d1 SET " + this.strMenuItemType2 + " FROM MenuItemType d1 INNER JOIN Z_Temp_MenuItemType d2 ON d1.MenuTypeID=d2.MenuTypeID AND d1.BranchId=d2.BranchId;";
+                                                strSQL = "UPDATE d1 SET " + this.strMenuItemType2 + " FROM MenuItemType d1 INNER JOIN Z_Temp_MenuItemType d2 ON d1.MenuTypeID=d2.MenuTypeID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cm2.CommandText = strSQL;
                                                 // intCount adds up the update count and the insert
                                                 // count. For one staged row, exactly one of the two
@@ -113,7 +113,7 @@ namespace TelvaRio
                                                 // NOT EXISTS on MenuTypeID and BranchId inserts only
                                                 // the rows the UPDATE above did not match. The same
                                                 // id is never added twice for one branch.
-                                                strSQL += " FROM Z_Temp_MenuItemType tb WHERE NOT EXISTS (SELECT MenuTypeID,BranchId FROM MenuItemType tbl WHERE tbl.MenuTypeID=tb.MenuTypeID AND tbl.BranchId=tb.BranchId)";
+                                                strSQL += " FROM Z_Temp_MenuItemType tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT MenuTypeID,BranchId FROM MenuItemType tbl WHERE tbl.MenuTypeID=tb.MenuTypeID AND tbl.BranchId=tb.BranchId)";
                                                 cm2.CommandText = strSQL;
                                                 intCount += cm2.ExecuteNonQuery();
 
@@ -342,7 +342,7 @@ namespace TelvaRio
                                                 // Updates the existing server row matched on MenuId
                                                 // and BranchId, using the SET clause from the stored
                                                 // procedure.
-                                                strSQL = "UPDATE d1 SET " + this.strMenuLevel2 + " FROM MenuLevel d1 INNER JOIN Z_Temp_MenuLevel d2 ON d1.MenuId=d2.MenuId AND d1.BranchId=d2.BranchId;";
+                                                strSQL = "UPDATE d1 SET " + this.strMenuLevel2 + " FROM MenuLevel d1 INNER JOIN Z_Temp_MenuLevel d2 ON d1.MenuId=d2.MenuId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cm2.CommandText = strSQL;
                                                 intCount += cm2.ExecuteNonQuery();
 
@@ -351,7 +351,7 @@ namespace TelvaRio
                                                 // the update count plus the insert count comes to 1.
                                                 strSQL = " INSERT INTO MenuLevel (" + this.strMenuLevel1 + ")";
                                                 strSQL += " SELECT " + this.strMenuLevel1;
-                                                strSQL += " FROM Z_Temp_MenuLevel tb WHERE NOT EXISTS (SELECT MenuId,BranchId FROM MenuLevel tbl WHERE tbl.MenuId=tb.MenuId AND tbl.BranchId=tb.BranchId)";
+                                                strSQL += " FROM Z_Temp_MenuLevel tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT MenuId,BranchId FROM MenuLevel tbl WHERE tbl.MenuId=tb.MenuId AND tbl.BranchId=tb.BranchId)";
                                                 cm2.CommandText = strSQL;
                                                 intCount += cm2.ExecuteNonQuery();
 
@@ -549,7 +549,7 @@ namespace TelvaRio
                                                 cm2.CommandTimeout = 60;
                                                 // Updates the server row whose SubMenuId and
                                                 // BranchId match the staged row.
-                                                strSQL = "UPDATE d1 SET " + this.strMenuLevel22 + " FROM MenuLevel2 d1 INNER JOIN Z_Temp_MenuLevel2 d2 ON d1.SubMenuId=d2.SubMenuId AND d1.BranchId=d2.BranchId;";
+                                                strSQL = "UPDATE d1 SET " + this.strMenuLevel22 + " FROM MenuLevel2 d1 INNER JOIN Z_Temp_MenuLevel2 d2 ON d1.SubMenuId=d2.SubMenuId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cm2.CommandText = strSQL;
                                                 intCount += cm2.ExecuteNonQuery();
 
@@ -557,7 +557,7 @@ namespace TelvaRio
                                                 strSQL += " SELECT " + this.strMenuLevel21;
                                                 // Inserts only staged rows the update did not match.
                                                 // An existing row gives 1+0 and a new one gives 0+1.
-                                                strSQL += " FROM Z_Temp_MenuLevel2 tb WHERE NOT EXISTS (SELECT SubMenuId,BranchId FROM MenuLevel2 tbl WHERE tbl.SubMenuId=tb.SubMenuId AND tbl.BranchId=tb.BranchId)";
+                                                strSQL += " FROM Z_Temp_MenuLevel2 tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT SubMenuId,BranchId FROM MenuLevel2 tbl WHERE tbl.SubMenuId=tb.SubMenuId AND tbl.BranchId=tb.BranchId)";
                                                 cm2.CommandText = strSQL;
                                                 intCount += cm2.ExecuteNonQuery();
 
@@ -743,7 +743,7 @@ namespace TelvaRio
                                                 cm2.CommandTimeout = 60;
                                                 // Updates the server row that matches on
                                                 // SubSubMenuId and BranchId.
-                                                strSQL = "UPDATE d1 SET " + this.strMenuLevel32 + " FROM MenuLevel3 d1 INNER JOIN Z_Temp_MenuLevel3 d2 ON d1.SubSubMenuId=d2.SubSubMenuId AND d1.BranchId=d2.BranchId;";
+                                                strSQL = "UPDATE d1 SET " + this.strMenuLevel32 + " FROM MenuLevel3 d1 INNER JOIN Z_Temp_MenuLevel3 d2 ON d1.SubSubMenuId=d2.SubSubMenuId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cm2.CommandText = strSQL;
                                                 intCount += cm2.ExecuteNonQuery();
 
@@ -751,7 +751,7 @@ namespace TelvaRio
                                                 strSQL += " SELECT " + this.strMenuLevel31;
                                                 // Inserts the row only if the update found no match.
                                                 // The total for one row is 1.
-                                                strSQL += " FROM Z_Temp_MenuLevel3 tb WHERE NOT EXISTS (SELECT SubSubMenuId,BranchId FROM MenuLevel3 tbl WHERE tbl.SubSubMenuId=tb.SubSubMenuId AND tbl.BranchId=tb.BranchId)";
+                                                strSQL += " FROM Z_Temp_MenuLevel3 tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT SubSubMenuId,BranchId FROM MenuLevel3 tbl WHERE tbl.SubSubMenuId=tb.SubSubMenuId AND tbl.BranchId=tb.BranchId)";
                                                 cm2.CommandText = strSQL;
                                                 intCount += cm2.ExecuteNonQuery();
 

@@ -127,14 +127,14 @@ namespace TelvaRio
                                                 cmdLive.CommandTimeout = 60;
                                                 // Matches on sid plus BranchId and applies the SET
                                                 // clause from the Get method.
-                                                strCheckQuery = "UPDATE d1 SET " + strBanquetSessionSetting2 + " FROM BanquetSessionSetting d1 INNER JOIN Z_Temp_BanquetSessionSetting d2 ON d1.sid=d2.sid AND d1.BranchId=d2.BranchId;";
+                                                strCheckQuery = "UPDATE d1 SET " + strBanquetSessionSetting2 + " FROM BanquetSessionSetting d1 INNER JOIN Z_Temp_BanquetSessionSetting d2 ON d1.sid=d2.sid AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdLive.CommandText = strCheckQuery; intCount += cmdLive.ExecuteNonQuery();
 
                                                 // Adds only staged rows absent centrally. Each row
                                                 // lands in either the update or the insert.
                                                 strCheckQuery = " INSERT INTO BanquetSessionSetting (" + strBanquetSessionSetting1 + ")";
                                                 strCheckQuery += " SELECT " + strBanquetSessionSetting1;
-                                                strCheckQuery += " FROM Z_Temp_BanquetSessionSetting tb WHERE NOT EXISTS (SELECT sid,BranchId FROM BanquetSessionSetting tbl WHERE tbl.sid=tb.sid AND tbl.BranchId=tb.BranchId)";
+                                                strCheckQuery += " FROM Z_Temp_BanquetSessionSetting tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT sid,BranchId FROM BanquetSessionSetting tbl WHERE tbl.sid=tb.sid AND tbl.BranchId=tb.BranchId)";
                                                 cmdLive.CommandText = strCheckQuery; intCount += cmdLive.ExecuteNonQuery();
 
                                                 // Cleans the branch's central staging rows.

@@ -335,7 +335,7 @@ namespace TelvaRio
                                                     // Update half of the upsert. It overwrites an
                                                     // existing server row using the SET list from
                                                     // strNightAuditCancel2.
-                                                    qrStr = "UPDATE d1 SET " + strNightAuditCancel2 + " FROM NightAuditCancel d1 INNER JOIN Z_Temp_NightAuditCancel d2 ON d1.NightAuditCancelId=d2.NightAuditCancelId AND d1.BranchId=d2.BranchId;";
+                                                    qrStr = "UPDATE d1 SET " + strNightAuditCancel2 + " FROM NightAuditCancel d1 INNER JOIN Z_Temp_NightAuditCancel d2 ON d1.NightAuditCancelId=d2.NightAuditCancelId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd1.CommandText = qrStr;
                                                     cnt = cnt + cmd1.ExecuteNonQuery();
                                                     qrStr = " INSERT INTO NightAuditCancel (" + strNightAuditCancel1 + ")";
@@ -344,7 +344,7 @@ namespace TelvaRio
                                                     // the same NightAuditCancelId and BranchId exists,
                                                     // so one staged row adds exactly 1 to cnt, either
                                                     // here or in the update.
-                                                    qrStr = qrStr + " FROM Z_Temp_NightAuditCancel tb WHERE NOT EXISTS (SELECT NightAuditCancelId,BranchId FROM NightAuditCancel tbl WHERE tbl.NightAuditCancelId=tb.NightAuditCancelId AND tbl.BranchId=tb.BranchId)";
+                                                    qrStr = qrStr + " FROM Z_Temp_NightAuditCancel tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT NightAuditCancelId,BranchId FROM NightAuditCancel tbl WHERE tbl.NightAuditCancelId=tb.NightAuditCancelId AND tbl.BranchId=tb.BranchId)";
 
                                                     cmd1.CommandText = qrStr;
                                                     cnt = cnt + cmd1.ExecuteNonQuery();
@@ -549,7 +549,7 @@ namespace TelvaRio
                                                     cmd1.CommandTimeout = 60;
                                                     // Overwrites the server row when OMId and BranchId
                                                     // already match.
-                                                    qrStr = "UPDATE d1 SET " + strOrderMaster2 + " FROM OrderMaster d1 INNER JOIN Z_Temp_OrderMaster d2 ON d1.OMId=d2.OMId AND d1.BranchId=d2.BranchId;";
+                                                    qrStr = "UPDATE d1 SET " + strOrderMaster2 + " FROM OrderMaster d1 INNER JOIN Z_Temp_OrderMaster d2 ON d1.OMId=d2.OMId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd1.CommandText = qrStr;
                                                     cnt = cnt + cmd1.ExecuteNonQuery();
                                                     qrStr = " INSERT INTO OrderMaster (" + strOrderMaster1 + ")";
@@ -557,7 +557,7 @@ namespace TelvaRio
                                                     // Inserts only when no such key pair exists.
                                                     // Together with the update, one sent row adds
                                                     // exactly 1 to cnt when both succeed.
-                                                    qrStr = qrStr + " FROM Z_Temp_OrderMaster tb WHERE NOT EXISTS (SELECT OMId,BranchId FROM OrderMaster tbl WHERE tbl.OMId=tb.OMId AND tbl.BranchId=tb.BranchId)";
+                                                    qrStr = qrStr + " FROM Z_Temp_OrderMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT OMId,BranchId FROM OrderMaster tbl WHERE tbl.OMId=tb.OMId AND tbl.BranchId=tb.BranchId)";
                                                     cmd1.CommandText = qrStr;
                                                     cnt = cnt + cmd1.ExecuteNonQuery();
                                                     // Server staging is cleared for this branch once
@@ -765,14 +765,14 @@ namespace TelvaRio
                                                     cmd1.CommandTimeout = 60;
                                                     // Overwrites the server bill row when OMIdBill and
                                                     // BranchId match.
-                                                    qrStr = "UPDATE d1 SET " + strOrderMasterBill2 + " FROM OrderMasterBill d1 INNER JOIN Z_Temp_OrderMasterBill d2 ON d1.OMIdBill=d2.OMIdBill AND d1.BranchId=d2.BranchId;";
+                                                    qrStr = "UPDATE d1 SET " + strOrderMasterBill2 + " FROM OrderMasterBill d1 INNER JOIN Z_Temp_OrderMasterBill d2 ON d1.OMIdBill=d2.OMIdBill AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd1.CommandText = qrStr;
                                                     cnt = cnt + cmd1.ExecuteNonQuery();
                                                     qrStr = " INSERT INTO OrderMasterBill (" + strOrderMasterBill1 + ")";
                                                     qrStr = qrStr + " SELECT " + strOrderMasterBill1;
                                                     // Inserts only unmatched key pairs, so a row is
                                                     // never both updated and inserted in one run.
-                                                    qrStr = qrStr + " FROM Z_Temp_OrderMasterBill tb WHERE NOT EXISTS (SELECT OMIdBill,BranchId FROM OrderMasterBill tbl WHERE tbl.OMIdBill=tb.OMIdBill AND tbl.BranchId=tb.BranchId)";
+                                                    qrStr = qrStr + " FROM Z_Temp_OrderMasterBill tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT OMIdBill,BranchId FROM OrderMasterBill tbl WHERE tbl.OMIdBill=tb.OMIdBill AND tbl.BranchId=tb.BranchId)";
                                                     cmd1.CommandText = qrStr;
                                                     cnt = cnt + cmd1.ExecuteNonQuery();
                                                     // Server staging is cleared for this branch after

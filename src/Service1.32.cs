@@ -265,6 +265,7 @@ namespace TelvaRio
                                             try
                                             {
                                                 cnn11.Open();
+                                                cmd11.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                 // This clears only this branch's staging rows on the
                                                 // server so that stale rows from an aborted tick
                                                 // cannot reach the upsert or the count.
@@ -294,12 +295,12 @@ namespace TelvaRio
                                                 // by NOT EXISTS, so each staged row adds exactly 1
                                                 // to cntAll whether it is new or already on the
                                                 // server.
-                                                strSQL = "UPDATE d1 SET " + strOrderMasterReturn2 + " FROM OrderMasterReturn d1 INNER JOIN Z_Temp_OrderMasterReturn d2 ON d1.OMRId=d2.OMRId AND d1.BranchId=d2.BranchId;";
+                                                strSQL = "UPDATE d1 SET " + strOrderMasterReturn2 + " FROM OrderMasterReturn d1 INNER JOIN Z_Temp_OrderMasterReturn d2 ON d1.OMRId=d2.OMRId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd11.CommandText = strSQL; cntAll = cntAll + cmd11.ExecuteNonQuery();
 
                                                 strSQL = " INSERT INTO OrderMasterReturn (" + strOrderMasterReturn1 + ")";
                                                 strSQL = strSQL + " SELECT " + strOrderMasterReturn1; 
-                                                strSQL = strSQL + " FROM Z_Temp_OrderMasterReturn tb WHERE NOT EXISTS (SELECT OMRId,BranchId FROM OrderMasterReturn tbl WHERE tbl.OMRId=tb.OMRId AND tbl.BranchId=tb.BranchId)";
+                                                strSQL = strSQL + " FROM Z_Temp_OrderMasterReturn tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT OMRId,BranchId FROM OrderMasterReturn tbl WHERE tbl.OMRId=tb.OMRId AND tbl.BranchId=tb.BranchId)";
                                                 cmd11.CommandText = strSQL; cntAll = cntAll + cmd11.ExecuteNonQuery();
 
                                                 strSQL = " ;DELETE FROM Z_Temp_OrderMasterReturn WHERE BranchId=" + PageBase.BranchId;
@@ -445,6 +446,7 @@ namespace TelvaRio
                                             try
                                             {
                                                 cnn11.Open();
+                                                cmd11.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                 // This removes this branch's leftover server staging
                                                 // rows before the new row is copied in.
                                                 cmd11.CommandText = "DELETE FROM Z_Temp_OrderTransaction WHERE BranchId=" + PageBase.BranchId;
@@ -472,12 +474,12 @@ namespace TelvaRio
                                                 // The update runs before the guarded insert so a row
                                                 // is never counted by both. The match is on OTId
                                                 // together with BranchId.
-                                                strSQL = "UPDATE d1 SET " + strOrderTransaction2 + " FROM OrderTransaction d1 INNER JOIN Z_Temp_OrderTransaction d2 ON d1.OTId=d2.OTId AND d1.BranchId=d2.BranchId;";
+                                                strSQL = "UPDATE d1 SET " + strOrderTransaction2 + " FROM OrderTransaction d1 INNER JOIN Z_Temp_OrderTransaction d2 ON d1.OTId=d2.OTId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd11.CommandText = strSQL; cntAll = cntAll + cmd11.ExecuteNonQuery();
 
                                                 strSQL = " INSERT INTO OrderTransaction (" + strOrderTransaction1 + ")";
                                                 strSQL = strSQL + " SELECT " + strOrderTransaction1; 
-                                                strSQL = strSQL + " FROM Z_Temp_OrderTransaction tb WHERE NOT EXISTS (SELECT OTId,BranchId FROM OrderTransaction tbl WHERE tbl.OTId=tb.OTId AND tbl.BranchId=tb.BranchId)";
+                                                strSQL = strSQL + " FROM Z_Temp_OrderTransaction tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT OTId,BranchId FROM OrderTransaction tbl WHERE tbl.OTId=tb.OTId AND tbl.BranchId=tb.BranchId)";
                                                 cmd11.CommandText = strSQL; cntAll = cntAll + cmd11.ExecuteNonQuery();
 
                                                 strSQL = " ;DELETE FROM Z_Temp_OrderTransaction WHERE BranchId=" + PageBase.BranchId;
@@ -623,6 +625,7 @@ namespace TelvaRio
                                             try
                                             {
                                                 cnn11.Open();
+                                                cmd11.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                 // This removes this branch's leftover server staging
                                                 // rows so they do not join into the upsert.
                                                 cmd11.CommandText = "DELETE FROM Z_Temp_OrderTransactionBill WHERE BranchId=" + PageBase.BranchId;
@@ -649,12 +652,12 @@ namespace TelvaRio
                                                 cmd11.CommandTimeout = 60;
                                                 // The update runs before the guarded insert. The key
                                                 // is OTIdBill together with BranchId.
-                                                strSQL = "UPDATE d1 SET " + strOrderTransactionBill2 + " FROM OrderTransactionBill d1 INNER JOIN Z_Temp_OrderTransactionBill d2 ON d1.OTIdBill=d2.OTIdBill AND d1.BranchId=d2.BranchId;";
+                                                strSQL = "UPDATE d1 SET " + strOrderTransactionBill2 + " FROM OrderTransactionBill d1 INNER JOIN Z_Temp_OrderTransactionBill d2 ON d1.OTIdBill=d2.OTIdBill AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd11.CommandText = strSQL; cntAll = cntAll + cmd11.ExecuteNonQuery();
 
                                                 strSQL = " INSERT INTO OrderTransactionBill (" + strOrderTransactionBill1 + ")";
                                                 strSQL = strSQL + " SELECT " + strOrderTransactionBill1; 
-                                                strSQL = strSQL + " FROM Z_Temp_OrderTransactionBill tb WHERE NOT EXISTS (SELECT OTIdBill,BranchId FROM OrderTransactionBill tbl WHERE tbl.OTIdBill=tb.OTIdBill AND tbl.BranchId=tb.BranchId)";
+                                                strSQL = strSQL + " FROM Z_Temp_OrderTransactionBill tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT OTIdBill,BranchId FROM OrderTransactionBill tbl WHERE tbl.OTIdBill=tb.OTIdBill AND tbl.BranchId=tb.BranchId)";
                                                 cmd11.CommandText = strSQL; cntAll = cntAll + cmd11.ExecuteNonQuery();
 
                                                 strSQL = " ;DELETE FROM Z_Temp_OrderTransactionBill WHERE BranchId=" + PageBase.BranchId;

@@ -415,7 +415,7 @@ namespace TelvaRio
                                 cmdServer.CommandTimeout = 60;
                                 // Overwrites an existing central row matched on OTRId plus
                                 // BranchId.
-                                strSQL = @"UPDATE d1 SET " + strOrderTransactionReturn2 + " FROM OrderTransactionReturn d1 INNER JOIN Z_Temp_OrderTransactionReturn d2 ON d1.OTRId=d2.OTRId AND d1.BranchId=d2.BranchId;";
+                                strSQL = @"UPDATE d1 SET " + strOrderTransactionReturn2 + " FROM OrderTransactionReturn d1 INNER JOIN Z_Temp_OrderTransactionReturn d2 ON d1.OTRId=d2.OTRId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                 cmdServer.CommandText = strSQL;
                                 intRecordsAffected = intRecordsAffected + cmdServer.ExecuteNonQuery();
 
@@ -423,7 +423,7 @@ namespace TelvaRio
                                 strSQL = strSQL + " SELECT " + strOrderTransactionReturn1;
                                 // Inserts the row centrally only when it is not there yet. The
                                 // UPDATE and the INSERT therefore never both count it.
-                                strSQL = strSQL + @" FROM Z_Temp_OrderTransactionReturn tb WHERE NOT EXISTS (SELECT OTRId,BranchId FROM OrderTransactionReturn tbl WHERE tbl.OTRId=tb.OTRId AND tbl.BranchId=tb.BranchId)";
+                                strSQL = strSQL + @" FROM Z_Temp_OrderTransactionReturn tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT OTRId,BranchId FROM OrderTransactionReturn tbl WHERE tbl.OTRId=tb.OTRId AND tbl.BranchId=tb.BranchId)";
                                 cmdServer.CommandText = strSQL;
                                 intRecordsAffected = intRecordsAffected + cmdServer.ExecuteNonQuery();
 
@@ -568,7 +568,7 @@ namespace TelvaRio
                                 cmdServer.CommandTimeout = 60;
                                 // Central rows matched on OSC_id plus BranchId get the
                                 // strOther_Services_Client2 assignments.
-                                strSQL = @"UPDATE d1 SET " + strOther_Services_Client2 + " FROM Other_Services_Client d1 INNER JOIN Z_Temp_Other_Services_Client d2 ON d1.OSC_id=d2.OSC_id AND d1.BranchId=d2.BranchId;";
+                                strSQL = @"UPDATE d1 SET " + strOther_Services_Client2 + " FROM Other_Services_Client d1 INNER JOIN Z_Temp_Other_Services_Client d2 ON d1.OSC_id=d2.OSC_id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                 cmdServer.CommandText = strSQL;
                                 intRecordsAffected = intRecordsAffected + cmdServer.ExecuteNonQuery();
 
@@ -576,7 +576,7 @@ namespace TelvaRio
                                 strSQL = strSQL + " SELECT " + strOther_Services_Client1;
                                 // Inserts the row centrally only when no match exists, which
                                 // completes the upsert.
-                                strSQL = strSQL + @" FROM Z_Temp_Other_Services_Client tb WHERE NOT EXISTS (SELECT OSC_id,BranchId FROM Other_Services_Client tbl WHERE tbl.OSC_id=tb.OSC_id AND tbl.BranchId=tb.BranchId)";
+                                strSQL = strSQL + @" FROM Z_Temp_Other_Services_Client tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT OSC_id,BranchId FROM Other_Services_Client tbl WHERE tbl.OSC_id=tb.OSC_id AND tbl.BranchId=tb.BranchId)";
                                 cmdServer.CommandText = strSQL;
                                 intRecordsAffected = intRecordsAffected + cmdServer.ExecuteNonQuery();
 

@@ -100,7 +100,7 @@ namespace TelvaRio
                                 // The UPDATE must run before the INSERT. If the insert ran first,
                                 // the new row would also match this join, be updated again and be
                                 // counted twice.
-                                strQuery = "UPDATE d1 SET " + strOther_Services_ClientAdv2 + " FROM Other_Services_ClientAdv d1 INNER JOIN Z_Temp_Other_Services_ClientAdv d2 ON d1.OSC_id=d2.OSC_id AND d1.BranchId=d2.BranchId;";
+                                strQuery = "UPDATE d1 SET " + strOther_Services_ClientAdv2 + " FROM Other_Services_ClientAdv d1 INNER JOIN Z_Temp_Other_Services_ClientAdv d2 ON d1.OSC_id=d2.OSC_id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                 cmd1.CommandText = strQuery;
                                 // iOnRecord adds up the rows the central server accepted: one from
                                 // either the UPDATE or the INSERT for the single staged row.
@@ -111,7 +111,7 @@ namespace TelvaRio
                                 // The row is inserted only when the central table has no row with
                                 // the same OSC_id and BranchId, so an existing row is never
                                 // duplicated.
-                                strQuery += " FROM Z_Temp_Other_Services_ClientAdv tb WHERE NOT EXISTS (SELECT OSC_id,BranchId FROM Other_Services_ClientAdv tbl WHERE tbl.OSC_id=tb.OSC_id AND tbl.BranchId=tb.BranchId)";
+                                strQuery += " FROM Z_Temp_Other_Services_ClientAdv tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT OSC_id,BranchId FROM Other_Services_ClientAdv tbl WHERE tbl.OSC_id=tb.OSC_id AND tbl.BranchId=tb.BranchId)";
                                 cmd1.CommandText = strQuery;
                                 iOnRecord = iOnRecord + cmd1.ExecuteNonQuery();
 
@@ -313,7 +313,7 @@ namespace TelvaRio
 
                                 // The UPDATE runs before the INSERT so a freshly inserted row is
                                 // not matched and counted a second time.
-                                strQuery = "UPDATE d1 SET " + strOther_Services_ClientBill2 + " FROM Other_Services_ClientBill d1 INNER JOIN Z_Temp_Other_Services_ClientBill d2 ON d1.OSC_idBill=d2.OSC_idBill AND d1.BranchId=d2.BranchId;";
+                                strQuery = "UPDATE d1 SET " + strOther_Services_ClientBill2 + " FROM Other_Services_ClientBill d1 INNER JOIN Z_Temp_Other_Services_ClientBill d2 ON d1.OSC_idBill=d2.OSC_idBill AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                 cmd1.CommandText = strQuery;
                                 iOnRecord = iOnRecord + cmd1.ExecuteNonQuery();
 
@@ -321,7 +321,7 @@ namespace TelvaRio
                                 strQuery += " SELECT " + strOther_Services_ClientBill1;
                                 // The NOT EXISTS check on OSC_idBill and BranchId keeps a row that
                                 // already exists centrally from being inserted twice.
-                                strQuery += " FROM Z_Temp_Other_Services_ClientBill tb WHERE NOT EXISTS (SELECT OSC_idBill,BranchId FROM Other_Services_ClientBill tbl WHERE tbl.OSC_idBill=tb.OSC_idBill AND tbl.BranchId=tb.BranchId)";
+                                strQuery += " FROM Z_Temp_Other_Services_ClientBill tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT OSC_idBill,BranchId FROM Other_Services_ClientBill tbl WHERE tbl.OSC_idBill=tb.OSC_idBill AND tbl.BranchId=tb.BranchId)";
                                 cmd1.CommandText = strQuery;
                                 iOnRecord = iOnRecord + cmd1.ExecuteNonQuery();
 
@@ -504,13 +504,13 @@ namespace TelvaRio
 
                                 // The UPDATE runs before the INSERT so a just-inserted row is not
                                 // updated and counted again.
-                                strQuery = "UPDATE d1 SET " + strOther_Services_Master2 + " FROM Other_Services_Master d1 INNER JOIN Z_Temp_Other_Services_Master d2 ON d1.OSM_id=d2.OSM_id AND d1.BranchId=d2.BranchId;";
+                                strQuery = "UPDATE d1 SET " + strOther_Services_Master2 + " FROM Other_Services_Master d1 INNER JOIN Z_Temp_Other_Services_Master d2 ON d1.OSM_id=d2.OSM_id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                 cmd1.CommandText = strQuery;
                                 iOnRecord = iOnRecord + cmd1.ExecuteNonQuery();
 
                                 strQuery = " INSERT INTO Other_Services_Master (" + strOther_Services_Master1 + ")";
                                 strQuery += " SELECT " + strOther_Services_Master1;
-                                strQuery += " FROM Z_Temp_Other_Services_Master tb WHERE NOT EXISTS (SELECT OSM_id,BranchId FROM Other_Services_Master tbl WHERE tbl.OSM_id=tb.OSM_id AND tbl.BranchId=tb.BranchId)";
+                                strQuery += " FROM Z_Temp_Other_Services_Master tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT OSM_id,BranchId FROM Other_Services_Master tbl WHERE tbl.OSM_id=tb.OSM_id AND tbl.BranchId=tb.BranchId)";
                                 cmd1.CommandText = strQuery;
                                 iOnRecord = iOnRecord + cmd1.ExecuteNonQuery();
 
@@ -688,13 +688,13 @@ namespace TelvaRio
 
                                 // The UPDATE runs before the INSERT so a new row is not matched a
                                 // second time and counted twice.
-                                strQuery = "UPDATE d1 SET " + strOutletMaster2 + " FROM OutletMaster d1 INNER JOIN Z_Temp_OutletMaster d2 ON d1.OMId=d2.OMId AND d1.BranchId=d2.BranchId;";
+                                strQuery = "UPDATE d1 SET " + strOutletMaster2 + " FROM OutletMaster d1 INNER JOIN Z_Temp_OutletMaster d2 ON d1.OMId=d2.OMId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                 cmd1.CommandText = strQuery;
                                 iOnRecord = iOnRecord + cmd1.ExecuteNonQuery();
 
                                 strQuery = " INSERT INTO OutletMaster (" + strOutletMaster1 + ")";
                                 strQuery += " SELECT " + strOutletMaster1;
-                                strQuery += " FROM Z_Temp_OutletMaster tb WHERE NOT EXISTS (SELECT OMId,BranchId FROM OutletMaster tbl WHERE tbl.OMId=tb.OMId AND tbl.BranchId=tb.BranchId)";
+                                strQuery += " FROM Z_Temp_OutletMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT OMId,BranchId FROM OutletMaster tbl WHERE tbl.OMId=tb.OMId AND tbl.BranchId=tb.BranchId)";
                                 cmd1.CommandText = strQuery;
                                 iOnRecord = iOnRecord + cmd1.ExecuteNonQuery();
 

@@ -102,7 +102,7 @@ namespace TelvaRio
                                                     // Overwrites an existing server row that has the
                                                     // same PurchaseID and BranchId. strPurchase2 must
                                                     // hold the SET assignments, reading from d2.
-                                                    strSqlQry = "UPDATE d1 SET " + strPurchase2 + " FROM Purchase d1 INNER JOIN Z_Temp_Purchase d2 ON d1.PurchaseID=d2.PurchaseID AND d1.BranchId=d2.BranchId;";
+                                                    strSqlQry = "UPDATE d1 SET " + strPurchase2 + " FROM Purchase d1 INNER JOIN Z_Temp_Purchase d2 ON d1.PurchaseID=d2.PurchaseID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd_Server.CommandText = strSqlQry;
                                                     j = j + cmd_Server.ExecuteNonQuery();
 
@@ -113,7 +113,7 @@ namespace TelvaRio
                                                     // so j ends at 1.
                                                     strSqlQry = " INSERT INTO Purchase (" + strPurchase1 + ")";
                                                     strSqlQry = strSqlQry + " SELECT " + strPurchase1;
-                                                    strSqlQry = strSqlQry + " FROM Z_Temp_Purchase tb WHERE NOT EXISTS (SELECT PurchaseID,BranchId FROM Purchase tbl WHERE tbl.PurchaseID=tb.PurchaseID AND tbl.BranchId=tb.BranchId)";
+                                                    strSqlQry = strSqlQry + " FROM Z_Temp_Purchase tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT PurchaseID,BranchId FROM Purchase tbl WHERE tbl.PurchaseID=tb.PurchaseID AND tbl.BranchId=tb.BranchId)";
                                                     cmd_Server.CommandText = strSqlQry;
                                                     j = j + cmd_Server.ExecuteNonQuery();
 
@@ -338,7 +338,7 @@ namespace TelvaRio
                                                     // Updates the server row that matches
                                                     // PurchaseTransID and BranchId, using the SET clause
                                                     // from strPurchase_DetailsItem2.
-                                                    strSqlQry = "UPDATE d1 SET " + strPurchase_DetailsItem2 + " FROM Purchase_DetailsItem d1 INNER JOIN Z_Temp_Purchase_DetailsItem d2 ON d1.PurchaseTransID=d2.PurchaseTransID AND d1.BranchId=d2.BranchId;";
+                                                    strSqlQry = "UPDATE d1 SET " + strPurchase_DetailsItem2 + " FROM Purchase_DetailsItem d1 INNER JOIN Z_Temp_Purchase_DetailsItem d2 ON d1.PurchaseTransID=d2.PurchaseTransID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd_Server.CommandText = strSqlQry;
                                                     j = j + cmd_Server.ExecuteNonQuery();
 
@@ -347,7 +347,7 @@ namespace TelvaRio
                                                     // UPDATE and INSERT counts add up to 1 either way.
                                                     strSqlQry = " INSERT INTO Purchase_DetailsItem (" + strPurchase_DetailsItem1 + ")";
                                                     strSqlQry = strSqlQry + " SELECT " + strPurchase_DetailsItem1;
-                                                    strSqlQry = strSqlQry + " FROM Z_Temp_Purchase_DetailsItem tb WHERE NOT EXISTS (SELECT PurchaseTransID,BranchId FROM Purchase_DetailsItem tbl WHERE tbl.PurchaseTransID=tb.PurchaseTransID AND tbl.BranchId=tb.BranchId)";
+                                                    strSqlQry = strSqlQry + " FROM Z_Temp_Purchase_DetailsItem tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT PurchaseTransID,BranchId FROM Purchase_DetailsItem tbl WHERE tbl.PurchaseTransID=tb.PurchaseTransID AND tbl.BranchId=tb.BranchId)";
                                                     cmd_Server.CommandText = strSqlQry;
                                                     j = j + cmd_Server.ExecuteNonQuery();
 
@@ -551,7 +551,7 @@ namespace TelvaRio
 
                                                     // Overwrites the server row that has the same
                                                     // TransID and BranchId.
-                                                    strSqlQry = "UPDATE d1 SET " + strPurchase_DetailsItem_LOG2 + " FROM Purchase_DetailsItem_LOG d1 INNER JOIN Z_Temp_Purchase_DetailsItem_LOG d2 ON d1.TransID=d2.TransID AND d1.BranchId=d2.BranchId;";
+                                                    strSqlQry = "UPDATE d1 SET " + strPurchase_DetailsItem_LOG2 + " FROM Purchase_DetailsItem_LOG d1 INNER JOIN Z_Temp_Purchase_DetailsItem_LOG d2 ON d1.TransID=d2.TransID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd_Server.CommandText = strSqlQry;
                                                     j = j + cmd_Server.ExecuteNonQuery();
 
@@ -560,7 +560,7 @@ namespace TelvaRio
                                                     // UPDATE and INSERT affects it, giving j = 1.
                                                     strSqlQry = " INSERT INTO Purchase_DetailsItem_LOG (" + strPurchase_DetailsItem_LOG1 + ")";
                                                     strSqlQry = strSqlQry + " SELECT " + strPurchase_DetailsItem_LOG1;
-                                                    strSqlQry = strSqlQry + " FROM Z_Temp_Purchase_DetailsItem_LOG tb WHERE NOT EXISTS (SELECT TransID,BranchId FROM Purchase_DetailsItem_LOG tbl WHERE tbl.TransID=tb.TransID AND tbl.BranchId=tb.BranchId)";
+                                                    strSqlQry = strSqlQry + " FROM Z_Temp_Purchase_DetailsItem_LOG tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TransID,BranchId FROM Purchase_DetailsItem_LOG tbl WHERE tbl.TransID=tb.TransID AND tbl.BranchId=tb.BranchId)";
                                                     cmd_Server.CommandText = strSqlQry;
                                                     j = j + cmd_Server.ExecuteNonQuery();
 
@@ -759,7 +759,7 @@ namespace TelvaRio
 
                                                     // Updates the matching server row by TransID and
                                                     // BranchId.
-                                                    strSqlQry = "UPDATE d1 SET " + strPurchase_LOG2 + " FROM Purchase_LOG d1 INNER JOIN Z_Temp_Purchase_LOG d2 ON d1.TransID=d2.TransID AND d1.BranchId=d2.BranchId;";
+                                                    strSqlQry = "UPDATE d1 SET " + strPurchase_LOG2 + " FROM Purchase_LOG d1 INNER JOIN Z_Temp_Purchase_LOG d2 ON d1.TransID=d2.TransID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd_Server.CommandText = strSqlQry;
                                                     j = j + cmd_Server.ExecuteNonQuery();
 
@@ -768,7 +768,7 @@ namespace TelvaRio
                                                     // duplicate it.
                                                     strSqlQry = " INSERT INTO Purchase_LOG (" + strPurchase_LOG1 + ")";
                                                     strSqlQry = strSqlQry + " SELECT " + strPurchase_LOG1;
-                                                    strSqlQry = strSqlQry + " FROM Z_Temp_Purchase_LOG tb WHERE NOT EXISTS (SELECT TransID,BranchId FROM Purchase_LOG tbl WHERE tbl.TransID=tb.TransID AND tbl.BranchId=tb.BranchId)";
+                                                    strSqlQry = strSqlQry + " FROM Z_Temp_Purchase_LOG tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TransID,BranchId FROM Purchase_LOG tbl WHERE tbl.TransID=tb.TransID AND tbl.BranchId=tb.BranchId)";
                                                     cmd_Server.CommandText = strSqlQry;
                                                     j = j + cmd_Server.ExecuteNonQuery();
 

@@ -111,7 +111,7 @@ namespace TelvaRio
                                 // Upsert step one: rows already on the server, matched on
                                 // PurchaseOrderId plus BranchId, are overwritten from staging.
                                 // BranchId is part of the key because ids repeat across branches.
-                                String strQry = "UPDATE d1 SET " + strPurchaseOrder2 + " FROM PurchaseOrder d1 INNER JOIN Z_Temp_PurchaseOrder d2 ON d1.PurchaseOrderId=d2.PurchaseOrderId AND d1.BranchId=d2.BranchId;";
+                                String strQry = "UPDATE d1 SET " + strPurchaseOrder2 + " FROM PurchaseOrder d1 INNER JOIN Z_Temp_PurchaseOrder d2 ON d1.PurchaseOrderId=d2.PurchaseOrderId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                 cmd1.CommandText = strQry;
                                 // ExecuteNonQuery returns the number of affected rows. This count
                                 // feeds the check that decides whether the local row is flagged.
@@ -125,7 +125,7 @@ namespace TelvaRio
                                 // counted once. Example: a new order gives UPDATE 0 and INSERT 1,
                                 // a total of 1; a re-sent order gives UPDATE 1 and INSERT 0, also
                                 // 1.
-                                strQry = strQry + "WHERE NOT EXISTS (SELECT PurchaseOrderId,BranchId FROM PurchaseOrder tbl WHERE tbl.PurchaseOrderId=tb.PurchaseOrderId AND tbl.BranchId=tb.BranchId)";
+                                strQry = strQry + "WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT PurchaseOrderId,BranchId FROM PurchaseOrder tbl WHERE tbl.PurchaseOrderId=tb.PurchaseOrderId AND tbl.BranchId=tb.BranchId)";
                                 cmd1.CommandText = strQry;
                                 iRecUpdate = iRecUpdate + cmd1.ExecuteNonQuery();
 
@@ -331,7 +331,7 @@ namespace TelvaRio
                                 }
                                 //TO UPDATE RECORD
                                 cmd1.CommandTimeout = 60;
-                                String strQry = "UPDATE d1 SET " + strPurchaseOrderTrans2 + " FROM PurchaseOrderTrans d1 INNER JOIN Z_Temp_PurchaseOrderTrans d2 ON d1.PurchaseOrderTransId=d2.PurchaseOrderTransId AND d1.BranchId=d2.BranchId;";
+                                String strQry = "UPDATE d1 SET " + strPurchaseOrderTrans2 + " FROM PurchaseOrderTrans d1 INNER JOIN Z_Temp_PurchaseOrderTrans d2 ON d1.PurchaseOrderTransId=d2.PurchaseOrderTransId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                 cmd1.CommandText = strQry;
                                 // This count and the INSERT count below together must reach the
                                 // number of rows read before the local flag is set.
@@ -343,7 +343,7 @@ namespace TelvaRio
                                 strQry = strQry + " FROM Z_Temp_PurchaseOrderTrans tb ";
                                 // Inserts only the lines the UPDATE did not match, so each staged
                                 // row is counted exactly once.
-                                strQry = strQry + "WHERE NOT EXISTS (SELECT PurchaseOrderTransId,BranchId FROM PurchaseOrderTrans tbl WHERE tbl.PurchaseOrderTransId=tb.PurchaseOrderTransId AND tbl.BranchId=tb.BranchId)";
+                                strQry = strQry + "WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT PurchaseOrderTransId,BranchId FROM PurchaseOrderTrans tbl WHERE tbl.PurchaseOrderTransId=tb.PurchaseOrderTransId AND tbl.BranchId=tb.BranchId)";
                                 cmd1.CommandText = strQry;
                                 iRecUpdate = iRecUpdate + cmd1.ExecuteNonQuery();
 
@@ -523,14 +523,14 @@ namespace TelvaRio
                                 cmd1.CommandTimeout = 60;
                                 // Overwrites a return that is already on the server. A new return
                                 // is added by the INSERT below instead.
-                                String strQry = "UPDATE d1 SET " + strPurchaseReturn2 + " FROM PurchaseReturn d1 INNER JOIN Z_Temp_PurchaseReturn d2 ON d1.PurchaseReturnID=d2.PurchaseReturnID AND d1.BranchId=d2.BranchId;";
+                                String strQry = "UPDATE d1 SET " + strPurchaseReturn2 + " FROM PurchaseReturn d1 INNER JOIN Z_Temp_PurchaseReturn d2 ON d1.PurchaseReturnID=d2.PurchaseReturnID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                 cmd1.CommandText = strQry;
                                 iRecUpdate = iRecUpdate + cmd1.ExecuteNonQuery();
                                 //TO INSERT RECORD
                                 strQry = " INSERT INTO PurchaseReturn (" + strPurchaseReturn1 + ")";
                                 strQry = strQry + " SELECT " + strPurchaseReturn1;
                                 strQry = strQry + " FROM Z_Temp_PurchaseReturn tb ";
-                                strQry = strQry + "WHERE NOT EXISTS (SELECT PurchaseReturnID,BranchId FROM PurchaseReturn tbl WHERE tbl.PurchaseReturnID=tb.PurchaseReturnID AND tbl.BranchId=tb.BranchId)";
+                                strQry = strQry + "WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT PurchaseReturnID,BranchId FROM PurchaseReturn tbl WHERE tbl.PurchaseReturnID=tb.PurchaseReturnID AND tbl.BranchId=tb.BranchId)";
                                 cmd1.CommandText = strQry;
                                 iRecUpdate = iRecUpdate + cmd1.ExecuteNonQuery();
 
@@ -706,14 +706,14 @@ namespace TelvaRio
                                 cmd1.CommandTimeout = 60;
                                 // The join uses TransID rather than a table-named id, matching the
                                 // ORDER BY and the NOT EXISTS check.
-                                String strQry = "UPDATE d1 SET " + strPurchaseReturn_Items2 + " FROM PurchaseReturn_Items d1 INNER JOIN Z_Temp_PurchaseReturn_Items d2 ON d1.TransID=d2.TransID AND d1.BranchId=d2.BranchId;";
+                                String strQry = "UPDATE d1 SET " + strPurchaseReturn_Items2 + " FROM PurchaseReturn_Items d1 INNER JOIN Z_Temp_PurchaseReturn_Items d2 ON d1.TransID=d2.TransID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                 cmd1.CommandText = strQry;
                                 iRecUpdate = iRecUpdate + cmd1.ExecuteNonQuery();
                                 //TO INSERT RECORD
                                 strQry = " INSERT INTO PurchaseReturn_Items (" + strPurchaseReturn_Items1 + ")";
                                 strQry = strQry + " SELECT " + strPurchaseReturn_Items1;
                                 strQry = strQry + " FROM Z_Temp_PurchaseReturn_Items tb ";
-                                strQry = strQry + "WHERE NOT EXISTS (SELECT TransID,BranchId FROM PurchaseReturn_Items tbl WHERE tbl.TransID=tb.TransID AND tbl.BranchId=tb.BranchId)";
+                                strQry = strQry + "WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TransID,BranchId FROM PurchaseReturn_Items tbl WHERE tbl.TransID=tb.TransID AND tbl.BranchId=tb.BranchId)";
                                 cmd1.CommandText = strQry;
                                 iRecUpdate = iRecUpdate + cmd1.ExecuteNonQuery();
 

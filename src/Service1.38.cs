@@ -205,7 +205,7 @@ namespace TelvaRio
                                                 // strPurchaseTransaction2 is spliced in as the SET
                                                 // clause and comes from the second result set of
                                                 // Set_XMLdata1_TypeIUD.
-                                                Sql = "UPDATE d1 SET " + strPurchaseTransaction2 + " FROM PurchaseTransaction d1 INNER JOIN Z_Temp_PurchaseTransaction d2 ON d1.PTId=d2.PTId AND d1.BranchId=d2.BranchId;";
+                                                Sql = "UPDATE d1 SET " + strPurchaseTransaction2 + " FROM PurchaseTransaction d1 INNER JOIN Z_Temp_PurchaseTransaction d2 ON d1.PTId=d2.PTId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdInner2.CommandText = Sql;
                                                 UpdRows = UpdRows + cmdInner2.ExecuteNonQuery();
 
@@ -213,7 +213,7 @@ namespace TelvaRio
                                                 Sql = Sql + " SELECT " + strPurchaseTransaction1;
                                                 // A row is identified by PTId and BranchId together,
                                                 // the same key the UPDATE joins on.
-                                                Sql = Sql + " FROM Z_Temp_PurchaseTransaction tb WHERE NOT EXISTS (SELECT PTId,BranchId FROM PurchaseTransaction tbl WHERE tbl.PTId=tb.PTId AND tbl.BranchId=tb.BranchId)";
+                                                Sql = Sql + " FROM Z_Temp_PurchaseTransaction tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT PTId,BranchId FROM PurchaseTransaction tbl WHERE tbl.PTId=tb.PTId AND tbl.BranchId=tb.BranchId)";
                                                 cmdInner2.CommandText = Sql;
                                                 UpdRows = UpdRows + cmdInner2.ExecuteNonQuery();
 
@@ -443,13 +443,13 @@ namespace TelvaRio
                                                 cmdInner2.CommandTimeout = 60;
                                                 // Updating before inserting keeps each row counted
                                                 // once in UpdRows.
-                                                Sql = "UPDATE d1 SET " + strPurchaseReturnLog2 + " FROM PurchaseReturnLog d1 INNER JOIN Z_Temp_PurchaseReturnLog d2 ON d1.PurchaseReturnLogID=d2.PurchaseReturnLogID AND d1.BranchId=d2.BranchId;";
+                                                Sql = "UPDATE d1 SET " + strPurchaseReturnLog2 + " FROM PurchaseReturnLog d1 INNER JOIN Z_Temp_PurchaseReturnLog d2 ON d1.PurchaseReturnLogID=d2.PurchaseReturnLogID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdInner2.CommandText = Sql;
                                                 UpdRows = UpdRows + cmdInner2.ExecuteNonQuery();
 
                                                 Sql = " INSERT INTO PurchaseReturnLog (" + strPurchaseReturnLog1+ ")";
                                                 Sql = Sql + " SELECT " + strPurchaseReturnLog1;
-                                                Sql = Sql + " FROM Z_Temp_PurchaseReturnLog tb WHERE NOT EXISTS (SELECT PurchaseReturnLogID,BranchId FROM PurchaseReturnLog tbl WHERE tbl.PurchaseReturnLogID=tb.PurchaseReturnLogID AND tbl.BranchId=tb.BranchId)";
+                                                Sql = Sql + " FROM Z_Temp_PurchaseReturnLog tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT PurchaseReturnLogID,BranchId FROM PurchaseReturnLog tbl WHERE tbl.PurchaseReturnLogID=tb.PurchaseReturnLogID AND tbl.BranchId=tb.BranchId)";
                                                 cmdInner2.CommandText = Sql;
                                                 UpdRows = UpdRows + cmdInner2.ExecuteNonQuery();
 
@@ -653,13 +653,13 @@ namespace TelvaRio
                                                 cmdInner2.CommandTimeout = 60;
                                                 // The UPDATE comes first so the INSERT below adds
                                                 // only rows head office lacks.
-                                                Sql = "UPDATE d1 SET " + strQueryText2 + " FROM QueryText d1 INNER JOIN Z_Temp_QueryText d2 ON d1.QueryID=d2.QueryID AND d1.BranchId=d2.BranchId;";
+                                                Sql = "UPDATE d1 SET " + strQueryText2 + " FROM QueryText d1 INNER JOIN Z_Temp_QueryText d2 ON d1.QueryID=d2.QueryID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdInner2.CommandText = Sql;
                                                 UpdRows = UpdRows + cmdInner2.ExecuteNonQuery();
 
                                                 Sql = " INSERT INTO QueryText (" + strQueryText1+ ")";
                                                 Sql = Sql + " SELECT " + strQueryText1;
-                                                Sql = Sql + " FROM Z_Temp_QueryText tb WHERE NOT EXISTS (SELECT QueryID,BranchId FROM QueryText tbl WHERE tbl.QueryID=tb.QueryID AND tbl.BranchId=tb.BranchId)";
+                                                Sql = Sql + " FROM Z_Temp_QueryText tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT QueryID,BranchId FROM QueryText tbl WHERE tbl.QueryID=tb.QueryID AND tbl.BranchId=tb.BranchId)";
                                                 cmdInner2.CommandText = Sql;
                                                 UpdRows = UpdRows + cmdInner2.ExecuteNonQuery();
 
@@ -829,13 +829,13 @@ namespace TelvaRio
                                                 cmdInner2.CommandTimeout = 60;
                                                 // The update comes before the insert, so an existing
                                                 // row counts 1 and a new row counts 1, never 2.
-                                                Sql = "UPDATE d1 SET " + strPurchaseReturn_ItemsLog2 + " FROM PurchaseReturn_ItemsLog d1 INNER JOIN Z_Temp_PurchaseReturn_ItemsLog d2 ON d1.TransLogID=d2.TransLogID AND d1.BranchId=d2.BranchId;";
+                                                Sql = "UPDATE d1 SET " + strPurchaseReturn_ItemsLog2 + " FROM PurchaseReturn_ItemsLog d1 INNER JOIN Z_Temp_PurchaseReturn_ItemsLog d2 ON d1.TransLogID=d2.TransLogID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdInner2.CommandText = Sql;
                                                 UpdRows = UpdRows + cmdInner2.ExecuteNonQuery();
 
                                                 Sql = " INSERT INTO PurchaseReturn_ItemsLog (" + strPurchaseReturn_ItemsLog1+ ")";
                                                 Sql = Sql + " SELECT " + strPurchaseReturn_ItemsLog1;
-                                                Sql = Sql + " FROM Z_Temp_PurchaseReturn_ItemsLog tb WHERE NOT EXISTS (SELECT TransLogID,BranchId FROM PurchaseReturn_ItemsLog tbl WHERE tbl.TransLogID=tb.TransLogID AND tbl.BranchId=tb.BranchId)";
+                                                Sql = Sql + " FROM Z_Temp_PurchaseReturn_ItemsLog tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TransLogID,BranchId FROM PurchaseReturn_ItemsLog tbl WHERE tbl.TransLogID=tb.TransLogID AND tbl.BranchId=tb.BranchId)";
                                                 cmdInner2.CommandText = Sql;
                                                 UpdRows = UpdRows + cmdInner2.ExecuteNonQuery();
 

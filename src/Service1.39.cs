@@ -120,7 +120,7 @@ namespace TelvaRio
                                                 // from strReceptionMaster2, and rows match on
                                                 // ReceptionId plus BranchId.
                                                 _Query = "UPDATE d1 SET " + strReceptionMaster2 +
-                                                    " FROM ReceptionMaster d1 INNER JOIN Z_Temp_ReceptionMaster d2 ON d1.ReceptionId=d2.ReceptionId AND d1.BranchId=d2.BranchId;";
+                                                    " FROM ReceptionMaster d1 INNER JOIN Z_Temp_ReceptionMaster d2 ON d1.ReceptionId=d2.ReceptionId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
 
                                                 cmdSV.CommandText = _Query;
                                                 // Rows matched by the UPDATE count as uploaded. For
@@ -133,7 +133,7 @@ namespace TelvaRio
                                                 // _Count, whether it is new or existing.
                                                 _Query = " INSERT INTO ReceptionMaster (" + strReceptionMaster1 + ")";
                                                 _Query = _Query + " SELECT " + strReceptionMaster1;
-                                                _Query = _Query + " FROM Z_Temp_ReceptionMaster tb WHERE NOT EXISTS (SELECT ReceptionId,BranchId FROM ReceptionMaster tbl WHERE tbl.ReceptionId=tb.ReceptionId AND tbl.BranchId=tb.BranchId)";
+                                                _Query = _Query + " FROM Z_Temp_ReceptionMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ReceptionId,BranchId FROM ReceptionMaster tbl WHERE tbl.ReceptionId=tb.ReceptionId AND tbl.BranchId=tb.BranchId)";
 
                                                 cmdSV.CommandText = _Query;
                                                 _Count = _Count + cmdSV.ExecuteNonQuery();
@@ -389,7 +389,7 @@ namespace TelvaRio
                                                 // The UPDATE runs before the INSERT, so one staged
                                                 // row is counted once: either updated or inserted.
                                                 _Query = "UPDATE d1 SET " + strReceptionSetting2 +
-                                                    " FROM ReceptionSetting d1 INNER JOIN Z_Temp_ReceptionSetting d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId;";
+                                                    " FROM ReceptionSetting d1 INNER JOIN Z_Temp_ReceptionSetting d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
 
                                                 cmdSV.CommandText = _Query;
                                                 _Count = _Count + cmdSV.ExecuteNonQuery();
@@ -399,7 +399,7 @@ namespace TelvaRio
                                                 // NOT EXISTS on ID and BranchId inserts only rows
                                                 // the server lacks. Re-sending an already merged row
                                                 // updates it instead of duplicating it.
-                                                _Query = _Query + " FROM Z_Temp_ReceptionSetting tb WHERE NOT EXISTS (SELECT ID,BranchId FROM ReceptionSetting tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
+                                                _Query = _Query + " FROM Z_Temp_ReceptionSetting tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM ReceptionSetting tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
 
                                                 cmdSV.CommandText = _Query;
                                                 _Count = _Count + cmdSV.ExecuteNonQuery();
@@ -625,7 +625,7 @@ namespace TelvaRio
                                                 // Updating before inserting keeps the count at 1 per
                                                 // staged row.
                                                 _Query = "UPDATE d1 SET " + strRecipe_ItemStockRateSetting2 +
-                                                    " FROM Recipe_ItemStockRateSetting d1 INNER JOIN Z_Temp_Recipe_ItemStockRateSetting d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId;";
+                                                    " FROM Recipe_ItemStockRateSetting d1 INNER JOIN Z_Temp_Recipe_ItemStockRateSetting d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
 
                                                 cmdSV.CommandText = _Query;
                                                 _Count = _Count + cmdSV.ExecuteNonQuery();
@@ -634,7 +634,7 @@ namespace TelvaRio
                                                 _Query = _Query + " SELECT " + strRecipe_ItemStockRateSetting1;
                                                 // Inserts only rows the server does not yet have for
                                                 // this ID and BranchId.
-                                                _Query = _Query + " FROM Z_Temp_Recipe_ItemStockRateSetting tb WHERE NOT EXISTS (SELECT ID,BranchId FROM Recipe_ItemStockRateSetting tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
+                                                _Query = _Query + " FROM Z_Temp_Recipe_ItemStockRateSetting tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM Recipe_ItemStockRateSetting tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
 
                                                 cmdSV.CommandText = _Query;
                                                 _Count = _Count + cmdSV.ExecuteNonQuery();
@@ -857,7 +857,7 @@ namespace TelvaRio
                                                 // The UPDATE comes first, so a row inserted below is
                                                 // not also updated and counted twice.
                                                 _Query = "UPDATE d1 SET " + strReminderMaster2 +
-                                                    " FROM ReminderMaster d1 INNER JOIN Z_Temp_ReminderMaster d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId;";
+                                                    " FROM ReminderMaster d1 INNER JOIN Z_Temp_ReminderMaster d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
 
                                                 cmdSV.CommandText = _Query;
                                                 _Count = _Count + cmdSV.ExecuteNonQuery();
@@ -866,7 +866,7 @@ namespace TelvaRio
                                                 _Query = _Query + " SELECT " + strReminderMaster1;
                                                 // NOT EXISTS on ID and BranchId makes a repeated
                                                 // upload update the row, not duplicate it.
-                                                _Query = _Query + " FROM Z_Temp_ReminderMaster tb WHERE NOT EXISTS (SELECT ID,BranchId FROM ReminderMaster tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
+                                                _Query = _Query + " FROM Z_Temp_ReminderMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM ReminderMaster tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
 
                                                 cmdSV.CommandText = _Query;
                                                 _Count = _Count + cmdSV.ExecuteNonQuery();

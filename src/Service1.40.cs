@@ -363,7 +363,7 @@ namespace TelvaRio
                                                 // The update matches on Trans_Id together with
                                                 // BranchId so that rows from other branches with the
                                                 // same Trans_Id are left alone.
-                                                sSql = "UPDATE d1 SET " + strRequirementDepartmentTrans2 + " FROM RequirementDepartmentTrans d1 INNER JOIN Z_Temp_RequirementDepartmentTrans d2 ON d1.Trans_Id=d2.Trans_Id AND d1.BranchId=d2.BranchId;";
+                                                sSql = "UPDATE d1 SET " + strRequirementDepartmentTrans2 + " FROM RequirementDepartmentTrans d1 INNER JOIN Z_Temp_RequirementDepartmentTrans d2 ON d1.Trans_Id=d2.Trans_Id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 SqlCmdOnline.CommandText = sSql;
                                                 // For one sent row, the UPDATE or the INSERT gives 1
                                                 // and the other gives 0, so the sum is 1.
@@ -373,7 +373,7 @@ namespace TelvaRio
                                                 sSql = sSql + " SELECT " + strRequirementDepartmentTrans1;
                                                 // NOT EXISTS makes a resend after a partial failure
                                                 // update the row rather than insert it twice.
-                                                sSql += " FROM Z_Temp_RequirementDepartmentTrans tb WHERE NOT EXISTS (SELECT Trans_Id,BranchId FROM RequirementDepartmentTrans tbl WHERE tbl.Trans_Id=tb.Trans_Id AND tbl.BranchId=tb.BranchId)";
+                                                sSql += " FROM Z_Temp_RequirementDepartmentTrans tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Trans_Id,BranchId FROM RequirementDepartmentTrans tbl WHERE tbl.Trans_Id=tb.Trans_Id AND tbl.BranchId=tb.BranchId)";
                                                 SqlCmdOnline.CommandText = sSql;
                                                 iRetVal += SqlCmdOnline.ExecuteNonQuery();
 
@@ -572,13 +572,13 @@ namespace TelvaRio
 
                                                 // Matching needs both LUId and BranchId. Matching on
                                                 // LUId alone would reach other branches' rows.
-                                                sSql = "UPDATE d1 SET " + strRoom_Linked2 + " FROM Room_Linked d1 INNER JOIN Z_Temp_Room_Linked d2 ON d1.LUId=d2.LUId AND d1.BranchId=d2.BranchId;";
+                                                sSql = "UPDATE d1 SET " + strRoom_Linked2 + " FROM Room_Linked d1 INNER JOIN Z_Temp_Room_Linked d2 ON d1.LUId=d2.LUId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 SqlCmdOnline.CommandText = sSql;
                                                 iRetVal += SqlCmdOnline.ExecuteNonQuery();
 
                                                 sSql = " INSERT INTO Room_Linked (" + strRoom_Linked1 + ")";
                                                 sSql = sSql + " SELECT " + strRoom_Linked1;
-                                                sSql += " FROM Z_Temp_Room_Linked tb WHERE NOT EXISTS (SELECT LUId,BranchId FROM Room_Linked tbl WHERE tbl.LUId=tb.LUId AND tbl.BranchId=tb.BranchId)";
+                                                sSql += " FROM Z_Temp_Room_Linked tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT LUId,BranchId FROM Room_Linked tbl WHERE tbl.LUId=tb.LUId AND tbl.BranchId=tb.BranchId)";
                                                 SqlCmdOnline.CommandText = sSql;
                                                 // The summed count for one record is 1 on success,
                                                 // whether it was updated or inserted.
@@ -775,13 +775,13 @@ namespace TelvaRio
 
                                                 // Existing bookings are matched on RLBId and
                                                 // BranchId together.
-                                                sSql = "UPDATE d1 SET " + strRoom_Linked_Booking2 + " FROM Room_Linked_Booking d1 INNER JOIN Z_Temp_Room_Linked_Booking d2 ON d1.RLBId=d2.RLBId AND d1.BranchId=d2.BranchId;";
+                                                sSql = "UPDATE d1 SET " + strRoom_Linked_Booking2 + " FROM Room_Linked_Booking d1 INNER JOIN Z_Temp_Room_Linked_Booking d2 ON d1.RLBId=d2.RLBId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 SqlCmdOnline.CommandText = sSql;
                                                 iRetVal += SqlCmdOnline.ExecuteNonQuery();
 
                                                 sSql = " INSERT INTO Room_Linked_Booking (" + strRoom_Linked_Booking1 + ")";
                                                 sSql = sSql + " SELECT " + strRoom_Linked_Booking1;
-                                                sSql += " FROM Z_Temp_Room_Linked_Booking tb WHERE NOT EXISTS (SELECT RLBId,BranchId FROM Room_Linked_Booking tbl WHERE tbl.RLBId=tb.RLBId AND tbl.BranchId=tb.BranchId)";
+                                                sSql += " FROM Z_Temp_Room_Linked_Booking tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT RLBId,BranchId FROM Room_Linked_Booking tbl WHERE tbl.RLBId=tb.RLBId AND tbl.BranchId=tb.BranchId)";
                                                 SqlCmdOnline.CommandText = sSql;
                                                 // The INSERT adds the booking only if the UPDATE
                                                 // found no match, so the total stays 1 for one row.

@@ -103,7 +103,7 @@ namespace TelvaRio
                                                 // UPDATE has just refreshed is never inserted a
                                                 // second time. If the order were reversed, a newly
                                                 // inserted row would also be counted by the UPDATE.
-                                                strSql = "UPDATE d1 SET " + strRoomBookingMaster2 + " FROM RoomBookingMaster d1 INNER JOIN Z_Temp_RoomBookingMaster d2 ON d1.RoomDailyId=d2.RoomDailyId AND d1.BranchId=d2.BranchId;";
+                                                strSql = "UPDATE d1 SET " + strRoomBookingMaster2 + " FROM RoomBookingMaster d1 INNER JOIN Z_Temp_RoomBookingMaster d2 ON d1.RoomDailyId=d2.RoomDailyId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdOn.CommandText = strSql;
                                                 // The affected-row counts from the UPDATE and the
                                                 // INSERT are added together. For one new row the
@@ -116,7 +116,7 @@ namespace TelvaRio
                                                 // NOT EXISTS matches on the pair RoomDailyId and
                                                 // BranchId. The same id can therefore exist once per
                                                 // branch on the server.
-                                                strSql = strSql + " FROM Z_Temp_RoomBookingMaster tb WHERE NOT EXISTS (SELECT RoomDailyId,BranchId FROM RoomBookingMaster tbl WHERE tbl.RoomDailyId=tb.RoomDailyId AND tbl.BranchId=tb.BranchId)";
+                                                strSql = strSql + " FROM Z_Temp_RoomBookingMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT RoomDailyId,BranchId FROM RoomBookingMaster tbl WHERE tbl.RoomDailyId=tb.RoomDailyId AND tbl.BranchId=tb.BranchId)";
                                                 cmdOn.CommandText = strSql;
                                                 intServerCt = intServerCt + cmdOn.ExecuteNonQuery();
                                                 strSql = " ;DELETE FROM Z_Temp_RoomBookingMaster WHERE BranchId=@BranchId";
@@ -308,12 +308,12 @@ namespace TelvaRio
                                                 // The UPDATE must run before the INSERT so that a
                                                 // single row is counted only once toward
                                                 // intServerCt.
-                                                strSql = "UPDATE d1 SET " + strRoomCategoryMaster2 + " FROM RoomCategoryMaster d1 INNER JOIN Z_Temp_RoomCategoryMaster d2 ON d1.RoomCategoryId=d2.RoomCategoryId AND d1.BranchId=d2.BranchId;";
+                                                strSql = "UPDATE d1 SET " + strRoomCategoryMaster2 + " FROM RoomCategoryMaster d1 INNER JOIN Z_Temp_RoomCategoryMaster d2 ON d1.RoomCategoryId=d2.RoomCategoryId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdOn.CommandText = strSql;
                                                 intServerCt = intServerCt + cmdOn.ExecuteNonQuery();
                                                 strSql = " INSERT INTO RoomCategoryMaster (" + strRoomCategoryMaster1 + ")";
                                                 strSql = strSql + " SELECT " + strRoomCategoryMaster1;
-                                                strSql = strSql + " FROM Z_Temp_RoomCategoryMaster tb WHERE NOT EXISTS (SELECT RoomCategoryId,BranchId FROM RoomCategoryMaster tbl WHERE tbl.RoomCategoryId=tb.RoomCategoryId AND tbl.BranchId=tb.BranchId)";
+                                                strSql = strSql + " FROM Z_Temp_RoomCategoryMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT RoomCategoryId,BranchId FROM RoomCategoryMaster tbl WHERE tbl.RoomCategoryId=tb.RoomCategoryId AND tbl.BranchId=tb.BranchId)";
                                                 cmdOn.CommandText = strSql;
                                                 intServerCt = intServerCt + cmdOn.ExecuteNonQuery();
                                                 strSql = " ;DELETE FROM Z_Temp_RoomCategoryMaster WHERE BranchId=@BranchId";
@@ -487,12 +487,12 @@ namespace TelvaRio
                                                 // A row that already exists is refreshed here, and
                                                 // the INSERT below then skips it through NOT EXISTS.
                                                 // Each row therefore adds exactly 1 to the count.
-                                                strSql = "UPDATE d1 SET " + strRoomDailyMaster2 + " FROM RoomDailyMaster d1 INNER JOIN Z_Temp_RoomDailyMaster d2 ON d1.RoomDailyId=d2.RoomDailyId AND d1.BranchId=d2.BranchId;";
+                                                strSql = "UPDATE d1 SET " + strRoomDailyMaster2 + " FROM RoomDailyMaster d1 INNER JOIN Z_Temp_RoomDailyMaster d2 ON d1.RoomDailyId=d2.RoomDailyId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdOn.CommandText = strSql;
                                                 intServerCt = intServerCt + cmdOn.ExecuteNonQuery();
                                                 strSql = " INSERT INTO RoomDailyMaster (" + strRoomDailyMaster1 + ")";
                                                 strSql = strSql + " SELECT " + strRoomDailyMaster1;
-                                                strSql = strSql + " FROM Z_Temp_RoomDailyMaster tb WHERE NOT EXISTS (SELECT RoomDailyId,BranchId FROM RoomDailyMaster tbl WHERE tbl.RoomDailyId=tb.RoomDailyId AND tbl.BranchId=tb.BranchId)";
+                                                strSql = strSql + " FROM Z_Temp_RoomDailyMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT RoomDailyId,BranchId FROM RoomDailyMaster tbl WHERE tbl.RoomDailyId=tb.RoomDailyId AND tbl.BranchId=tb.BranchId)";
                                                 cmdOn.CommandText = strSql;
                                                 intServerCt = intServerCt + cmdOn.ExecuteNonQuery();
                                                 strSql = " ;DELETE FROM Z_Temp_RoomDailyMaster WHERE BranchId=@BranchId";
@@ -669,12 +669,12 @@ namespace TelvaRio
                                                 // The join must use the same key pair as the NOT
                                                 // EXISTS below. Otherwise one row could be both
                                                 // updated and inserted.
-                                                strSql = "UPDATE d1 SET " + strRoomDailyMasterBill2 + " FROM RoomDailyMasterBill d1 INNER JOIN Z_Temp_RoomDailyMasterBill d2 ON d1.RoomDailyIdBill=d2.RoomDailyIdBill AND d1.BranchId=d2.BranchId;";
+                                                strSql = "UPDATE d1 SET " + strRoomDailyMasterBill2 + " FROM RoomDailyMasterBill d1 INNER JOIN Z_Temp_RoomDailyMasterBill d2 ON d1.RoomDailyIdBill=d2.RoomDailyIdBill AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdOn.CommandText = strSql;
                                                 intServerCt = intServerCt + cmdOn.ExecuteNonQuery();
                                                 strSql = " INSERT INTO RoomDailyMasterBill (" + strRoomDailyMasterBill1 + ")";
                                                 strSql = strSql + " SELECT " + strRoomDailyMasterBill1;
-                                                strSql = strSql + " FROM Z_Temp_RoomDailyMasterBill tb WHERE NOT EXISTS (SELECT RoomDailyIdBill,BranchId FROM RoomDailyMasterBill tbl WHERE tbl.RoomDailyIdBill=tb.RoomDailyIdBill AND tbl.BranchId=tb.BranchId)";
+                                                strSql = strSql + " FROM Z_Temp_RoomDailyMasterBill tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT RoomDailyIdBill,BranchId FROM RoomDailyMasterBill tbl WHERE tbl.RoomDailyIdBill=tb.RoomDailyIdBill AND tbl.BranchId=tb.BranchId)";
                                                 cmdOn.CommandText = strSql;
                                                 intServerCt = intServerCt + cmdOn.ExecuteNonQuery();
                                                 strSql = " ;DELETE FROM Z_Temp_RoomDailyMasterBill WHERE BranchId=@BranchId";

@@ -64,6 +64,7 @@ namespace TelvaRio
                                                 try
                                                 {
                                                     cnnU.Open();
+                                                    cmdU.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
 
                                                     // The staging table is shared per branch, so rows
                                                     // from an earlier tick for this branch are removed
@@ -100,7 +101,7 @@ namespace TelvaRio
                                                     // place. The INSERT's NOT EXISTS filter then skips
                                                     // it, so a record is counted once, either as updated
                                                     // or as inserted.
-                                                    strqry = "UPDATE d1 SET " + strRoomDailyMasterLnk2 + " FROM RoomDailyMasterLnk d1 INNER JOIN Z_Temp_RoomDailyMasterLnk d2 ON d1.RoomDailyIdLnk=d2.RoomDailyIdLnk AND d1.BranchId=d2.BranchId;";
+                                                    strqry = "UPDATE d1 SET " + strRoomDailyMasterLnk2 + " FROM RoomDailyMasterLnk d1 INNER JOIN Z_Temp_RoomDailyMasterLnk d2 ON d1.RoomDailyIdLnk=d2.RoomDailyIdLnk AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmdU.CommandText = strqry;
                                                     countrow += cmdU.ExecuteNonQuery();
                                                     //Save To Main - Insert
@@ -110,7 +111,7 @@ namespace TelvaRio
                                                     // and BranchId are left out, so running this after
                                                     // the UPDATE adds only records the central table
                                                     // does not yet have.
-                                                    strqry = strqry + " FROM Z_Temp_RoomDailyMasterLnk tb WHERE NOT EXISTS (SELECT RoomDailyIdLnk,BranchId FROM RoomDailyMasterLnk tbl WHERE tbl.RoomDailyIdLnk=tb.RoomDailyIdLnk AND tbl.BranchId=tb.BranchId)";
+                                                    strqry = strqry + " FROM Z_Temp_RoomDailyMasterLnk tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT RoomDailyIdLnk,BranchId FROM RoomDailyMasterLnk tbl WHERE tbl.RoomDailyIdLnk=tb.RoomDailyIdLnk AND tbl.BranchId=tb.BranchId)";
                                                     cmdU.CommandText = strqry;
                                                     countrow += cmdU.ExecuteNonQuery();
 
@@ -297,6 +298,7 @@ namespace TelvaRio
                                                 try
                                                 {
                                                     cnnU.Open();
+                                                    cmdU.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
 
                                                     // Clears this branch's central staging rows so the
                                                     // join below sees only the row sent on this tick.
@@ -324,7 +326,7 @@ namespace TelvaRio
                                                     // strRoomDailyMasterLog2 is placed straight after
                                                     // SET, so it must be a valid assignment list over d1
                                                     // and d2.
-                                                    strqry = "UPDATE d1 SET " + strRoomDailyMasterLog2 + " FROM RoomDailyMasterLog d1 INNER JOIN Z_Temp_RoomDailyMasterLog d2 ON d1.RoomDailyIdLog=d2.RoomDailyIdLog AND d1.BranchId=d2.BranchId;";
+                                                    strqry = "UPDATE d1 SET " + strRoomDailyMasterLog2 + " FROM RoomDailyMasterLog d1 INNER JOIN Z_Temp_RoomDailyMasterLog d2 ON d1.RoomDailyIdLog=d2.RoomDailyIdLog AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmdU.CommandText = strqry;
                                                     countrow += cmdU.ExecuteNonQuery();
                                                     //Save To Main - Insert
@@ -333,7 +335,7 @@ namespace TelvaRio
                                                     // The NOT EXISTS check on RoomDailyIdLog and
                                                     // BranchId keeps a row that the UPDATE already
                                                     // refreshed from being inserted a second time.
-                                                    strqry = strqry + " FROM Z_Temp_RoomDailyMasterLog tb WHERE NOT EXISTS (SELECT RoomDailyIdLog,BranchId FROM RoomDailyMasterLog tbl WHERE tbl.RoomDailyIdLog=tb.RoomDailyIdLog AND tbl.BranchId=tb.BranchId)";
+                                                    strqry = strqry + " FROM Z_Temp_RoomDailyMasterLog tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT RoomDailyIdLog,BranchId FROM RoomDailyMasterLog tbl WHERE tbl.RoomDailyIdLog=tb.RoomDailyIdLog AND tbl.BranchId=tb.BranchId)";
                                                     cmdU.CommandText = strqry;
                                                     countrow += cmdU.ExecuteNonQuery();
 
@@ -499,6 +501,7 @@ namespace TelvaRio
                                                 try
                                                 {
                                                     cnnU.Open();
+                                                    cmdU.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
 
                                                     // Removes this branch's leftover central staging
                                                     // rows before the new row is copied in.
@@ -526,7 +529,7 @@ namespace TelvaRio
                                                     // The join keys RoomDailyIdLog and BranchId must
                                                     // match the keys in the NOT EXISTS below, so that
                                                     // each record is counted once.
-                                                    strqry = "UPDATE d1 SET " + strRoomDailyMasterLog_delete2 + " FROM RoomDailyMasterLog_delete d1 INNER JOIN Z_Temp_RoomDailyMasterLog_delete d2 ON d1.RoomDailyIdLog=d2.RoomDailyIdLog AND d1.BranchId=d2.BranchId;";
+                                                    strqry = "UPDATE d1 SET " + strRoomDailyMasterLog_delete2 + " FROM RoomDailyMasterLog_delete d1 INNER JOIN Z_Temp_RoomDailyMasterLog_delete d2 ON d1.RoomDailyIdLog=d2.RoomDailyIdLog AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmdU.CommandText = strqry;
                                                     countrow += cmdU.ExecuteNonQuery();
                                                     //Save To Main - Insert
@@ -534,7 +537,7 @@ namespace TelvaRio
                                                     strqry = strqry + " SELECT " + strRoomDailyMasterLog_delete1;
                                                     // Only records that have no central row with the
                                                     // same id and branch are inserted.
-                                                    strqry = strqry + " FROM Z_Temp_RoomDailyMasterLog_delete tb WHERE NOT EXISTS (SELECT RoomDailyIdLog,BranchId FROM RoomDailyMasterLog_delete tbl WHERE tbl.RoomDailyIdLog=tb.RoomDailyIdLog AND tbl.BranchId=tb.BranchId)";
+                                                    strqry = strqry + " FROM Z_Temp_RoomDailyMasterLog_delete tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT RoomDailyIdLog,BranchId FROM RoomDailyMasterLog_delete tbl WHERE tbl.RoomDailyIdLog=tb.RoomDailyIdLog AND tbl.BranchId=tb.BranchId)";
                                                     cmdU.CommandText = strqry;
                                                     countrow += cmdU.ExecuteNonQuery();
 
@@ -700,6 +703,7 @@ namespace TelvaRio
                                                 try
                                                 {
                                                     cnnU.Open();
+                                                    cmdU.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
 
                                                     // Clears this branch's central staging rows so only
                                                     // this tick's row takes part in the join.
@@ -727,7 +731,7 @@ namespace TelvaRio
                                                     // Updates the matching central reservation by
                                                     // RoomDailyRId and BranchId, and the affected count
                                                     // goes into countrow.
-                                                    strqry = "UPDATE d1 SET " + strRoomDailyMasterReservation2 + " FROM RoomDailyMasterReservation d1 INNER JOIN Z_Temp_RoomDailyMasterReservation d2 ON d1.RoomDailyRId=d2.RoomDailyRId AND d1.BranchId=d2.BranchId;";
+                                                    strqry = "UPDATE d1 SET " + strRoomDailyMasterReservation2 + " FROM RoomDailyMasterReservation d1 INNER JOIN Z_Temp_RoomDailyMasterReservation d2 ON d1.RoomDailyRId=d2.RoomDailyRId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmdU.CommandText = strqry;
                                                     countrow += cmdU.ExecuteNonQuery();
                                                     //Save To Main - Insert
@@ -736,7 +740,7 @@ namespace TelvaRio
                                                     // Inserts only when no central reservation with this
                                                     // id and branch exists. This keeps the insert from
                                                     // overlapping with the UPDATE above.
-                                                    strqry = strqry + " FROM Z_Temp_RoomDailyMasterReservation tb WHERE NOT EXISTS (SELECT RoomDailyRId,BranchId FROM RoomDailyMasterReservation tbl WHERE tbl.RoomDailyRId=tb.RoomDailyRId AND tbl.BranchId=tb.BranchId)";
+                                                    strqry = strqry + " FROM Z_Temp_RoomDailyMasterReservation tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT RoomDailyRId,BranchId FROM RoomDailyMasterReservation tbl WHERE tbl.RoomDailyRId=tb.RoomDailyRId AND tbl.BranchId=tb.BranchId)";
                                                     cmdU.CommandText = strqry;
                                                     countrow += cmdU.ExecuteNonQuery();
 

@@ -124,7 +124,7 @@ namespace TelvaRio
                                                 cmdServer.CommandTimeout = 60;
 
                                                 //Update RoomNoMaster
-                                                sql = "UPDATE d1 SET " + strRoomNoMaster2 + " FROM RoomNoMaster d1 INNER JOIN Z_Temp_RoomNoMaster d2 ON d1.RoomId=d2.RoomId AND d1.BranchId=d2.BranchId;";
+                                                sql = "UPDATE d1 SET " + strRoomNoMaster2 + " FROM RoomNoMaster d1 INNER JOIN Z_Temp_RoomNoMaster d2 ON d1.RoomId=d2.RoomId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdServer.CommandText = sql;
                                                 UpdateCount = UpdateCount + cmdServer.ExecuteNonQuery();
 
@@ -135,7 +135,7 @@ namespace TelvaRio
                                                 // BranchId pair is not already on the server. The
                                                 // UPDATE and the INSERT together touch each staged
                                                 // row once.
-                                                sql = sql + " FROM Z_Temp_RoomNoMaster tb WHERE NOT EXISTS (SELECT RoomId,BranchId FROM RoomNoMaster tbl WHERE tbl.RoomId=tb.RoomId AND tbl.BranchId=tb.BranchId)";
+                                                sql = sql + " FROM Z_Temp_RoomNoMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT RoomId,BranchId FROM RoomNoMaster tbl WHERE tbl.RoomId=tb.RoomId AND tbl.BranchId=tb.BranchId)";
                                                 cmdServer.CommandText = sql;
                                                 UpdateCount = UpdateCount + cmdServer.ExecuteNonQuery();
 
@@ -336,14 +336,14 @@ namespace TelvaRio
                                                 cmdServer.CommandTimeout = 60;
 
                                                 //Update RoomPlanTypeMaster
-                                                sql = "UPDATE d1 SET " + strRoomPlanTypeMaster2 + " FROM RoomPlanTypeMaster d1 INNER JOIN Z_Temp_RoomPlanTypeMaster d2 ON d1.RoomPlanTypeId=d2.RoomPlanTypeId AND d1.BranchId=d2.BranchId;";
+                                                sql = "UPDATE d1 SET " + strRoomPlanTypeMaster2 + " FROM RoomPlanTypeMaster d1 INNER JOIN Z_Temp_RoomPlanTypeMaster d2 ON d1.RoomPlanTypeId=d2.RoomPlanTypeId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdServer.CommandText = sql;
                                                 UpdateCount = UpdateCount + cmdServer.ExecuteNonQuery();
 
                                                 //Insert RoomPlanTypeMaster
                                                 sql = " INSERT INTO RoomPlanTypeMaster (" + strRoomPlanTypeMaster1 + ")";
                                                 sql = sql + " SELECT " + strRoomPlanTypeMaster1;
-                                                sql = sql + " FROM Z_Temp_RoomPlanTypeMaster tb WHERE NOT EXISTS (SELECT RoomPlanTypeId,BranchId FROM RoomPlanTypeMaster tbl WHERE tbl.RoomPlanTypeId=tb.RoomPlanTypeId AND tbl.BranchId=tb.BranchId)";
+                                                sql = sql + " FROM Z_Temp_RoomPlanTypeMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT RoomPlanTypeId,BranchId FROM RoomPlanTypeMaster tbl WHERE tbl.RoomPlanTypeId=tb.RoomPlanTypeId AND tbl.BranchId=tb.BranchId)";
                                                 cmdServer.CommandText = sql;
                                                 UpdateCount = UpdateCount + cmdServer.ExecuteNonQuery();
 
@@ -526,14 +526,14 @@ namespace TelvaRio
                                                 cmdServer.CommandTimeout = 60;
 
                                                 //Update RoomShift
-                                                sql = "UPDATE d1 SET " + strRoomShift2 + " FROM RoomShift d1 INNER JOIN Z_Temp_RoomShift d2 ON d1.RSId=d2.RSId AND d1.BranchId=d2.BranchId;";
+                                                sql = "UPDATE d1 SET " + strRoomShift2 + " FROM RoomShift d1 INNER JOIN Z_Temp_RoomShift d2 ON d1.RSId=d2.RSId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdServer.CommandText = sql;
                                                 UpdateCount = UpdateCount + cmdServer.ExecuteNonQuery();
 
                                                 //Insert RoomShift
                                                 sql = " INSERT INTO RoomShift (" + strRoomShift1 + ")";
                                                 sql = sql + " SELECT " + strRoomShift1;
-                                                sql = sql + " FROM Z_Temp_RoomShift tb WHERE NOT EXISTS (SELECT RSId,BranchId FROM RoomShift tbl WHERE tbl.RSId=tb.RSId AND tbl.BranchId=tb.BranchId)";
+                                                sql = sql + " FROM Z_Temp_RoomShift tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT RSId,BranchId FROM RoomShift tbl WHERE tbl.RSId=tb.RSId AND tbl.BranchId=tb.BranchId)";
                                                 cmdServer.CommandText = sql;
                                                 UpdateCount = UpdateCount + cmdServer.ExecuteNonQuery();
 
@@ -717,14 +717,14 @@ namespace TelvaRio
                                                 cmdServer.CommandTimeout = 60;
 
                                                 //Update RoomTariffMaster
-                                                sql = "UPDATE d1 SET " + strRoomTariffMaster2 + " FROM RoomTariffMaster d1 INNER JOIN Z_Temp_RoomTariffMaster d2 ON d1.RoomTariffId=d2.RoomTariffId AND d1.BranchId=d2.BranchId;";
+                                                sql = "UPDATE d1 SET " + strRoomTariffMaster2 + " FROM RoomTariffMaster d1 INNER JOIN Z_Temp_RoomTariffMaster d2 ON d1.RoomTariffId=d2.RoomTariffId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdServer.CommandText = sql;
                                                 UpdateCount = UpdateCount + cmdServer.ExecuteNonQuery();
 
                                                 //Insert RoomTariffMaster
                                                 sql = " INSERT INTO RoomTariffMaster (" + strRoomTariffMaster1 + ")";
                                                 sql = sql + " SELECT " + strRoomTariffMaster1;
-                                                sql = sql + " FROM Z_Temp_RoomTariffMaster tb WHERE NOT EXISTS (SELECT RoomTariffId,BranchId FROM RoomTariffMaster tbl WHERE tbl.RoomTariffId=tb.RoomTariffId AND tbl.BranchId=tb.BranchId)";
+                                                sql = sql + " FROM Z_Temp_RoomTariffMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT RoomTariffId,BranchId FROM RoomTariffMaster tbl WHERE tbl.RoomTariffId=tb.RoomTariffId AND tbl.BranchId=tb.BranchId)";
                                                 cmdServer.CommandText = sql;
                                                 UpdateCount = UpdateCount + cmdServer.ExecuteNonQuery();
                                                  

@@ -101,6 +101,7 @@ namespace TelvaRio
                                             try
                                             {
                                                 cnnServer.Open();
+                                                cmdServer.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                 // The staging table is shared by branches, so only
                                                 // this branch's leftover rows are cleared before
                                                 // loading. Skipping this would let stale rows from a
@@ -140,7 +141,7 @@ namespace TelvaRio
                                                 // leaves only the rows the UPDATE could not match.
                                                 // This way each staged row is counted once, either
                                                 // as updated or as inserted.
-                                                sqlCmd = "UPDATE d1 SET " + strRoomTypeMaster2 + " FROM RoomTypeMaster d1 INNER JOIN Z_Temp_RoomTypeMaster d2 ON d1.RoomTypeId=d2.RoomTypeId AND d1.BranchId=d2.BranchId;";
+                                                sqlCmd = "UPDATE d1 SET " + strRoomTypeMaster2 + " FROM RoomTypeMaster d1 INNER JOIN Z_Temp_RoomTypeMaster d2 ON d1.RoomTypeId=d2.RoomTypeId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdServer.CommandText = sqlCmd; RecordCnt = RecordCnt + cmdServer.ExecuteNonQuery();
 
                                                 // strRoomTypeMaster1 is used both as the INSERT
@@ -149,7 +150,7 @@ namespace TelvaRio
                                                 // same names in the server table and in
                                                 // Z_Temp_RoomTypeMaster.
                                                 sqlCmd = " INSERT INTO RoomTypeMaster (" + strRoomTypeMaster1 + ")";
-                                                sqlCmd = sqlCmd + " SELECT " + strRoomTypeMaster1; sqlCmd = sqlCmd + " FROM Z_Temp_RoomTypeMaster tb WHERE NOT EXISTS (SELECT RoomTypeId,BranchId FROM RoomTypeMaster tbl WHERE tbl.RoomTypeId=tb.RoomTypeId AND tbl.BranchId=tb.BranchId)";
+                                                sqlCmd = sqlCmd + " SELECT " + strRoomTypeMaster1; sqlCmd = sqlCmd + " FROM Z_Temp_RoomTypeMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT RoomTypeId,BranchId FROM RoomTypeMaster tbl WHERE tbl.RoomTypeId=tb.RoomTypeId AND tbl.BranchId=tb.BranchId)";
                                                 cmdServer.CommandText = sqlCmd; RecordCnt = RecordCnt + cmdServer.ExecuteNonQuery();
 
                                                 // The staging rows for this branch are cleared once
@@ -347,6 +348,7 @@ namespace TelvaRio
                                             try
                                             {
                                                 cnnServer.Open();
+                                                cmdServer.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                 cmdServer.CommandText = "DELETE FROM Z_Temp_SerialNoCR WHERE BranchId=" + PageBase.BranchId; cmdServer.ExecuteNonQuery();
 
                                                 using (SqlBulkCopy bulkcopy = new SqlBulkCopy(cnnServer))
@@ -372,11 +374,11 @@ namespace TelvaRio
                                                 // the NOT EXISTS filter adds only the rows that did
                                                 // not match, and RecordCnt counts each staged row
                                                 // once.
-                                                sqlCmd = "UPDATE d1 SET " + strSerialNoCR2 + " FROM SerialNoCR d1 INNER JOIN Z_Temp_SerialNoCR d2 ON d1.SNo=d2.SNo AND d1.BranchId=d2.BranchId;";
+                                                sqlCmd = "UPDATE d1 SET " + strSerialNoCR2 + " FROM SerialNoCR d1 INNER JOIN Z_Temp_SerialNoCR d2 ON d1.SNo=d2.SNo AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdServer.CommandText = sqlCmd; RecordCnt = RecordCnt + cmdServer.ExecuteNonQuery();
 
                                                 sqlCmd = " INSERT INTO SerialNoCR (" + strSerialNoCR1 + ")";
-                                                sqlCmd = sqlCmd + " SELECT " + strSerialNoCR1; sqlCmd = sqlCmd + " FROM Z_Temp_SerialNoCR tb WHERE NOT EXISTS (SELECT SNo,BranchId FROM SerialNoCR tbl WHERE tbl.SNo=tb.SNo AND tbl.BranchId=tb.BranchId)";
+                                                sqlCmd = sqlCmd + " SELECT " + strSerialNoCR1; sqlCmd = sqlCmd + " FROM Z_Temp_SerialNoCR tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT SNo,BranchId FROM SerialNoCR tbl WHERE tbl.SNo=tb.SNo AND tbl.BranchId=tb.BranchId)";
                                                 cmdServer.CommandText = sqlCmd; RecordCnt = RecordCnt + cmdServer.ExecuteNonQuery();
 
                                                 sqlCmd = " ;DELETE FROM Z_Temp_SerialNoCR WHERE BranchId=" + PageBase.BranchId;
@@ -551,6 +553,7 @@ namespace TelvaRio
                                             try
                                             {
                                                 cnnServer.Open();
+                                                cmdServer.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                 // The staging table is shared across branches, so
                                                 // only this branch's leftovers are cleared.
                                                 cmdServer.CommandText = "DELETE FROM Z_Temp_SerialNoSetting WHERE BranchId=" + PageBase.BranchId; cmdServer.ExecuteNonQuery();
@@ -577,11 +580,11 @@ namespace TelvaRio
                                                 // The UPDATE has to come before the INSERT so that
                                                 // the INSERT adds only unmatched rows and RecordCnt
                                                 // counts each row once.
-                                                sqlCmd = "UPDATE d1 SET " + strSerialNoSetting2 + " FROM SerialNoSetting d1 INNER JOIN Z_Temp_SerialNoSetting d2 ON d1.SNo=d2.SNo AND d1.BranchId=d2.BranchId;";
+                                                sqlCmd = "UPDATE d1 SET " + strSerialNoSetting2 + " FROM SerialNoSetting d1 INNER JOIN Z_Temp_SerialNoSetting d2 ON d1.SNo=d2.SNo AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdServer.CommandText = sqlCmd; RecordCnt = RecordCnt + cmdServer.ExecuteNonQuery();
 
                                                 sqlCmd = " INSERT INTO SerialNoSetting (" + strSerialNoSetting1 + ")";
-                                                sqlCmd = sqlCmd + " SELECT " + strSerialNoSetting1; sqlCmd = sqlCmd + " FROM Z_Temp_SerialNoSetting tb WHERE NOT EXISTS (SELECT SNo,BranchId FROM SerialNoSetting tbl WHERE tbl.SNo=tb.SNo AND tbl.BranchId=tb.BranchId)";
+                                                sqlCmd = sqlCmd + " SELECT " + strSerialNoSetting1; sqlCmd = sqlCmd + " FROM Z_Temp_SerialNoSetting tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT SNo,BranchId FROM SerialNoSetting tbl WHERE tbl.SNo=tb.SNo AND tbl.BranchId=tb.BranchId)";
                                                 cmdServer.CommandText = sqlCmd; RecordCnt = RecordCnt + cmdServer.ExecuteNonQuery();
 
                                                 sqlCmd = " ;DELETE FROM Z_Temp_SerialNoSetting WHERE BranchId=" + PageBase.BranchId;
@@ -754,6 +757,7 @@ namespace TelvaRio
                                             try
                                             {
                                                 cnnServer.Open();
+                                                cmdServer.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                 cmdServer.CommandText = "DELETE FROM Z_Temp_Service_Booking_Master WHERE BranchId=" + PageBase.BranchId; cmdServer.ExecuteNonQuery();
 
                                                 using (SqlBulkCopy bulkcopy = new SqlBulkCopy(cnnServer))
@@ -778,11 +782,11 @@ namespace TelvaRio
                                                 // The UPDATE must precede the INSERT. The INSERT's
                                                 // NOT EXISTS on Booking_id and BranchId then keeps a
                                                 // booking from being counted or stored twice.
-                                                sqlCmd = "UPDATE d1 SET " + strService_Booking_Master2 + " FROM Service_Booking_Master d1 INNER JOIN Z_Temp_Service_Booking_Master d2 ON d1.Booking_id=d2.Booking_id AND d1.BranchId=d2.BranchId;";
+                                                sqlCmd = "UPDATE d1 SET " + strService_Booking_Master2 + " FROM Service_Booking_Master d1 INNER JOIN Z_Temp_Service_Booking_Master d2 ON d1.Booking_id=d2.Booking_id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdServer.CommandText = sqlCmd; RecordCnt = RecordCnt + cmdServer.ExecuteNonQuery();
 
                                                 sqlCmd = " INSERT INTO Service_Booking_Master (" + strService_Booking_Master1 + ")";
-                                                sqlCmd = sqlCmd + " SELECT " + strService_Booking_Master1; sqlCmd = sqlCmd + " FROM Z_Temp_Service_Booking_Master tb WHERE NOT EXISTS (SELECT Booking_id,BranchId FROM Service_Booking_Master tbl WHERE tbl.Booking_id=tb.Booking_id AND tbl.BranchId=tb.BranchId)";
+                                                sqlCmd = sqlCmd + " SELECT " + strService_Booking_Master1; sqlCmd = sqlCmd + " FROM Z_Temp_Service_Booking_Master tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Booking_id,BranchId FROM Service_Booking_Master tbl WHERE tbl.Booking_id=tb.Booking_id AND tbl.BranchId=tb.BranchId)";
                                                 cmdServer.CommandText = sqlCmd; RecordCnt = RecordCnt + cmdServer.ExecuteNonQuery();
 
                                                 sqlCmd = " ;DELETE FROM Z_Temp_Service_Booking_Master WHERE BranchId=" + PageBase.BranchId;

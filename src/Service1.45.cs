@@ -411,7 +411,7 @@ namespace TelvaRio
                                                 //************************UPDATE IN ORIGINAL TABLE *******************
                                                 strSql = "UPDATE d1 SET " +
                                                          strService_Booking_Transaction2 +
-                                                         " FROM Service_Booking_Transaction d1 INNER JOIN Z_Temp_Service_Booking_Transaction d2 ON d1.Transaction_Id=d2.Transaction_Id AND d1.BranchId=d2.BranchId;";
+                                                         " FROM Service_Booking_Transaction d1 INNER JOIN Z_Temp_Service_Booking_Transaction d2 ON d1.Transaction_Id=d2.Transaction_Id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdAdmin.CommandText = strSql;
                                                 // UPDATE first, so the INSERT below never adds a key
                                                 // that this statement then counts again.
@@ -426,7 +426,7 @@ namespace TelvaRio
                                                 // either case, new or existing, exactly one of the
                                                 // two statements affects one row, so irow becomes 1.
                                                 strSql = strSql +
-                                                         " FROM Z_Temp_Service_Booking_Transaction tb WHERE NOT EXISTS (SELECT Transaction_Id,BranchId FROM Service_Booking_Transaction tbl WHERE tbl.Transaction_Id=tb.Transaction_Id AND tbl.BranchId=tb.BranchId)";
+                                                         " FROM Z_Temp_Service_Booking_Transaction tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Transaction_Id,BranchId FROM Service_Booking_Transaction tbl WHERE tbl.Transaction_Id=tb.Transaction_Id AND tbl.BranchId=tb.BranchId)";
                                                 cmdAdmin.CommandText = strSql;
                                                 irow += cmdAdmin.ExecuteNonQuery();
                                                 //DELETE DATA FROM TEMP TABLE
@@ -647,7 +647,7 @@ namespace TelvaRio
                                                 //************************UPDATE IN ORIGINAL TABLE *******************
                                                 strSql = "UPDATE d1 SET " +
                                                          strService_Booking_TransactionBill2 +
-                                                         " FROM Service_Booking_TransactionBill d1 INNER JOIN Z_Temp_Service_Booking_TransactionBill d2 ON d1.Transaction_IdBill=d2.Transaction_IdBill AND d1.BranchId=d2.BranchId;";
+                                                         " FROM Service_Booking_TransactionBill d1 INNER JOIN Z_Temp_Service_Booking_TransactionBill d2 ON d1.Transaction_IdBill=d2.Transaction_IdBill AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdAdmin.CommandText = strSql;
                                                 // This runs before the INSERT so that a freshly
                                                 // inserted row is not updated and counted twice.
@@ -661,7 +661,7 @@ namespace TelvaRio
                                                 // Inserts only new keys. New row: 0 plus 1. Existing
                                                 // row: 1 plus 0. Either way irow is 1.
                                                 strSql = strSql +
-                                                         " FROM Z_Temp_Service_Booking_TransactionBill tb WHERE NOT EXISTS (SELECT Transaction_IdBill,BranchId FROM Service_Booking_TransactionBill tbl WHERE tbl.Transaction_IdBill=tb.Transaction_IdBill AND tbl.BranchId=tb.BranchId)";
+                                                         " FROM Z_Temp_Service_Booking_TransactionBill tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Transaction_IdBill,BranchId FROM Service_Booking_TransactionBill tbl WHERE tbl.Transaction_IdBill=tb.Transaction_IdBill AND tbl.BranchId=tb.BranchId)";
                                                 cmdAdmin.CommandText = strSql;
                                                 irow += cmdAdmin.ExecuteNonQuery();
                                                 //DELETE DATA FROM TEMP TABLE
@@ -878,7 +878,7 @@ namespace TelvaRio
                                                 //************************UPDATE IN ORIGINAL TABLE *******************
                                                 strSql = "UPDATE d1 SET " +
                                                          strServices_Booking_Master2 +
-                                                         " FROM Services_Booking_Master d1 INNER JOIN Z_Temp_Services_Booking_Master d2 ON d1.Booking_id=d2.Booking_id AND d1.BranchId=d2.BranchId;";
+                                                         " FROM Services_Booking_Master d1 INNER JOIN Z_Temp_Services_Booking_Master d2 ON d1.Booking_id=d2.Booking_id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdAdmin.CommandText = strSql;
                                                 // The UPDATE precedes the INSERT, so each key is
                                                 // counted once.
@@ -892,7 +892,7 @@ namespace TelvaRio
                                                 // Inserts only keys absent on the server. One row
                                                 // read gives irow 1 whether it was new or existing.
                                                 strSql = strSql +
-                                                         " FROM Z_Temp_Services_Booking_Master tb WHERE NOT EXISTS (SELECT Booking_id,BranchId FROM Services_Booking_Master tbl WHERE tbl.Booking_id=tb.Booking_id AND tbl.BranchId=tb.BranchId)";
+                                                         " FROM Z_Temp_Services_Booking_Master tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Booking_id,BranchId FROM Services_Booking_Master tbl WHERE tbl.Booking_id=tb.Booking_id AND tbl.BranchId=tb.BranchId)";
                                                 cmdAdmin.CommandText = strSql;
                                                 irow += cmdAdmin.ExecuteNonQuery();
                                                 //DELETE DATA FROM TEMP TABLE

@@ -137,7 +137,7 @@ namespace TelvaRio
                                                 // Updates the server rows that already exist,
                                                 // matched on Booking_idBill plus BranchId. The
                                                 // affected count is added to i.
-                                                sql = "UPDATE d1 SET " + strServices_Booking_MasterBill2 + " FROM Services_Booking_MasterBill d1 INNER JOIN Z_Temp_Services_Booking_MasterBill d2 ON d1.Booking_idBill=d2.Booking_idBill AND d1.BranchId=d2.BranchId;";
+                                                sql = "UPDATE d1 SET " + strServices_Booking_MasterBill2 + " FROM Services_Booking_MasterBill d1 INNER JOIN Z_Temp_Services_Booking_MasterBill d2 ON d1.Booking_idBill=d2.Booking_idBill AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 commandUP.CommandText = sql;
                                                 i += commandUP.ExecuteNonQuery();
 
@@ -148,7 +148,7 @@ namespace TelvaRio
                                                 // row gives 0 + 1 = 1.
                                                 sql = " INSERT INTO Services_Booking_MasterBill (" + strServices_Booking_MasterBill1 + ")";
                                                 sql = sql + " SELECT " + strServices_Booking_MasterBill1 + "";
-                                                sql += " FROM Z_Temp_Services_Booking_MasterBill tb WHERE NOT EXISTS (SELECT Booking_idBill,BranchId FROM Services_Booking_MasterBill tbl WHERE tbl.Booking_idBill=tb.Booking_idBill AND tbl.BranchId=tb.BranchId)";
+                                                sql += " FROM Z_Temp_Services_Booking_MasterBill tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Booking_idBill,BranchId FROM Services_Booking_MasterBill tbl WHERE tbl.Booking_idBill=tb.Booking_idBill AND tbl.BranchId=tb.BranchId)";
                                                 commandUP.CommandText = sql;
                                                 i += commandUP.ExecuteNonQuery();
 
@@ -356,7 +356,7 @@ namespace TelvaRio
                                                 commandUP.CommandTimeout = 60;
                                                 // Updates the existing server rows, keyed on
                                                 // Transaction_Id plus BranchId.
-                                                sql = "UPDATE d1 SET " + strServices_Booking_Transaction2 + " FROM Services_Booking_Transaction d1 INNER JOIN Z_Temp_Services_Booking_Transaction d2 ON d1.Transaction_Id=d2.Transaction_Id AND d1.BranchId=d2.BranchId;";
+                                                sql = "UPDATE d1 SET " + strServices_Booking_Transaction2 + " FROM Services_Booking_Transaction d1 INNER JOIN Z_Temp_Services_Booking_Transaction d2 ON d1.Transaction_Id=d2.Transaction_Id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 commandUP.CommandText = sql;
                                                 i += commandUP.ExecuteNonQuery();
 
@@ -365,7 +365,7 @@ namespace TelvaRio
                                                 // when both statements succeed.
                                                 sql = " INSERT INTO Services_Booking_Transaction (" + strServices_Booking_Transaction1 + ")";
                                                 sql = sql + " SELECT " + strServices_Booking_Transaction1 + "";
-                                                sql += " FROM Z_Temp_Services_Booking_Transaction tb WHERE NOT EXISTS (SELECT Transaction_Id,BranchId FROM Services_Booking_Transaction tbl WHERE tbl.Transaction_Id=tb.Transaction_Id AND tbl.BranchId=tb.BranchId)";
+                                                sql += " FROM Z_Temp_Services_Booking_Transaction tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Transaction_Id,BranchId FROM Services_Booking_Transaction tbl WHERE tbl.Transaction_Id=tb.Transaction_Id AND tbl.BranchId=tb.BranchId)";
                                                 commandUP.CommandText = sql;
                                                 i += commandUP.ExecuteNonQuery();
 
@@ -563,7 +563,7 @@ namespace TelvaRio
                                                 commandUP.CommandTimeout = 60;
                                                 // Updates the matching server rows on
                                                 // Transaction_IdBill plus BranchId.
-                                                sql = "UPDATE d1 SET " + strServices_Booking_TransactionBill2 + " FROM Services_Booking_TransactionBill d1 INNER JOIN Z_Temp_Services_Booking_TransactionBill d2 ON d1.Transaction_IdBill=d2.Transaction_IdBill AND d1.BranchId=d2.BranchId;";
+                                                sql = "UPDATE d1 SET " + strServices_Booking_TransactionBill2 + " FROM Services_Booking_TransactionBill d1 INNER JOIN Z_Temp_Services_Booking_TransactionBill d2 ON d1.Transaction_IdBill=d2.Transaction_IdBill AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 commandUP.CommandText = sql;
                                                 i += commandUP.ExecuteNonQuery();
 
@@ -572,7 +572,7 @@ namespace TelvaRio
                                                 // number of staged rows.
                                                 sql = " INSERT INTO Services_Booking_TransactionBill (" + strServices_Booking_TransactionBill1 + ")";
                                                 sql = sql + " SELECT " + strServices_Booking_TransactionBill1 + "";
-                                                sql += " FROM Z_Temp_Services_Booking_TransactionBill tb WHERE NOT EXISTS (SELECT Transaction_IdBill,BranchId FROM Services_Booking_TransactionBill tbl WHERE tbl.Transaction_IdBill=tb.Transaction_IdBill AND tbl.BranchId=tb.BranchId)";
+                                                sql += " FROM Z_Temp_Services_Booking_TransactionBill tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Transaction_IdBill,BranchId FROM Services_Booking_TransactionBill tbl WHERE tbl.Transaction_IdBill=tb.Transaction_IdBill AND tbl.BranchId=tb.BranchId)";
                                                 commandUP.CommandText = sql;
                                                 i += commandUP.ExecuteNonQuery();
 
@@ -765,7 +765,7 @@ namespace TelvaRio
                                                 commandUP.CommandTimeout = 60;
                                                 // Updates the server entries that already exist,
                                                 // keyed on Services_id plus BranchId.
-                                                sql = "UPDATE d1 SET " + strServices_Master2 + " FROM Services_Master d1 INNER JOIN Z_Temp_Services_Master d2 ON d1.Services_id=d2.Services_id AND d1.BranchId=d2.BranchId;";
+                                                sql = "UPDATE d1 SET " + strServices_Master2 + " FROM Services_Master d1 INNER JOIN Z_Temp_Services_Master d2 ON d1.Services_id=d2.Services_id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 commandUP.CommandText = sql;
                                                 i += commandUP.ExecuteNonQuery();
 
@@ -774,7 +774,7 @@ namespace TelvaRio
                                                 // count.
                                                 sql = " INSERT INTO Services_Master (" + strServices_Master1 + ")";
                                                 sql = sql + " SELECT " + strServices_Master1 + "";
-                                                sql += " FROM Z_Temp_Services_Master tb WHERE NOT EXISTS (SELECT Services_id,BranchId FROM Services_Master tbl WHERE tbl.Services_id=tb.Services_id AND tbl.BranchId=tb.BranchId)";
+                                                sql += " FROM Z_Temp_Services_Master tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Services_id,BranchId FROM Services_Master tbl WHERE tbl.Services_id=tb.Services_id AND tbl.BranchId=tb.BranchId)";
                                                 commandUP.CommandText = sql;
                                                 i += commandUP.ExecuteNonQuery();
 

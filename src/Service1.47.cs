@@ -425,7 +425,7 @@ namespace TelvaRio
                                                 // already on the server.
                                                 strQry = "UPDATE d1 SET " + strSettlementDepartment2 + " FROM SettlementDepartment d1 INNER JOIN ";
                                                 strQry += "Z_Temp_SettlementDepartment d2 ON ";
-                                                strQry += "d1.SDId=d2.SDId AND d1.BranchId=d2.BranchId;";
+                                                strQry += "d1.SDId=d2.SDId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdRemotet.CommandText = strQry;
                                                 totalCnt = totalCnt + cmdRemotet.ExecuteNonQuery();
 
@@ -434,7 +434,7 @@ namespace TelvaRio
                                                 strQry += " FROM Z_Temp_SettlementDepartment tb";
                                                 // Only pairs missing on the server are inserted, so
                                                 // resending a row does not duplicate it.
-                                                strQry += " WHERE NOT EXISTS (SELECT SDId,BranchId FROM SettlementDepartment tbl WHERE tbl.SDId=tb.SDId AND tbl.BranchId=tb.BranchId)";
+                                                strQry += " WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT SDId,BranchId FROM SettlementDepartment tbl WHERE tbl.SDId=tb.SDId AND tbl.BranchId=tb.BranchId)";
                                                 cmdRemotet.CommandText = strQry;
                                                 totalCnt = totalCnt + cmdRemotet.ExecuteNonQuery();
 
@@ -651,14 +651,14 @@ namespace TelvaRio
                                                 // local row is flagged.
                                                 strQry = "UPDATE d1 SET " + strSettlementDepartment22 + " FROM SettlementDepartment2 d1 INNER JOIN ";
                                                 strQry += "Z_Temp_SettlementDepartment2 d2 ON ";
-                                                strQry += "d1.SDId=d2.SDId AND d1.BranchId=d2.BranchId;";
+                                                strQry += "d1.SDId=d2.SDId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdRemotet.CommandText = strQry;
                                                 totalCnt = totalCnt + cmdRemotet.ExecuteNonQuery();
 
                                                 strQry = " INSERT INTO SettlementDepartment2 (" + strSettlementDepartment21 + ")";
                                                 strQry += " SELECT " + strSettlementDepartment21;
                                                 strQry += " FROM Z_Temp_SettlementDepartment2 tb";
-                                                strQry += " WHERE NOT EXISTS (SELECT SDId,BranchId FROM SettlementDepartment2 tbl WHERE tbl.SDId=tb.SDId AND tbl.BranchId=tb.BranchId)";
+                                                strQry += " WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT SDId,BranchId FROM SettlementDepartment2 tbl WHERE tbl.SDId=tb.SDId AND tbl.BranchId=tb.BranchId)";
                                                 cmdRemotet.CommandText = strQry;
                                                 totalCnt = totalCnt + cmdRemotet.ExecuteNonQuery();
 
@@ -871,7 +871,7 @@ namespace TelvaRio
                                                 // BranchId, so each row is counted once.
                                                 strQry = "UPDATE d1 SET " + strSettlementDepartment2Log2 + " FROM SettlementDepartment2Log d1 INNER JOIN ";
                                                 strQry += "Z_Temp_SettlementDepartment2Log d2 ON ";
-                                                strQry += "d1.SDIdLog=d2.SDIdLog AND d1.BranchId=d2.BranchId;";
+                                                strQry += "d1.SDIdLog=d2.SDIdLog AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdRemotet.CommandText = strQry;
                                                 totalCnt = totalCnt + cmdRemotet.ExecuteNonQuery();
 
@@ -880,7 +880,7 @@ namespace TelvaRio
                                                 strQry += " FROM Z_Temp_SettlementDepartment2Log tb";
                                                 // Only SDIdLog/BranchId pairs missing on the server
                                                 // are inserted.
-                                                strQry += " WHERE NOT EXISTS (SELECT SDIdLog,BranchId FROM SettlementDepartment2Log tbl WHERE tbl.SDIdLog=tb.SDIdLog AND tbl.BranchId=tb.BranchId)";
+                                                strQry += " WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT SDIdLog,BranchId FROM SettlementDepartment2Log tbl WHERE tbl.SDIdLog=tb.SDIdLog AND tbl.BranchId=tb.BranchId)";
                                                 cmdRemotet.CommandText = strQry;
                                                 totalCnt = totalCnt + cmdRemotet.ExecuteNonQuery();
 

@@ -126,7 +126,7 @@ namespace TelvaRio
 											// The SET clause comes from the second result of
 											// Set_XMLdata1_TypeIUD. It updates server rows that
 											// already exist for the same SDIdBill and BranchId.
-											strQuery = "UPDATE d1 SET " + this.strSettlementDepartmentBill2 + " FROM SettlementDepartmentBill d1 INNER JOIN Z_Temp_SettlementDepartmentBill d2 ON d1.SDIdBill=d2.SDIdBill AND d1.BranchId=d2.BranchId;";
+											strQuery = "UPDATE d1 SET " + this.strSettlementDepartmentBill2 + " FROM SettlementDepartmentBill d1 INNER JOIN Z_Temp_SettlementDepartmentBill d2 ON d1.SDIdBill=d2.SDIdBill AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
 											cmdOpen.CommandText = strQuery;
 											intRows = intRows + cmdOpen.ExecuteNonQuery();
 
@@ -137,7 +137,7 @@ namespace TelvaRio
 											// counted exactly once. For example, one fetched bill
 											// gives either 1 updated + 0 inserted or 0 + 1, so
 											// intRows is 1.
-											strQuery += " FROM Z_Temp_SettlementDepartmentBill tb WHERE NOT EXISTS (SELECT SDIdBill,BranchId FROM SettlementDepartmentBill tbl WHERE tbl.SDIdBill=tb.SDIdBill AND tbl.BranchId=tb.BranchId)";
+											strQuery += " FROM Z_Temp_SettlementDepartmentBill tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT SDIdBill,BranchId FROM SettlementDepartmentBill tbl WHERE tbl.SDIdBill=tb.SDIdBill AND tbl.BranchId=tb.BranchId)";
 											cmdOpen.CommandText = strQuery;
 											intRows = intRows + cmdOpen.ExecuteNonQuery();
 
@@ -321,7 +321,7 @@ namespace TelvaRio
 											}
 
 											cmdOpen.CommandTimeout = 60;
-											strQuery = "UPDATE d1 SET " + this.strSettlementDepartmentLog2 + " FROM SettlementDepartmentLog d1 INNER JOIN Z_Temp_SettlementDepartmentLog d2 ON d1.SDIdLog=d2.SDIdLog AND d1.BranchId=d2.BranchId;";
+											strQuery = "UPDATE d1 SET " + this.strSettlementDepartmentLog2 + " FROM SettlementDepartmentLog d1 INNER JOIN Z_Temp_SettlementDepartmentLog d2 ON d1.SDIdLog=d2.SDIdLog AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
 											cmdOpen.CommandText = strQuery;
 											intRows = intRows + cmdOpen.ExecuteNonQuery();
 
@@ -330,7 +330,7 @@ namespace TelvaRio
 											// Exactly one of the UPDATE and the INSERT affects
 											// each staged row, so a successful one-row upload
 											// gives intRows = 1.
-											strQuery += " FROM Z_Temp_SettlementDepartmentLog tb WHERE NOT EXISTS (SELECT SDIdLog,BranchId FROM SettlementDepartmentLog tbl WHERE tbl.SDIdLog=tb.SDIdLog AND tbl.BranchId=tb.BranchId)";
+											strQuery += " FROM Z_Temp_SettlementDepartmentLog tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT SDIdLog,BranchId FROM SettlementDepartmentLog tbl WHERE tbl.SDIdLog=tb.SDIdLog AND tbl.BranchId=tb.BranchId)";
 											cmdOpen.CommandText = strQuery;
 											intRows = intRows + cmdOpen.ExecuteNonQuery();
 
@@ -504,7 +504,7 @@ namespace TelvaRio
 											}
 
 											cmdOpen.CommandTimeout = 60;
-											strQuery = "UPDATE d1 SET " + this.strSMSSettingMaster2 + " FROM SMSSettingMaster d1 INNER JOIN Z_Temp_SMSSettingMaster d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId;";
+											strQuery = "UPDATE d1 SET " + this.strSMSSettingMaster2 + " FROM SMSSettingMaster d1 INNER JOIN Z_Temp_SMSSettingMaster d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
 											cmdOpen.CommandText = strQuery;
 											intRows = intRows + cmdOpen.ExecuteNonQuery();
 
@@ -513,7 +513,7 @@ namespace TelvaRio
 											// Rows new to the server are inserted and existing
 											// ones are updated above. Each staged row adds 1 to
 											// intRows.
-											strQuery += " FROM Z_Temp_SMSSettingMaster tb WHERE NOT EXISTS (SELECT ID,BranchId FROM SMSSettingMaster tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
+											strQuery += " FROM Z_Temp_SMSSettingMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM SMSSettingMaster tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
 											cmdOpen.CommandText = strQuery;
 											intRows = intRows + cmdOpen.ExecuteNonQuery();
 
@@ -686,7 +686,7 @@ namespace TelvaRio
 											}
 
 											cmdOpen.CommandTimeout = 60;
-											strQuery = "UPDATE d1 SET " + this.strStockItemMaster2 + " FROM StockItemMaster d1 INNER JOIN Z_Temp_StockItemMaster d2 ON d1.SIMId=d2.SIMId AND d1.BranchId=d2.BranchId;";
+											strQuery = "UPDATE d1 SET " + this.strStockItemMaster2 + " FROM StockItemMaster d1 INNER JOIN Z_Temp_StockItemMaster d2 ON d1.SIMId=d2.SIMId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
 											cmdOpen.CommandText = strQuery;
 											intRows = intRows + cmdOpen.ExecuteNonQuery();
 
@@ -695,7 +695,7 @@ namespace TelvaRio
 											// Inserts only items missing on the server. Items that
 											// already exist were updated above, so each staged
 											// item counts once.
-											strQuery += " FROM Z_Temp_StockItemMaster tb WHERE NOT EXISTS (SELECT SIMId,BranchId FROM StockItemMaster tbl WHERE tbl.SIMId=tb.SIMId AND tbl.BranchId=tb.BranchId)";
+											strQuery += " FROM Z_Temp_StockItemMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT SIMId,BranchId FROM StockItemMaster tbl WHERE tbl.SIMId=tb.SIMId AND tbl.BranchId=tb.BranchId)";
 											cmdOpen.CommandText = strQuery;
 											intRows = intRows + cmdOpen.ExecuteNonQuery();
 

@@ -306,12 +306,12 @@ namespace TelvaRio
                                                 cmd1.CommandTimeout = 60;
                                                 // The update comes first, so the NOT EXISTS insert
                                                 // does not count the same row a second time.
-                                                strSql = "UPDATE d1 SET " + strSubUnitMaster2 + " FROM SubUnitMaster d1 INNER JOIN Z_Temp_SubUnitMaster d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId;";
+                                                strSql = "UPDATE d1 SET " + strSubUnitMaster2 + " FROM SubUnitMaster d1 INNER JOIN Z_Temp_SubUnitMaster d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd1.CommandText = strSql;
                                                 n = n + cmd1.ExecuteNonQuery();
                                                 strSql = " INSERT INTO SubUnitMaster (" + strSubUnitMaster1 + ")";
                                                 strSql = strSql + " SELECT " + strSubUnitMaster1;
-                                                strSql = strSql + " FROM Z_Temp_SubUnitMaster tb WHERE NOT EXISTS (SELECT ID,BranchId FROM SubUnitMaster tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
+                                                strSql = strSql + " FROM Z_Temp_SubUnitMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM SubUnitMaster tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
                                                 cmd1.CommandText = strSql;
                                                 n = n + cmd1.ExecuteNonQuery();
                                                 strSql = " ;DELETE FROM Z_Temp_SubUnitMaster WHERE BranchId=@BranchId";
@@ -459,12 +459,12 @@ namespace TelvaRio
                                                 // Update before insert, so each row contributes
                                                 // exactly 1 to n, whether it already existed on the
                                                 // server or is new.
-                                                strSql = "UPDATE d1 SET " + strSupplier_Item_Setting2 + " FROM Supplier_Item_Setting d1 INNER JOIN Z_Temp_Supplier_Item_Setting d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId;";
+                                                strSql = "UPDATE d1 SET " + strSupplier_Item_Setting2 + " FROM Supplier_Item_Setting d1 INNER JOIN Z_Temp_Supplier_Item_Setting d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd1.CommandText = strSql;
                                                 n = n + cmd1.ExecuteNonQuery();
                                                 strSql = " INSERT INTO Supplier_Item_Setting (" + strSupplier_Item_Setting1 + ")";
                                                 strSql = strSql + " SELECT " + strSupplier_Item_Setting1;
-                                                strSql = strSql + " FROM Z_Temp_Supplier_Item_Setting tb WHERE NOT EXISTS (SELECT Id,BranchId FROM Supplier_Item_Setting tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
+                                                strSql = strSql + " FROM Z_Temp_Supplier_Item_Setting tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Id,BranchId FROM Supplier_Item_Setting tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
                                                 cmd1.CommandText = strSql;
                                                 n = n + cmd1.ExecuteNonQuery();
                                                 strSql = " ;DELETE FROM Z_Temp_Supplier_Item_Setting WHERE BranchId=@BranchId";
@@ -608,12 +608,12 @@ namespace TelvaRio
                                                 cmd1.CommandTimeout = 60;
                                                 // Update first, then insert only missing key pairs,
                                                 // so n ends up as 1 for each row staged.
-                                                strSql = "UPDATE d1 SET " + strTable_Master2 + " FROM Table_Master d1 INNER JOIN Z_Temp_Table_Master d2 ON d1.TableId=d2.TableId AND d1.BranchId=d2.BranchId;";
+                                                strSql = "UPDATE d1 SET " + strTable_Master2 + " FROM Table_Master d1 INNER JOIN Z_Temp_Table_Master d2 ON d1.TableId=d2.TableId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd1.CommandText = strSql;
                                                 n = n + cmd1.ExecuteNonQuery();
                                                 strSql = " INSERT INTO Table_Master (" + strTable_Master1 + ")";
                                                 strSql = strSql + " SELECT " + strTable_Master1;
-                                                strSql = strSql + " FROM Z_Temp_Table_Master tb WHERE NOT EXISTS (SELECT TableId,BranchId FROM Table_Master tbl WHERE tbl.TableId=tb.TableId AND tbl.BranchId=tb.BranchId)";
+                                                strSql = strSql + " FROM Z_Temp_Table_Master tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TableId,BranchId FROM Table_Master tbl WHERE tbl.TableId=tb.TableId AND tbl.BranchId=tb.BranchId)";
                                                 cmd1.CommandText = strSql;
                                                 n = n + cmd1.ExecuteNonQuery();
                                                 strSql = " ;DELETE FROM Z_Temp_Table_Master WHERE BranchId=@BranchId";

@@ -367,7 +367,7 @@ namespace TelvaRio
                                                 // The update half of an upsert. Rows whose key
                                                 // already exists on the server take the staged
                                                 // values through the generated SET clause.
-                                                qry2 = "UPDATE d1 SET " + strAgentMaster2 + " FROM AgentMaster d1 INNER JOIN Z_Temp_AgentMaster d2 ON d1.AgentId=d2.AgentId AND d1.BranchId=d2.BranchId;";
+                                                qry2 = "UPDATE d1 SET " + strAgentMaster2 + " FROM AgentMaster d1 INNER JOIN Z_Temp_AgentMaster d2 ON d1.AgentId=d2.AgentId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 // Affected-row counts are added up. The flagging
                                                 // step below uses this total to decide whether the
                                                 // upload went through.
@@ -375,7 +375,7 @@ namespace TelvaRio
                                                 // The insert half. NOT EXISTS adds only keys missing
                                                 // on the server, so a row updated just above is not
                                                 // inserted twice.
-                                                qry2 = " INSERT INTO AgentMaster (" + strAgentMaster1 + ")"; qry2 = qry2 + " SELECT " + strAgentMaster1; qry2 = qry2 + " FROM Z_Temp_AgentMaster tb WHERE NOT EXISTS (SELECT AgentId,BranchId FROM AgentMaster tbl WHERE tbl.AgentId=tb.AgentId AND tbl.BranchId=tb.BranchId)";
+                                                qry2 = " INSERT INTO AgentMaster (" + strAgentMaster1 + ")"; qry2 = qry2 + " SELECT " + strAgentMaster1; qry2 = qry2 + " FROM Z_Temp_AgentMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT AgentId,BranchId FROM AgentMaster tbl WHERE tbl.AgentId=tb.AgentId AND tbl.BranchId=tb.BranchId)";
                                                 objcmdServerUpdate.CommandText = qry2; intSuccess = intSuccess + objcmdServerUpdate.ExecuteNonQuery();
                                                 // Empties this branch's staging rows again, so the
                                                 // next tick starts with an empty table.
@@ -565,12 +565,12 @@ namespace TelvaRio
                                                 objcmdServerUpdate.CommandTimeout = 60;
                                                 // Updates existing bills on the server that have the
                                                 // same MROrderId and BranchId.
-                                                qry2 = "UPDATE d1 SET " + strBanquet_Bill2 + " FROM Banquet_Bill d1 INNER JOIN Z_Temp_Banquet_Bill d2 ON d1.MROrderId=d2.MROrderId AND d1.BranchId=d2.BranchId;";
+                                                qry2 = "UPDATE d1 SET " + strBanquet_Bill2 + " FROM Banquet_Bill d1 INNER JOIN Z_Temp_Banquet_Bill d2 ON d1.MROrderId=d2.MROrderId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 objcmdServerUpdate.CommandText = qry2; intSuccess = intSuccess + objcmdServerUpdate.ExecuteNonQuery();
                                                 // Inserts only bills whose key is absent, so each
                                                 // staged row ends up either updated or inserted, not
                                                 // both.
-                                                qry2 = " INSERT INTO Banquet_Bill (" + strBanquet_Bill1 + ")"; qry2 = qry2 + " SELECT " + strBanquet_Bill1; qry2 = qry2 + " FROM Z_Temp_Banquet_Bill tb WHERE NOT EXISTS (SELECT MROrderId,BranchId FROM Banquet_Bill tbl WHERE tbl.MROrderId=tb.MROrderId AND tbl.BranchId=tb.BranchId)";
+                                                qry2 = " INSERT INTO Banquet_Bill (" + strBanquet_Bill1 + ")"; qry2 = qry2 + " SELECT " + strBanquet_Bill1; qry2 = qry2 + " FROM Z_Temp_Banquet_Bill tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT MROrderId,BranchId FROM Banquet_Bill tbl WHERE tbl.MROrderId=tb.MROrderId AND tbl.BranchId=tb.BranchId)";
                                                 objcmdServerUpdate.CommandText = qry2; intSuccess = intSuccess + objcmdServerUpdate.ExecuteNonQuery();
                                                 qry2 = " ;DELETE FROM Z_Temp_Banquet_Bill WHERE BranchId=@BranchId";
                                                 objcmdServerUpdate.CommandText = qry2; objcmdServerUpdate.ExecuteNonQuery();

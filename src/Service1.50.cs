@@ -287,7 +287,7 @@ namespace TelvaRio
                                                 // The row is matched on TXID together with BranchId,
                                                 // so the same TXID from different branches stays
                                                 // separate.
-                                                queryMsgL = "UPDATE d1 SET " + strTaxationDepartment2 + " FROM TaxationDepartment d1 INNER JOIN Z_Temp_TaxationDepartment d2 ON d1.TXID=d2.TXID AND d1.BranchId=d2.BranchId;";
+                                                queryMsgL = "UPDATE d1 SET " + strTaxationDepartment2 + " FROM TaxationDepartment d1 INNER JOIN Z_Temp_TaxationDepartment d2 ON d1.TXID=d2.TXID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdE.CommandText = queryMsgL;
                                                 sucVal = sucVal + cmdE.ExecuteNonQuery();
 
@@ -295,7 +295,7 @@ namespace TelvaRio
                                                 // which keeps sucVal at one per row.
                                                 queryMsgL = " INSERT INTO TaxationDepartment (" + strTaxationDepartment1 + ")";
                                                 queryMsgL += " SELECT " + strTaxationDepartment1;
-                                                queryMsgL += " FROM Z_Temp_TaxationDepartment tb WHERE NOT EXISTS (SELECT TXID,BranchId FROM TaxationDepartment tbl WHERE tbl.TXID=tb.TXID AND tbl.BranchId=tb.BranchId)";
+                                                queryMsgL += " FROM Z_Temp_TaxationDepartment tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TXID,BranchId FROM TaxationDepartment tbl WHERE tbl.TXID=tb.TXID AND tbl.BranchId=tb.BranchId)";
                                                 cmdE.CommandText = queryMsgL;
                                                 sucVal = sucVal + cmdE.ExecuteNonQuery();
 
@@ -476,7 +476,7 @@ namespace TelvaRio
                                                 cmdE.CommandTimeout = 60;
                                                 // The match key is TXIDBill with BranchId. The SET
                                                 // fragment comes from tmrTaxationDepartmentBill_Get.
-                                                queryMsgL = "UPDATE d1 SET " + strTaxationDepartmentBill2 + " FROM TaxationDepartmentBill d1 INNER JOIN Z_Temp_TaxationDepartmentBill d2 ON d1.TXIDBill=d2.TXIDBill AND d1.BranchId=d2.BranchId;";
+                                                queryMsgL = "UPDATE d1 SET " + strTaxationDepartmentBill2 + " FROM TaxationDepartmentBill d1 INNER JOIN Z_Temp_TaxationDepartmentBill d2 ON d1.TXIDBill=d2.TXIDBill AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdE.CommandText = queryMsgL;
                                                 sucVal = sucVal + cmdE.ExecuteNonQuery();
 
@@ -484,7 +484,7 @@ namespace TelvaRio
                                                 // server for that key.
                                                 queryMsgL = " INSERT INTO TaxationDepartmentBill (" + strTaxationDepartmentBill1 + ")";
                                                 queryMsgL += " SELECT " + strTaxationDepartmentBill1;
-                                                queryMsgL += " FROM Z_Temp_TaxationDepartmentBill tb WHERE NOT EXISTS (SELECT TXIDBill,BranchId FROM TaxationDepartmentBill tbl WHERE tbl.TXIDBill=tb.TXIDBill AND tbl.BranchId=tb.BranchId)";
+                                                queryMsgL += " FROM Z_Temp_TaxationDepartmentBill tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TXIDBill,BranchId FROM TaxationDepartmentBill tbl WHERE tbl.TXIDBill=tb.TXIDBill AND tbl.BranchId=tb.BranchId)";
                                                 cmdE.CommandText = queryMsgL;
                                                 sucVal = sucVal + cmdE.ExecuteNonQuery();
 
@@ -662,7 +662,7 @@ namespace TelvaRio
                                                 cmdE.CommandTimeout = 60;
                                                 // The row is matched on TaxLogId and BranchId. The
                                                 // SET list is strTaxLogMaster2.
-                                                queryMsgL = "UPDATE d1 SET " + strTaxLogMaster2 + " FROM TaxLogMaster d1 INNER JOIN Z_Temp_TaxLogMaster d2 ON d1.TaxLogId=d2.TaxLogId AND d1.BranchId=d2.BranchId;";
+                                                queryMsgL = "UPDATE d1 SET " + strTaxLogMaster2 + " FROM TaxLogMaster d1 INNER JOIN Z_Temp_TaxLogMaster d2 ON d1.TaxLogId=d2.TaxLogId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdE.CommandText = queryMsgL;
                                                 sucVal = sucVal + cmdE.ExecuteNonQuery();
 
@@ -670,7 +670,7 @@ namespace TelvaRio
                                                 // is missing on the server.
                                                 queryMsgL = " INSERT INTO TaxLogMaster (" + strTaxLogMaster1 + ")";
                                                 queryMsgL += " SELECT " + strTaxLogMaster1;
-                                                queryMsgL += " FROM Z_Temp_TaxLogMaster tb WHERE NOT EXISTS (SELECT TaxLogId,BranchId FROM TaxLogMaster tbl WHERE tbl.TaxLogId=tb.TaxLogId AND tbl.BranchId=tb.BranchId)";
+                                                queryMsgL += " FROM Z_Temp_TaxLogMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TaxLogId,BranchId FROM TaxLogMaster tbl WHERE tbl.TaxLogId=tb.TaxLogId AND tbl.BranchId=tb.BranchId)";
                                                 cmdE.CommandText = queryMsgL;
                                                 sucVal = sucVal + cmdE.ExecuteNonQuery();
 

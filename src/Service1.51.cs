@@ -278,14 +278,14 @@ namespace TelvaRio
                                                 // matched on TaxId and BranchId, using the SET list
                                                 // from strTaxMaster2.
                                                 strSQL = "UPDATE d1 SET " + strTaxMaster2 + " FROM TaxMaster d1 " +
-                                                         "INNER JOIN Z_Temp_TaxMaster d2 ON d1.TaxId=d2.TaxId AND d1.BranchId=d2.BranchId;";
+                                                         "INNER JOIN Z_Temp_TaxMaster d2 ON d1.TaxId=d2.TaxId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd1.CommandText = strSQL; TblcntRows = TblcntRows + cmd1.ExecuteNonQuery();
                                                 // Inserts only staged rows whose key is missing, so
                                                 // each staged row is counted once across the UPDATE
                                                 // and the INSERT.
                                                 strSQL = " INSERT INTO TaxMaster (" + strTaxMaster1 + ")" +
                                                          " SELECT " + strTaxMaster1 +
-                                                         " FROM Z_Temp_TaxMaster tb WHERE NOT EXISTS (SELECT TaxId,BranchId FROM TaxMaster tbl WHERE tbl.TaxId=tb.TaxId AND tbl.BranchId=tb.BranchId)";
+                                                         " FROM Z_Temp_TaxMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TaxId,BranchId FROM TaxMaster tbl WHERE tbl.TaxId=tb.TaxId AND tbl.BranchId=tb.BranchId)";
                                                 cmd1.CommandText = strSQL; TblcntRows = TblcntRows + cmd1.ExecuteNonQuery();
                                                 strSQL = " ;DELETE FROM Z_Temp_TaxMaster WHERE BranchId=@BranchId";
                                                 cmd1.CommandText = strSQL; cmd1.ExecuteNonQuery();
@@ -438,14 +438,14 @@ namespace TelvaRio
                                                 // Overwrites matching server rows, on Id and
                                                 // BranchId, with the staged values.
                                                 strSQL = "UPDATE d1 SET " + strTBL_DiscountUserRights2 + " FROM TBL_DiscountUserRights d1 " +
-                                                         "INNER JOIN Z_Temp_TBL_DiscountUserRights d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId;";
+                                                         "INNER JOIN Z_Temp_TBL_DiscountUserRights d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd1.CommandText = strSQL; TblcntRows = TblcntRows + cmd1.ExecuteNonQuery();
                                                 // Adds staged rows that have no match on the server.
                                                 // Together with the UPDATE, each row counts exactly
                                                 // once.
                                                 strSQL = " INSERT INTO TBL_DiscountUserRights (" + strTBL_DiscountUserRights1 + ")" +
                                                          " SELECT " + strTBL_DiscountUserRights1 +
-                                                         " FROM Z_Temp_TBL_DiscountUserRights tb WHERE NOT EXISTS (SELECT Id,BranchId FROM TBL_DiscountUserRights tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
+                                                         " FROM Z_Temp_TBL_DiscountUserRights tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Id,BranchId FROM TBL_DiscountUserRights tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
                                                 cmd1.CommandText = strSQL; TblcntRows = TblcntRows + cmd1.ExecuteNonQuery();
                                                 strSQL = " ;DELETE FROM Z_Temp_TBL_DiscountUserRights WHERE BranchId=@BranchId";
                                                 cmd1.CommandText = strSQL; cmd1.ExecuteNonQuery();
@@ -595,14 +595,14 @@ namespace TelvaRio
                                                 // Updates rows already on the server, matched on cid
                                                 // and BranchId.
                                                 strSQL = "UPDATE d1 SET " + strtbl_HouseKeeping_Consumption2 + " FROM tbl_HouseKeeping_Consumption d1 " +
-                                                         "INNER JOIN Z_Temp_tbl_HouseKeeping_Consumption d2 ON d1.cid=d2.cid AND d1.BranchId=d2.BranchId;";
+                                                         "INNER JOIN Z_Temp_tbl_HouseKeeping_Consumption d2 ON d1.cid=d2.cid AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd1.CommandText = strSQL; TblcntRows = TblcntRows + cmd1.ExecuteNonQuery();
                                                 // Inserts rows missing on the server. Example: one
                                                 // fetched row already present gives UPDATE 1 and
                                                 // INSERT 0, which passes the check below.
                                                 strSQL = " INSERT INTO tbl_HouseKeeping_Consumption (" + strtbl_HouseKeeping_Consumption1 + ")" +
                                                          " SELECT " + strtbl_HouseKeeping_Consumption1 +
-                                                         " FROM Z_Temp_tbl_HouseKeeping_Consumption tb WHERE NOT EXISTS (SELECT cid,BranchId FROM tbl_HouseKeeping_Consumption tbl WHERE tbl.cid=tb.cid AND tbl.BranchId=tb.BranchId)";
+                                                         " FROM Z_Temp_tbl_HouseKeeping_Consumption tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT cid,BranchId FROM tbl_HouseKeeping_Consumption tbl WHERE tbl.cid=tb.cid AND tbl.BranchId=tb.BranchId)";
                                                 cmd1.CommandText = strSQL; TblcntRows = TblcntRows + cmd1.ExecuteNonQuery();
                                                 strSQL = " ;DELETE FROM Z_Temp_tbl_HouseKeeping_Consumption WHERE BranchId=@BranchId";
                                                 cmd1.CommandText = strSQL; cmd1.ExecuteNonQuery();

@@ -102,7 +102,7 @@ namespace TelvaRio
                                                 // loaded alongside the column list. The update runs
                                                 // before the insert, so a row inserted in this tick
                                                 // is not updated again straight after.
-                                                query = "UPDATE d1 SET " + strtbl_item_barcode_master2 + " FROM tbl_item_barcode_master d1 INNER JOIN Z_Temp_tbl_item_barcode_master d2 ON d1.StockId=d2.StockId AND d1.BranchId=d2.BranchId;";
+                                                query = "UPDATE d1 SET " + strtbl_item_barcode_master2 + " FROM tbl_item_barcode_master d1 INNER JOIN Z_Temp_tbl_item_barcode_master d2 ON d1.StockId=d2.StockId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdserver.CommandText = query;
                                                 // cnt adds up the rows touched on the server. With
                                                 // one staged row, an existing match gives 1 from the
@@ -116,7 +116,7 @@ namespace TelvaRio
                                                 // and BranchId pair is not already on the server.
                                                 // This makes a resend of the same row an update, not
                                                 // a duplicate.
-                                                query = query + " FROM Z_Temp_tbl_item_barcode_master tb WHERE NOT EXISTS (SELECT StockId,BranchId FROM tbl_item_barcode_master tbl WHERE tbl.StockId=tb.StockId AND tbl.BranchId=tb.BranchId)";
+                                                query = query + " FROM Z_Temp_tbl_item_barcode_master tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT StockId,BranchId FROM tbl_item_barcode_master tbl WHERE tbl.StockId=tb.StockId AND tbl.BranchId=tb.BranchId)";
                                                 cmdserver.CommandText = query;
                                                 cnt = cnt + cmdserver.ExecuteNonQuery();
 
@@ -341,7 +341,7 @@ namespace TelvaRio
                                                 // Update first and insert second, both keyed on wid
                                                 // and BranchId. Each adds the rows it touched to
                                                 // cnt.
-                                                query = "UPDATE d1 SET " + strTbl_Item_Westage_master2 + " FROM Tbl_Item_Westage_master d1 INNER JOIN Z_Temp_Tbl_Item_Westage_master d2 ON d1.wid=d2.wid AND d1.BranchId=d2.BranchId;";
+                                                query = "UPDATE d1 SET " + strTbl_Item_Westage_master2 + " FROM Tbl_Item_Westage_master d1 INNER JOIN Z_Temp_Tbl_Item_Westage_master d2 ON d1.wid=d2.wid AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdserver.CommandText = query;
                                                 cnt = cnt + cmdserver.ExecuteNonQuery();
 
@@ -349,7 +349,7 @@ namespace TelvaRio
                                                 query = query + " SELECT " + strTbl_Item_Westage_master1 + "";
                                                 // Rows already on the server are skipped here,
                                                 // because the update above has covered them.
-                                                query = query + " FROM Z_Temp_Tbl_Item_Westage_master tb WHERE NOT EXISTS (SELECT wid,BranchId FROM Tbl_Item_Westage_master tbl WHERE tbl.wid=tb.wid AND tbl.BranchId=tb.BranchId)";
+                                                query = query + " FROM Z_Temp_Tbl_Item_Westage_master tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT wid,BranchId FROM Tbl_Item_Westage_master tbl WHERE tbl.wid=tb.wid AND tbl.BranchId=tb.BranchId)";
                                                 cmdserver.CommandText = query;
                                                 cnt = cnt + cmdserver.ExecuteNonQuery();
 
@@ -552,7 +552,7 @@ namespace TelvaRio
                                                 // The update runs before the insert on the id and
                                                 // BranchId key, so a row inserted now is not updated
                                                 // again in the same tick.
-                                                query = "UPDATE d1 SET " + strtbl_lost_found_item2 + " FROM tbl_lost_found_item d1 INNER JOIN Z_Temp_tbl_lost_found_item d2 ON d1.id=d2.id AND d1.BranchId=d2.BranchId;";
+                                                query = "UPDATE d1 SET " + strtbl_lost_found_item2 + " FROM tbl_lost_found_item d1 INNER JOIN Z_Temp_tbl_lost_found_item d2 ON d1.id=d2.id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdserver.CommandText = query;
                                                 cnt = cnt + cmdserver.ExecuteNonQuery();
 
@@ -560,7 +560,7 @@ namespace TelvaRio
                                                 query = query + " SELECT " + strtbl_lost_found_item1 + "";
                                                 // Only rows missing on the server are inserted, so a
                                                 // resent row is not duplicated.
-                                                query = query + " FROM Z_Temp_tbl_lost_found_item tb WHERE NOT EXISTS (SELECT id,BranchId FROM tbl_lost_found_item tbl WHERE tbl.id=tb.id AND tbl.BranchId=tb.BranchId)";
+                                                query = query + " FROM Z_Temp_tbl_lost_found_item tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT id,BranchId FROM tbl_lost_found_item tbl WHERE tbl.id=tb.id AND tbl.BranchId=tb.BranchId)";
                                                 cmdserver.CommandText = query;
                                                 cnt = cnt + cmdserver.ExecuteNonQuery();
 
@@ -757,7 +757,7 @@ namespace TelvaRio
 
                                                 // Update first, keyed on StockID and BranchId, then
                                                 // insert the rows that are missing.
-                                                query = "UPDATE d1 SET " + strTBL_Physical_Stock_Varification2 + " FROM TBL_Physical_Stock_Varification d1 INNER JOIN Z_Temp_TBL_Physical_Stock_Varification d2 ON d1.StockID=d2.StockID AND d1.BranchId=d2.BranchId;";
+                                                query = "UPDATE d1 SET " + strTBL_Physical_Stock_Varification2 + " FROM TBL_Physical_Stock_Varification d1 INNER JOIN Z_Temp_TBL_Physical_Stock_Varification d2 ON d1.StockID=d2.StockID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdserver.CommandText = query;
                                                 cnt = cnt + cmdserver.ExecuteNonQuery();
 
@@ -765,7 +765,7 @@ namespace TelvaRio
                                                 query = query + " SELECT " + strTBL_Physical_Stock_Varification1 + "";
                                                 // The NOT EXISTS check keeps a resent row from being
                                                 // inserted twice.
-                                                query = query + " FROM Z_Temp_TBL_Physical_Stock_Varification tb WHERE NOT EXISTS (SELECT StockID,BranchId FROM TBL_Physical_Stock_Varification tbl WHERE tbl.StockID=tb.StockID AND tbl.BranchId=tb.BranchId)";
+                                                query = query + " FROM Z_Temp_TBL_Physical_Stock_Varification tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT StockID,BranchId FROM TBL_Physical_Stock_Varification tbl WHERE tbl.StockID=tb.StockID AND tbl.BranchId=tb.BranchId)";
                                                 cmdserver.CommandText = query;
                                                 cnt = cnt + cmdserver.ExecuteNonQuery();
 

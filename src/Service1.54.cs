@@ -537,14 +537,14 @@ namespace TelvaRio
                                                 // The update runs first so that a row inserted below
                                                 // is not also counted as updated. Rows are joined on
                                                 // Recipeid and BranchId.
-                                                qry = "UPDATE d1 SET " + strtbl_recipe_master2 + " FROM tbl_recipe_master d1 INNER JOIN Z_Temp_tbl_recipe_master d2 ON d1.Recipeid=d2.Recipeid AND d1.BranchId=d2.BranchId;";
+                                                qry = "UPDATE d1 SET " + strtbl_recipe_master2 + " FROM tbl_recipe_master d1 INNER JOIN Z_Temp_tbl_recipe_master d2 ON d1.Recipeid=d2.Recipeid AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd2server.CommandText = qry;
                                                 intCnt = intCnt + cmd2server.ExecuteNonQuery();
                                                 qry = " INSERT INTO tbl_recipe_master (" + strtbl_recipe_master1 + ")";
                                                 qry = qry + " SELECT " + strtbl_recipe_master1;
                                                 // Rows are inserted only when their (Recipeid,
                                                 // BranchId) key is absent on the server.
-                                                qry = qry + " FROM Z_Temp_tbl_recipe_master tb WHERE NOT EXISTS (SELECT Recipeid,BranchId FROM tbl_recipe_master tbl WHERE tbl.Recipeid=tb.Recipeid AND tbl.BranchId=tb.BranchId)";
+                                                qry = qry + " FROM Z_Temp_tbl_recipe_master tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Recipeid,BranchId FROM tbl_recipe_master tbl WHERE tbl.Recipeid=tb.Recipeid AND tbl.BranchId=tb.BranchId)";
                                                 cmd2server.CommandText = qry;
                                                 intCnt = intCnt + cmd2server.ExecuteNonQuery();
 
@@ -754,14 +754,14 @@ namespace TelvaRio
                                                 // The update runs before the insert to avoid double
                                                 // counting. Rows are joined on RecipeLogID and
                                                 // BranchId.
-                                                qry = "UPDATE d1 SET " + strtbl_recipe_master_Log2 + " FROM tbl_recipe_master_Log d1 INNER JOIN Z_Temp_tbl_recipe_master_Log d2 ON d1.RecipeLogID=d2.RecipeLogID AND d1.BranchId=d2.BranchId;";
+                                                qry = "UPDATE d1 SET " + strtbl_recipe_master_Log2 + " FROM tbl_recipe_master_Log d1 INNER JOIN Z_Temp_tbl_recipe_master_Log d2 ON d1.RecipeLogID=d2.RecipeLogID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd2server.CommandText = qry;
                                                 intCnt = intCnt + cmd2server.ExecuteNonQuery();
                                                 qry = " INSERT INTO tbl_recipe_master_Log (" + strtbl_recipe_master_Log1 + ")";
                                                 qry = qry + " SELECT " + strtbl_recipe_master_Log1;
                                                 // Only log rows whose key is not yet on the server
                                                 // are inserted.
-                                                qry = qry + " FROM Z_Temp_tbl_recipe_master_Log tb WHERE NOT EXISTS (SELECT RecipeLogID,BranchId FROM tbl_recipe_master_Log tbl WHERE tbl.RecipeLogID=tb.RecipeLogID AND tbl.BranchId=tb.BranchId)";
+                                                qry = qry + " FROM Z_Temp_tbl_recipe_master_Log tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT RecipeLogID,BranchId FROM tbl_recipe_master_Log tbl WHERE tbl.RecipeLogID=tb.RecipeLogID AND tbl.BranchId=tb.BranchId)";
                                                 cmd2server.CommandText = qry;
                                                 intCnt = intCnt + cmd2server.ExecuteNonQuery();
 

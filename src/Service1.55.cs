@@ -94,6 +94,7 @@ namespace TelvaRio
                                             try
                                             {
                                                 objConServer.Open();
+                                                objCmdServer.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                 // Clear this branch's leftovers in the server
                                                 // staging table first. A run that failed before its
                                                 // final DELETE would otherwise leave rows that join
@@ -115,7 +116,7 @@ namespace TelvaRio
                                                 // and d2 (staged row). The UPDATE runs before the
                                                 // INSERT so that a row already on the server is
                                                 // overwritten rather than duplicated.
-                                                strSQL = "UPDATE d1 SET " + strtbl_Room_inventory2 + " FROM tbl_Room_inventory d1 INNER JOIN Z_Temp_tbl_Room_inventory d2 ON d1.cid=d2.cid AND d1.BranchId=d2.BranchId;";
+                                                strSQL = "UPDATE d1 SET " + strtbl_Room_inventory2 + " FROM tbl_Room_inventory d1 INNER JOIN Z_Temp_tbl_Room_inventory d2 ON d1.cid=d2.cid AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 objCmdServer.CommandText = strSQL; iCnt = iCnt + objCmdServer.ExecuteNonQuery();
                                                 strSQL = " INSERT INTO tbl_Room_inventory (" + strtbl_Room_inventory1 + ")";
                                                 strSQL = strSQL + " SELECT " + strtbl_Room_inventory1;
@@ -123,7 +124,7 @@ namespace TelvaRio
                                                 // the UPDATE could not match. Each staged row
                                                 // therefore adds exactly 1 to iCnt through one of
                                                 // the two statements, never both.
-                                                strSQL += " FROM Z_Temp_tbl_Room_inventory tb WHERE NOT EXISTS (SELECT cid,BranchId FROM tbl_Room_inventory tbl WHERE tbl.cid=tb.cid AND tbl.BranchId=tb.BranchId)";
+                                                strSQL += " FROM Z_Temp_tbl_Room_inventory tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT cid,BranchId FROM tbl_Room_inventory tbl WHERE tbl.cid=tb.cid AND tbl.BranchId=tb.BranchId)";
                                                 objCmdServer.CommandText = strSQL; iCnt = iCnt + objCmdServer.ExecuteNonQuery();
                                                 // Empty this branch's staging rows again once the
                                                 // merge is done. Other branches' rows in the same
@@ -271,6 +272,7 @@ namespace TelvaRio
                                             try
                                             {
                                                 objConServer.Open();
+                                                objCmdServer.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                 // Removes stale staging rows for this branch so they
                                                 // cannot add to iCnt.
                                                 objCmdServer.CommandText = "DELETE FROM Z_Temp_Tbl_StatusAll WHERE BranchId=" + PageBase.BranchId; objCmdServer.ExecuteNonQuery();
@@ -287,11 +289,11 @@ namespace TelvaRio
                                                 // against d1 and d2. The UPDATE runs before the
                                                 // INSERT, so existing server rows are updated, not
                                                 // duplicated.
-                                                strSQL = "UPDATE d1 SET " + strTbl_StatusAll2 + " FROM Tbl_StatusAll d1 INNER JOIN Z_Temp_Tbl_StatusAll d2 ON d1.TSAId=d2.TSAId AND d1.BranchId=d2.BranchId;";
+                                                strSQL = "UPDATE d1 SET " + strTbl_StatusAll2 + " FROM Tbl_StatusAll d1 INNER JOIN Z_Temp_Tbl_StatusAll d2 ON d1.TSAId=d2.TSAId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 objCmdServer.CommandText = strSQL; iCnt = iCnt + objCmdServer.ExecuteNonQuery();
                                                 strSQL = " INSERT INTO Tbl_StatusAll (" + strTbl_StatusAll1 + ")";
                                                 strSQL = strSQL + " SELECT " + strTbl_StatusAll1;
-                                                strSQL += " FROM Z_Temp_Tbl_StatusAll tb WHERE NOT EXISTS (SELECT TSAId,BranchId FROM Tbl_StatusAll tbl WHERE tbl.TSAId=tb.TSAId AND tbl.BranchId=tb.BranchId)";
+                                                strSQL += " FROM Z_Temp_Tbl_StatusAll tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TSAId,BranchId FROM Tbl_StatusAll tbl WHERE tbl.TSAId=tb.TSAId AND tbl.BranchId=tb.BranchId)";
                                                 objCmdServer.CommandText = strSQL; iCnt = iCnt + objCmdServer.ExecuteNonQuery();
                                                 strSQL = " ;DELETE FROM Z_Temp_Tbl_StatusAll WHERE BranchId=" + PageBase.BranchId; objCmdServer.CommandText = strSQL; objCmdServer.ExecuteNonQuery();
                                             }
@@ -419,6 +421,7 @@ namespace TelvaRio
                                             try
                                             {
                                                 objConServer.Open();
+                                                objCmdServer.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                 objCmdServer.CommandText = "DELETE FROM Z_Temp_tbl_User_Editing_Rights WHERE BranchId=" + PageBase.BranchId; objCmdServer.ExecuteNonQuery();
 
                                                 using (SqlBulkCopy BC = new SqlBulkCopy(objConServer))
@@ -433,11 +436,11 @@ namespace TelvaRio
                                                 // strtbl_User_Editing_Rights2, written against d1
                                                 // and d2. The UPDATE precedes the INSERT so a row is
                                                 // counted once.
-                                                strSQL = "UPDATE d1 SET " + strtbl_User_Editing_Rights2 + " FROM tbl_User_Editing_Rights d1 INNER JOIN Z_Temp_tbl_User_Editing_Rights d2 ON d1.RID=d2.RID AND d1.BranchId=d2.BranchId;";
+                                                strSQL = "UPDATE d1 SET " + strtbl_User_Editing_Rights2 + " FROM tbl_User_Editing_Rights d1 INNER JOIN Z_Temp_tbl_User_Editing_Rights d2 ON d1.RID=d2.RID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 objCmdServer.CommandText = strSQL; iCnt = iCnt + objCmdServer.ExecuteNonQuery();
                                                 strSQL = " INSERT INTO tbl_User_Editing_Rights (" + strtbl_User_Editing_Rights1 + ")";
                                                 strSQL = strSQL + " SELECT " + strtbl_User_Editing_Rights1;
-                                                strSQL += " FROM Z_Temp_tbl_User_Editing_Rights tb WHERE NOT EXISTS (SELECT RID,BranchId FROM tbl_User_Editing_Rights tbl WHERE tbl.RID=tb.RID AND tbl.BranchId=tb.BranchId)";
+                                                strSQL += " FROM Z_Temp_tbl_User_Editing_Rights tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT RID,BranchId FROM tbl_User_Editing_Rights tbl WHERE tbl.RID=tb.RID AND tbl.BranchId=tb.BranchId)";
                                                 objCmdServer.CommandText = strSQL; iCnt = iCnt + objCmdServer.ExecuteNonQuery();
                                                 strSQL = " ;DELETE FROM Z_Temp_tbl_User_Editing_Rights WHERE BranchId=" + PageBase.BranchId; objCmdServer.CommandText = strSQL; objCmdServer.ExecuteNonQuery();
                                             }
@@ -563,6 +566,7 @@ namespace TelvaRio
                                             try
                                             {
                                                 objConServer.Open();
+                                                objCmdServer.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                 objCmdServer.CommandText = "DELETE FROM Z_Temp_TBL_Void_Reason_Master WHERE BranchId=" + PageBase.BranchId; objCmdServer.ExecuteNonQuery();
 
                                                 using (SqlBulkCopy BC = new SqlBulkCopy(objConServer))
@@ -577,11 +581,11 @@ namespace TelvaRio
                                                 // strTBL_Void_Reason_Master2, written against d1 and
                                                 // d2. The UPDATE precedes the INSERT so a row is
                                                 // counted once.
-                                                strSQL = "UPDATE d1 SET " + strTBL_Void_Reason_Master2 + " FROM TBL_Void_Reason_Master d1 INNER JOIN Z_Temp_TBL_Void_Reason_Master d2 ON d1.ReasonID=d2.ReasonID AND d1.BranchId=d2.BranchId;";
+                                                strSQL = "UPDATE d1 SET " + strTBL_Void_Reason_Master2 + " FROM TBL_Void_Reason_Master d1 INNER JOIN Z_Temp_TBL_Void_Reason_Master d2 ON d1.ReasonID=d2.ReasonID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 objCmdServer.CommandText = strSQL; iCnt = iCnt + objCmdServer.ExecuteNonQuery();
                                                 strSQL = " INSERT INTO TBL_Void_Reason_Master (" + strTBL_Void_Reason_Master1 + ")";
                                                 strSQL = strSQL + " SELECT " + strTBL_Void_Reason_Master1;
-                                                strSQL += " FROM Z_Temp_TBL_Void_Reason_Master tb WHERE NOT EXISTS (SELECT ReasonID,BranchId FROM TBL_Void_Reason_Master tbl WHERE tbl.ReasonID=tb.ReasonID AND tbl.BranchId=tb.BranchId)";
+                                                strSQL += " FROM Z_Temp_TBL_Void_Reason_Master tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ReasonID,BranchId FROM TBL_Void_Reason_Master tbl WHERE tbl.ReasonID=tb.ReasonID AND tbl.BranchId=tb.BranchId)";
                                                 objCmdServer.CommandText = strSQL; iCnt = iCnt + objCmdServer.ExecuteNonQuery();
                                                 strSQL = " ;DELETE FROM Z_Temp_TBL_Void_Reason_Master WHERE BranchId=" + PageBase.BranchId; objCmdServer.CommandText = strSQL; objCmdServer.ExecuteNonQuery();
                                             }

@@ -163,7 +163,7 @@ namespace TelvaRio
                                                     cmd.CommandTimeout = 60;
                                                     // Rows already on the server, matched on Voucherid
                                                     // and BranchId, are updated from the staging copy.
-                                                    strQry = "UPDATE d1 SET " + strTbl_Voucher_Master2 + " FROM Tbl_Voucher_Master d1 INNER JOIN Z_Temp_Tbl_Voucher_Master d2 ON d1.Voucherid=d2.Voucherid AND d1.BranchId=d2.BranchId;";
+                                                    strQry = "UPDATE d1 SET " + strTbl_Voucher_Master2 + " FROM Tbl_Voucher_Master d1 INNER JOIN Z_Temp_Tbl_Voucher_Master d2 ON d1.Voucherid=d2.Voucherid AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd.CommandText = strQry;
                                                     // ExecuteNonQuery returns the number of rows
                                                     // affected. With one staged row that already exists
@@ -176,7 +176,7 @@ namespace TelvaRio
                                                     // row counts as either updated or inserted. For
                                                     // example, a new voucher gives 0 from the UPDATE and
                                                     // 1 from the INSERT, a total of 1.
-                                                    strQry = strQry + " FROM Z_Temp_Tbl_Voucher_Master tb WHERE NOT EXISTS (SELECT Voucherid,BranchId FROM Tbl_Voucher_Master tbl WHERE tbl.Voucherid=tb.Voucherid AND tbl.BranchId=tb.BranchId)";
+                                                    strQry = strQry + " FROM Z_Temp_Tbl_Voucher_Master tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Voucherid,BranchId FROM Tbl_Voucher_Master tbl WHERE tbl.Voucherid=tb.Voucherid AND tbl.BranchId=tb.BranchId)";
                                                     cmd.CommandText = strQry;
                                                     intRowCount = intRowCount + cmd.ExecuteNonQuery();
                                                     // The branch's staging rows are cleared again after
@@ -432,7 +432,7 @@ namespace TelvaRio
                                                     // The match key is FinancialYearID plus BranchId.
                                                     // Every server row with that pair is updated and
                                                     // adds to the count.
-                                                    strQry = "UPDATE d1 SET " + strTbl_Voucher_MasterDelete2 + " FROM Tbl_Voucher_MasterDelete d1 INNER JOIN Z_Temp_Tbl_Voucher_MasterDelete d2 ON d1.FinancialYearID=d2.FinancialYearID AND d1.BranchId=d2.BranchId;";
+                                                    strQry = "UPDATE d1 SET " + strTbl_Voucher_MasterDelete2 + " FROM Tbl_Voucher_MasterDelete d1 INNER JOIN Z_Temp_Tbl_Voucher_MasterDelete d2 ON d1.FinancialYearID=d2.FinancialYearID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd.CommandText = strQry;
                                                     intRowCount = intRowCount + cmd.ExecuteNonQuery();
 
@@ -440,7 +440,7 @@ namespace TelvaRio
                                                     strQry = strQry + " SELECT " + strTbl_Voucher_MasterDelete1;
                                                     // An insert happens only when no server row has the
                                                     // same FinancialYearID and BranchId.
-                                                    strQry = strQry + " FROM Z_Temp_Tbl_Voucher_MasterDelete tb WHERE NOT EXISTS (SELECT FinancialYearID,BranchId FROM Tbl_Voucher_MasterDelete tbl WHERE tbl.FinancialYearID=tb.FinancialYearID AND tbl.BranchId=tb.BranchId)";
+                                                    strQry = strQry + " FROM Z_Temp_Tbl_Voucher_MasterDelete tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT FinancialYearID,BranchId FROM Tbl_Voucher_MasterDelete tbl WHERE tbl.FinancialYearID=tb.FinancialYearID AND tbl.BranchId=tb.BranchId)";
                                                     cmd.CommandText = strQry;
                                                     intRowCount = intRowCount + cmd.ExecuteNonQuery();
                                                     strQry = " ;DELETE FROM Z_Temp_Tbl_Voucher_MasterDelete WHERE BranchId=@BranchId";
@@ -665,7 +665,7 @@ namespace TelvaRio
                                                     cmd.CommandTimeout = 60;
                                                     // Server rows with the same FinancialYearID and
                                                     // BranchId are updated using the second column list.
-                                                    strQry = "UPDATE d1 SET " + strTbl_Voucher_MasterDeleteSp2 + " FROM Tbl_Voucher_MasterDeleteSp d1 INNER JOIN Z_Temp_Tbl_Voucher_MasterDeleteSp d2 ON d1.FinancialYearID=d2.FinancialYearID AND d1.BranchId=d2.BranchId;";
+                                                    strQry = "UPDATE d1 SET " + strTbl_Voucher_MasterDeleteSp2 + " FROM Tbl_Voucher_MasterDeleteSp d1 INNER JOIN Z_Temp_Tbl_Voucher_MasterDeleteSp d2 ON d1.FinancialYearID=d2.FinancialYearID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmd.CommandText = strQry;
                                                     intRowCount = intRowCount + cmd.ExecuteNonQuery();
 
@@ -673,7 +673,7 @@ namespace TelvaRio
                                                     strQry = strQry + " SELECT " + strTbl_Voucher_MasterDeleteSp1;
                                                     // Only missing key pairs are inserted, so update and
                                                     // insert together count each staged row once.
-                                                    strQry = strQry + " FROM Z_Temp_Tbl_Voucher_MasterDeleteSp tb WHERE NOT EXISTS (SELECT FinancialYearID,BranchId FROM Tbl_Voucher_MasterDeleteSp tbl WHERE tbl.FinancialYearID=tb.FinancialYearID AND tbl.BranchId=tb.BranchId)";
+                                                    strQry = strQry + " FROM Z_Temp_Tbl_Voucher_MasterDeleteSp tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT FinancialYearID,BranchId FROM Tbl_Voucher_MasterDeleteSp tbl WHERE tbl.FinancialYearID=tb.FinancialYearID AND tbl.BranchId=tb.BranchId)";
                                                     cmd.CommandText = strQry;
                                                     intRowCount = intRowCount + cmd.ExecuteNonQuery();
                                                     strQry = " ;DELETE FROM Z_Temp_Tbl_Voucher_MasterDeleteSp WHERE BranchId=@BranchId";

@@ -95,7 +95,7 @@ namespace TelvaRio
                                                             // added to iRowcount.
                                                             strQry = "UPDATE d1 SET " +
                                     strTBLFieldSetting2 +
-                                                         " FROM TBLFieldSetting d1 INNER JOIN Z_Temp_TBLFieldSetting d2 ON d1.FieldID=d2.FieldID AND d1.BranchId=d2.BranchId;";
+                                                         " FROM TBLFieldSetting d1 INNER JOIN Z_Temp_TBLFieldSetting d2 ON d1.FieldID=d2.FieldID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                             cmds.CommandText = strQry;
                                                             iRowcount = iRowcount + cmds.ExecuteNonQuery();
                                                             // This inserts only the staged rows whose FieldID
@@ -105,7 +105,7 @@ namespace TelvaRio
                                                             // iRowcount.
                                                             strQry = " INSERT INTO TBLFieldSetting (" + strTBLFieldSetting1 + ")"
                                                                    + " SELECT " + strTBLFieldSetting1;
-                                                            strQry = strQry + " FROM Z_Temp_TBLFieldSetting tb WHERE NOT EXISTS (SELECT FieldID,BranchId FROM TBLFieldSetting tbl WHERE tbl.FieldID=tb.FieldID AND tbl.BranchId=tb.BranchId)";
+                                                            strQry = strQry + " FROM Z_Temp_TBLFieldSetting tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT FieldID,BranchId FROM TBLFieldSetting tbl WHERE tbl.FieldID=tb.FieldID AND tbl.BranchId=tb.BranchId)";
                                                             cmds.CommandText = strQry;
                                                             iRowcount = iRowcount + cmds.ExecuteNonQuery();
                                                             // Staging is cleared again after the merge, so this
@@ -316,7 +316,7 @@ namespace TelvaRio
                                                             // inserted is not counted twice in iRowcount.
                                                             strQry = "UPDATE d1 SET " +
                                     strTblKotTransfer2 +
-                                                         " FROM TblKotTransfer d1 INNER JOIN Z_Temp_TblKotTransfer d2 ON d1.TID=d2.TID AND d1.BranchId=d2.BranchId;";
+                                                         " FROM TblKotTransfer d1 INNER JOIN Z_Temp_TblKotTransfer d2 ON d1.TID=d2.TID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                             cmds.CommandText = strQry;
                                                             iRowcount = iRowcount + cmds.ExecuteNonQuery();
                                                             // This inserts only the staged rows whose TID and
@@ -324,7 +324,7 @@ namespace TelvaRio
                                                             // completes the upsert.
                                                             strQry = " INSERT INTO TblKotTransfer (" + strTblKotTransfer1 + ")"
                                                                    + " SELECT " + strTblKotTransfer1;
-                                                            strQry = strQry + " FROM Z_Temp_TblKotTransfer tb WHERE NOT EXISTS (SELECT TID,BranchId FROM TblKotTransfer tbl WHERE tbl.TID=tb.TID AND tbl.BranchId=tb.BranchId)";
+                                                            strQry = strQry + " FROM Z_Temp_TblKotTransfer tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TID,BranchId FROM TblKotTransfer tbl WHERE tbl.TID=tb.TID AND tbl.BranchId=tb.BranchId)";
                                                             cmds.CommandText = strQry;
                                                             iRowcount = iRowcount + cmds.ExecuteNonQuery();
                                                             strQry = " ;DELETE FROM Z_Temp_TblKotTransfer WHERE BranchId=@BranchId";
@@ -519,7 +519,7 @@ namespace TelvaRio
                                                             // newly inserted is not counted twice in iRowcount.
                                                             strQry = "UPDATE d1 SET " +
                                     strtblMenuItemSetting2 +
-                                                         " FROM tblMenuItemSetting d1 INNER JOIN Z_Temp_tblMenuItemSetting d2 ON d1.MIS_Id=d2.MIS_Id AND d1.BranchId=d2.BranchId;";
+                                                         " FROM tblMenuItemSetting d1 INNER JOIN Z_Temp_tblMenuItemSetting d2 ON d1.MIS_Id=d2.MIS_Id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                             cmds.CommandText = strQry;
                                                             iRowcount = iRowcount + cmds.ExecuteNonQuery();
                                                             // This inserts only the staged rows whose MIS_Id and
@@ -527,7 +527,7 @@ namespace TelvaRio
                                                             // completes the upsert.
                                                             strQry = " INSERT INTO tblMenuItemSetting (" + strtblMenuItemSetting1 + ")"
                                                                    + " SELECT " + strtblMenuItemSetting1;
-                                                            strQry = strQry + " FROM Z_Temp_tblMenuItemSetting tb WHERE NOT EXISTS (SELECT MIS_Id,BranchId FROM tblMenuItemSetting tbl WHERE tbl.MIS_Id=tb.MIS_Id AND tbl.BranchId=tb.BranchId)";
+                                                            strQry = strQry + " FROM Z_Temp_tblMenuItemSetting tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT MIS_Id,BranchId FROM tblMenuItemSetting tbl WHERE tbl.MIS_Id=tb.MIS_Id AND tbl.BranchId=tb.BranchId)";
                                                             cmds.CommandText = strQry;
                                                             iRowcount = iRowcount + cmds.ExecuteNonQuery();
                                                             strQry = " ;DELETE FROM Z_Temp_tblMenuItemSetting WHERE BranchId=@BranchId";
@@ -721,7 +721,7 @@ namespace TelvaRio
                                                             // inserted is not counted twice in iRowcount.
                                                             strQry = "UPDATE d1 SET " +
                                     strtblOffersSend2 +
-                                                         " FROM tblOffersSend d1 INNER JOIN Z_Temp_tblOffersSend d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId;";
+                                                         " FROM tblOffersSend d1 INNER JOIN Z_Temp_tblOffersSend d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                             cmds.CommandText = strQry;
                                                             iRowcount = iRowcount + cmds.ExecuteNonQuery();
                                                             // This inserts only the staged rows whose Id and
@@ -729,7 +729,7 @@ namespace TelvaRio
                                                             // completes the upsert.
                                                             strQry = " INSERT INTO tblOffersSend (" + strtblOffersSend1 + ")"
                                                                    + " SELECT " + strtblOffersSend1;
-                                                            strQry = strQry + " FROM Z_Temp_tblOffersSend tb WHERE NOT EXISTS (SELECT Id,BranchId FROM tblOffersSend tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
+                                                            strQry = strQry + " FROM Z_Temp_tblOffersSend tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Id,BranchId FROM tblOffersSend tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
                                                             cmds.CommandText = strQry;
                                                             iRowcount = iRowcount + cmds.ExecuteNonQuery();
                                                             strQry = " ;DELETE FROM Z_Temp_tblOffersSend WHERE BranchId=@BranchId";

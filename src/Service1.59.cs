@@ -334,14 +334,14 @@ namespace TelvaRio
                                                 // The update runs before the insert, so NOT EXISTS
                                                 // skips rows just updated and each staged row counts
                                                 // once.
-                                                strSQL = "UPDATE d1 SET " + strTypeNames2 + " FROM TypeNames d1 INNER JOIN Z_Temp_TypeNames d2 ON d1.TNId=d2.TNId AND d1.BranchId=d2.BranchId;";
+                                                strSQL = "UPDATE d1 SET " + strTypeNames2 + " FROM TypeNames d1 INNER JOIN Z_Temp_TypeNames d2 ON d1.TNId=d2.TNId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd_SU.CommandText = strSQL;
                                                 ctExcecute += cmd_SU.ExecuteNonQuery();
 
                                                 // INSERT NOT EXIST DATA
                                                 strSQL = " INSERT INTO TypeNames (" + strTypeNames1 + ")";
                                                 strSQL = strSQL + " SELECT " + strTypeNames1;
-                                                strSQL = strSQL + " FROM Z_Temp_TypeNames tb WHERE NOT EXISTS (SELECT TNId,BranchId FROM TypeNames tbl WHERE tbl.TNId=tb.TNId AND tbl.BranchId=tb.BranchId)";
+                                                strSQL = strSQL + " FROM Z_Temp_TypeNames tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TNId,BranchId FROM TypeNames tbl WHERE tbl.TNId=tb.TNId AND tbl.BranchId=tb.BranchId)";
                                                 cmd_SU.CommandText = strSQL;
                                                 ctExcecute += cmd_SU.ExecuteNonQuery();
 
@@ -526,14 +526,14 @@ namespace TelvaRio
                                                 // The update runs before the insert, so NOT EXISTS
                                                 // skips rows just updated and each staged row counts
                                                 // once.
-                                                strSQL = "UPDATE d1 SET " + strTypeNames12 + " FROM TypeNames1 d1 INNER JOIN Z_Temp_TypeNames1 d2 ON d1.TNId=d2.TNId AND d1.BranchId=d2.BranchId;";
+                                                strSQL = "UPDATE d1 SET " + strTypeNames12 + " FROM TypeNames1 d1 INNER JOIN Z_Temp_TypeNames1 d2 ON d1.TNId=d2.TNId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd_SU.CommandText = strSQL;
                                                 ctExcecute += cmd_SU.ExecuteNonQuery();
 
                                                 // INSERT NOT EXIST DATA
                                                 strSQL = " INSERT INTO TypeNames1 (" + strTypeNames11 + ")";
                                                 strSQL = strSQL + " SELECT " + strTypeNames11;
-                                                strSQL = strSQL + " FROM Z_Temp_TypeNames1 tb WHERE NOT EXISTS (SELECT TNId,BranchId FROM TypeNames1 tbl WHERE tbl.TNId=tb.TNId AND tbl.BranchId=tb.BranchId)";
+                                                strSQL = strSQL + " FROM Z_Temp_TypeNames1 tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TNId,BranchId FROM TypeNames1 tbl WHERE tbl.TNId=tb.TNId AND tbl.BranchId=tb.BranchId)";
                                                 cmd_SU.CommandText = strSQL;
                                                 ctExcecute += cmd_SU.ExecuteNonQuery();
 
@@ -719,14 +719,14 @@ namespace TelvaRio
                                                 // The update runs before the insert, so NOT EXISTS
                                                 // skips rows just updated and each staged row counts
                                                 // once.
-                                                strSQL = "UPDATE d1 SET " + strUnit_Master2 + " FROM Unit_Master d1 INNER JOIN Z_Temp_Unit_Master d2 ON d1.UnitId=d2.UnitId AND d1.BranchId=d2.BranchId;";
+                                                strSQL = "UPDATE d1 SET " + strUnit_Master2 + " FROM Unit_Master d1 INNER JOIN Z_Temp_Unit_Master d2 ON d1.UnitId=d2.UnitId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd_SU.CommandText = strSQL;
                                                 ctExcecute += cmd_SU.ExecuteNonQuery();
 
                                                 // INSERT NOT EXIST DATA
                                                 strSQL = " INSERT INTO Unit_Master (" + strUnit_Master1 + ")";
                                                 strSQL = strSQL + " SELECT " + strUnit_Master1;
-                                                strSQL = strSQL + " FROM Z_Temp_Unit_Master tb WHERE NOT EXISTS (SELECT UnitId,BranchId FROM Unit_Master tbl WHERE tbl.UnitId=tb.UnitId AND tbl.BranchId=tb.BranchId)";
+                                                strSQL = strSQL + " FROM Z_Temp_Unit_Master tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT UnitId,BranchId FROM Unit_Master tbl WHERE tbl.UnitId=tb.UnitId AND tbl.BranchId=tb.BranchId)";
                                                 cmd_SU.CommandText = strSQL;
                                                 ctExcecute += cmd_SU.ExecuteNonQuery();
 

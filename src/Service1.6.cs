@@ -357,7 +357,7 @@ namespace TelvaRio
                                                     com1.CommandTimeout = 60;
 
                                                     //INSERT.
-                                                    sql = "UPDATE d1 SET " + strBanquet_Bill_TransactionLog2 + " FROM Banquet_Bill_TransactionLog d1 INNER JOIN Z_Temp_Banquet_Bill_TransactionLog d2 ON d1.TROrderIdLog=d2.TROrderIdLog AND d1.BranchId=d2.BranchId;";
+                                                    sql = "UPDATE d1 SET " + strBanquet_Bill_TransactionLog2 + " FROM Banquet_Bill_TransactionLog d1 INNER JOIN Z_Temp_Banquet_Bill_TransactionLog d2 ON d1.TROrderIdLog=d2.TROrderIdLog AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     com1.CommandText = sql;
                                                     cnt += com1.ExecuteNonQuery();
 
@@ -365,7 +365,7 @@ namespace TelvaRio
                                                     sql += " SELECT " + strBanquet_Bill_TransactionLog1;
                                                     // Only log rows the server lacks for this branch are
                                                     // inserted.
-                                                    sql += " FROM Z_Temp_Banquet_Bill_TransactionLog tb WHERE NOT EXISTS (SELECT TROrderIdLog,BranchId FROM Banquet_Bill_TransactionLog tbl WHERE tbl.TROrderIdLog=tb.TROrderIdLog AND tbl.BranchId=tb.BranchId)";
+                                                    sql += " FROM Z_Temp_Banquet_Bill_TransactionLog tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TROrderIdLog,BranchId FROM Banquet_Bill_TransactionLog tbl WHERE tbl.TROrderIdLog=tb.TROrderIdLog AND tbl.BranchId=tb.BranchId)";
                                                     com1.CommandText = sql;
                                                     cnt += com1.ExecuteNonQuery();
 
@@ -565,13 +565,13 @@ namespace TelvaRio
                                                     com1.CommandTimeout = 60;
 
                                                     //INSERT.
-                                                    sql = "UPDATE d1 SET " + strBanquet_BillLog2 + " FROM Banquet_BillLog d1 INNER JOIN Z_Temp_Banquet_BillLog d2 ON d1.MROrderIdLog=d2.MROrderIdLog AND d1.BranchId=d2.BranchId;";
+                                                    sql = "UPDATE d1 SET " + strBanquet_BillLog2 + " FROM Banquet_BillLog d1 INNER JOIN Z_Temp_Banquet_BillLog d2 ON d1.MROrderIdLog=d2.MROrderIdLog AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     com1.CommandText = sql;
                                                     cnt += com1.ExecuteNonQuery();
 
                                                     sql = " INSERT INTO Banquet_BillLog (" + strBanquet_BillLog1 + ")";
                                                     sql += " SELECT " + strBanquet_BillLog1;
-                                                    sql += " FROM Z_Temp_Banquet_BillLog tb WHERE NOT EXISTS (SELECT MROrderIdLog,BranchId FROM Banquet_BillLog tbl WHERE tbl.MROrderIdLog=tb.MROrderIdLog AND tbl.BranchId=tb.BranchId)";
+                                                    sql += " FROM Z_Temp_Banquet_BillLog tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT MROrderIdLog,BranchId FROM Banquet_BillLog tbl WHERE tbl.MROrderIdLog=tb.MROrderIdLog AND tbl.BranchId=tb.BranchId)";
                                                     com1.CommandText = sql;
                                                     // Example: a new record gives UPDATE=0 and INSERT=1,
                                                     // so cnt=1.
@@ -773,7 +773,7 @@ namespace TelvaRio
                                                     com1.CommandTimeout = 60;
 
                                                     //INSERT.
-                                                    sql = "UPDATE d1 SET " + strBanquet_Booking2 + " FROM Banquet_Booking d1 INNER JOIN Z_Temp_Banquet_Booking d2 ON d1.BanquetId=d2.BanquetId AND d1.BranchId=d2.BranchId;";
+                                                    sql = "UPDATE d1 SET " + strBanquet_Booking2 + " FROM Banquet_Booking d1 INNER JOIN Z_Temp_Banquet_Booking d2 ON d1.BanquetId=d2.BanquetId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     com1.CommandText = sql;
                                                     cnt += com1.ExecuteNonQuery();
 
@@ -781,7 +781,7 @@ namespace TelvaRio
                                                     sql += " SELECT " + strBanquet_Booking1;
                                                     // NOT EXISTS makes a re-upload of an already present
                                                     // booking insert nothing.
-                                                    sql += " FROM Z_Temp_Banquet_Booking tb WHERE NOT EXISTS (SELECT BanquetId,BranchId FROM Banquet_Booking tbl WHERE tbl.BanquetId=tb.BanquetId AND tbl.BranchId=tb.BranchId)";
+                                                    sql += " FROM Z_Temp_Banquet_Booking tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT BanquetId,BranchId FROM Banquet_Booking tbl WHERE tbl.BanquetId=tb.BanquetId AND tbl.BranchId=tb.BranchId)";
                                                     com1.CommandText = sql;
                                                     cnt += com1.ExecuteNonQuery();
 

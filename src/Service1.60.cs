@@ -54,6 +54,7 @@ namespace TelvaRio
                                                 try
                                                 {
                                                     CnServer.Open();
+                                                    cmdServer.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                     // Clears this branch's leftovers from an earlier
                                                     // failed run first, so the merge below sees only the
                                                     // row just read. Filtering on BranchId leaves other
@@ -87,7 +88,7 @@ namespace TelvaRio
                                                     // on UpdateID and BranchId. strUpdateLogMaster2 is
                                                     // the SET clause loaded at startup and must refer to
                                                     // the d1 and d2 aliases.
-                                                    strQuery = "UPDATE d1 SET " + strUpdateLogMaster2 + " FROM UpdateLogMaster d1 INNER JOIN Z_Temp_UpdateLogMaster d2 ON d1.UpdateID=d2.UpdateID AND d1.BranchId=d2.BranchId;";
+                                                    strQuery = "UPDATE d1 SET " + strUpdateLogMaster2 + " FROM UpdateLogMaster d1 INNER JOIN Z_Temp_UpdateLogMaster d2 ON d1.UpdateID=d2.UpdateID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmdServer.CommandText = strQuery;
                                                     recordsAffected += cmdServer.ExecuteNonQuery();
                                                     // Upsert, step two: inserts the staged row only when
@@ -97,7 +98,7 @@ namespace TelvaRio
                                                     // 0 + 1 = 1.
                                                     strQuery = " INSERT INTO UpdateLogMaster (" + strUpdateLogMaster1 + ")";
                                                     strQuery += " SELECT " + strUpdateLogMaster1;
-                                                    strQuery += " FROM Z_Temp_UpdateLogMaster tb WHERE NOT EXISTS (SELECT UpdateID,BranchId FROM UpdateLogMaster tbl WHERE tbl.UpdateID=tb.UpdateID AND tbl.BranchId=tb.BranchId)";
+                                                    strQuery += " FROM Z_Temp_UpdateLogMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT UpdateID,BranchId FROM UpdateLogMaster tbl WHERE tbl.UpdateID=tb.UpdateID AND tbl.BranchId=tb.BranchId)";
                                                     cmdServer.CommandText = strQuery;
                                                     recordsAffected += cmdServer.ExecuteNonQuery();
                                                     // Empties this branch's staging rows so the next
@@ -259,6 +260,7 @@ namespace TelvaRio
                                                 try
                                                 {
                                                     CnServer.Open();
+                                                    cmdServer.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                     // Clears this branch's stale staging rows so only
                                                     // this row is merged.
                                                     cmdServer.CommandText = "DELETE FROM Z_Temp_UpdateLogTransactionMaster WHERE BranchId=" + PageBase.BranchId + "";
@@ -285,7 +287,7 @@ namespace TelvaRio
                                                     // Update half of the upsert.
                                                     // strUpdateLogTransactionMaster2 must use the d1 and
                                                     // d2 aliases.
-                                                    strQuery = "UPDATE d1 SET " + strUpdateLogTransactionMaster2 + " FROM UpdateLogTransactionMaster d1 INNER JOIN Z_Temp_UpdateLogTransactionMaster d2 ON d1.TransactionID=d2.TransactionID AND d1.BranchId=d2.BranchId;";
+                                                    strQuery = "UPDATE d1 SET " + strUpdateLogTransactionMaster2 + " FROM UpdateLogTransactionMaster d1 INNER JOIN Z_Temp_UpdateLogTransactionMaster d2 ON d1.TransactionID=d2.TransactionID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmdServer.CommandText = strQuery;
                                                     recordsAffected += cmdServer.ExecuteNonQuery();
                                                     // Insert half: runs only for keys not already on the
@@ -293,7 +295,7 @@ namespace TelvaRio
                                                     // recordsAffected.
                                                     strQuery = " INSERT INTO UpdateLogTransactionMaster (" + strUpdateLogTransactionMaster1 + ")";
                                                     strQuery += " SELECT " + strUpdateLogTransactionMaster1;
-                                                    strQuery += " FROM Z_Temp_UpdateLogTransactionMaster tb WHERE NOT EXISTS (SELECT TransactionID,BranchId FROM UpdateLogTransactionMaster tbl WHERE tbl.TransactionID=tb.TransactionID AND tbl.BranchId=tb.BranchId)";
+                                                    strQuery += " FROM Z_Temp_UpdateLogTransactionMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TransactionID,BranchId FROM UpdateLogTransactionMaster tbl WHERE tbl.TransactionID=tb.TransactionID AND tbl.BranchId=tb.BranchId)";
                                                     cmdServer.CommandText = strQuery;
                                                     recordsAffected += cmdServer.ExecuteNonQuery();
                                                     // Leaves the branch's staging area empty on the
@@ -448,6 +450,7 @@ namespace TelvaRio
                                                 try
                                                 {
                                                     CnServer.Open();
+                                                    cmdServer.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                     // Removes this branch's staged leftovers before
                                                     // copying the new row.
                                                     cmdServer.CommandText = "DELETE FROM Z_Temp_UserForm WHERE BranchId=" + PageBase.BranchId + "";
@@ -474,14 +477,14 @@ namespace TelvaRio
                                                     cmdServer.CommandTimeout = 60;
                                                     // strUserForm2 is the SET clause and must refer to
                                                     // d1 and d2.
-                                                    strQuery = "UPDATE d1 SET " + strUserForm2 + " FROM UserForm d1 INNER JOIN Z_Temp_UserForm d2 ON d1.UFormId=d2.UFormId AND d1.BranchId=d2.BranchId;";
+                                                    strQuery = "UPDATE d1 SET " + strUserForm2 + " FROM UserForm d1 INNER JOIN Z_Temp_UserForm d2 ON d1.UFormId=d2.UFormId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmdServer.CommandText = strQuery;
                                                     recordsAffected += cmdServer.ExecuteNonQuery();
                                                     // Inserts only keys the server lacks. Together with
                                                     // the update, this counts each row once.
                                                     strQuery = " INSERT INTO UserForm (" + strUserForm1 + ")";
                                                     strQuery += " SELECT " + strUserForm1;
-                                                    strQuery += " FROM Z_Temp_UserForm tb WHERE NOT EXISTS (SELECT UFormId,BranchId FROM UserForm tbl WHERE tbl.UFormId=tb.UFormId AND tbl.BranchId=tb.BranchId)";
+                                                    strQuery += " FROM Z_Temp_UserForm tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT UFormId,BranchId FROM UserForm tbl WHERE tbl.UFormId=tb.UFormId AND tbl.BranchId=tb.BranchId)";
                                                     cmdServer.CommandText = strQuery;
                                                     recordsAffected += cmdServer.ExecuteNonQuery();
                                                     // Leaves no staged rows for this branch on the
@@ -629,6 +632,7 @@ namespace TelvaRio
                                                 try
                                                 {
                                                     CnServer.Open();
+                                                    cmdServer.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                     // Drops this branch's stale staging rows before the
                                                     // copy.
                                                     cmdServer.CommandText = "DELETE FROM Z_Temp_UserLogMaster WHERE BranchId=" + PageBase.BranchId + "";
@@ -654,7 +658,7 @@ namespace TelvaRio
                                                     cmdServer.CommandTimeout = 60;
                                                     // strUserLogMaster2 supplies the SET clause over d1
                                                     // and d2.
-                                                    strQuery = "UPDATE d1 SET " + strUserLogMaster2 + " FROM UserLogMaster d1 INNER JOIN Z_Temp_UserLogMaster d2 ON d1.UserLogId=d2.UserLogId AND d1.BranchId=d2.BranchId;";
+                                                    strQuery = "UPDATE d1 SET " + strUserLogMaster2 + " FROM UserLogMaster d1 INNER JOIN Z_Temp_UserLogMaster d2 ON d1.UserLogId=d2.UserLogId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                     cmdServer.CommandText = strQuery;
                                                     recordsAffected += cmdServer.ExecuteNonQuery();
                                                     // Adds the row only if its key is not already on the
@@ -662,7 +666,7 @@ namespace TelvaRio
                                                     // once.
                                                     strQuery = " INSERT INTO UserLogMaster (" + strUserLogMaster1 + ")";
                                                     strQuery += " SELECT " + strUserLogMaster1;
-                                                    strQuery += " FROM Z_Temp_UserLogMaster tb WHERE NOT EXISTS (SELECT UserLogId,BranchId FROM UserLogMaster tbl WHERE tbl.UserLogId=tb.UserLogId AND tbl.BranchId=tb.BranchId)";
+                                                    strQuery += " FROM Z_Temp_UserLogMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT UserLogId,BranchId FROM UserLogMaster tbl WHERE tbl.UserLogId=tb.UserLogId AND tbl.BranchId=tb.BranchId)";
                                                     cmdServer.CommandText = strQuery;
                                                     recordsAffected += cmdServer.ExecuteNonQuery();
                                                     // Clears the branch's server staging rows.

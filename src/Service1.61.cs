@@ -338,7 +338,7 @@ namespace TelvaRio
                                                 // seconds.
                                                 cmd1.CommandTimeout = 60;
                                                 query = "UPDATE d1 SET " + strUserRights2 + " FROM UserRights d1 INNER JOIN Z_Temp_UserRights d2 " +
-                                                    "ON d1.URId=d2.URId AND d1.BranchId=d2.BranchId;";
+                                                    "ON d1.URId=d2.URId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 // Rows updated here count toward iCur, which gates
                                                 // the local flag.
                                                 cmd1.CommandText = query; iCur += cmd1.ExecuteNonQuery();
@@ -347,7 +347,7 @@ namespace TelvaRio
                                                 // Inserts only keys that are not already present, so
                                                 // each staged row adds exactly 1 to iCur across the
                                                 // UPDATE and the INSERT.
-                                                query += " FROM Z_Temp_UserRights tb WHERE NOT EXISTS (SELECT URId,BranchId FROM UserRights tbl WHERE tbl.URId=tb.URId AND tbl.BranchId=tb.BranchId)";
+                                                query += " FROM Z_Temp_UserRights tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT URId,BranchId FROM UserRights tbl WHERE tbl.URId=tb.URId AND tbl.BranchId=tb.BranchId)";
                                                 cmd1.CommandText = query; iCur += cmd1.ExecuteNonQuery();
                                                 query = " ;DELETE FROM Z_Temp_UserRights WHERE BranchId=@BranchId";
                                                 cmd1.CommandText = query; cmd1.ExecuteNonQuery();
@@ -536,13 +536,13 @@ namespace TelvaRio
                                                 // Merge statements get 60 s each.
                                                 cmd1.CommandTimeout = 60;
                                                 query = "UPDATE d1 SET " + strUserRightsForm2 + " FROM UserRightsForm d1 INNER JOIN Z_Temp_UserRightsForm d2 " +
-                                                    "ON d1.URId=d2.URId AND d1.BranchId=d2.BranchId;";
+                                                    "ON d1.URId=d2.URId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd1.CommandText = query; iCur += cmd1.ExecuteNonQuery();
                                                 // Inserts only staged rows with no matching
                                                 // URId/BranchId on the server.
                                                 query = " INSERT INTO UserRightsForm (" + strUserRightsForm1 + ")"; ;
                                                 query += " SELECT " + strUserRightsForm1;
-                                                query += " FROM Z_Temp_UserRightsForm tb WHERE NOT EXISTS (SELECT URId,BranchId FROM UserRightsForm tbl WHERE tbl.URId=tb.URId AND tbl.BranchId=tb.BranchId)";
+                                                query += " FROM Z_Temp_UserRightsForm tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT URId,BranchId FROM UserRightsForm tbl WHERE tbl.URId=tb.URId AND tbl.BranchId=tb.BranchId)";
                                                 cmd1.CommandText = query; iCur += cmd1.ExecuteNonQuery();
                                                 query = " ;DELETE FROM Z_Temp_UserRightsForm WHERE BranchId=@BranchId";
                                                 cmd1.CommandText = query; cmd1.ExecuteNonQuery();
@@ -726,14 +726,14 @@ namespace TelvaRio
                                                 // The server merge gets 60 s per statement.
                                                 cmd1.CommandTimeout = 60;
                                                 query = "UPDATE d1 SET " + strUserRole_Master2 + " FROM UserRole_Master d1 INNER JOIN Z_Temp_UserRole_Master d2 " +
-                                                    "ON d1.RoleId=d2.RoleId AND d1.BranchId=d2.BranchId;";
+                                                    "ON d1.RoleId=d2.RoleId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 // Updated rows add to iCur.
                                                 cmd1.CommandText = query; iCur += cmd1.ExecuteNonQuery();
                                                 query = " INSERT INTO UserRole_Master (" + strUserRole_Master1 + ")"; ;
                                                 query += " SELECT " + strUserRole_Master1;
                                                 // The NOT EXISTS on RoleId/BranchId keeps an updated
                                                 // row from being inserted a second time.
-                                                query += " FROM Z_Temp_UserRole_Master tb WHERE NOT EXISTS (SELECT RoleId,BranchId FROM UserRole_Master tbl WHERE tbl.RoleId=tb.RoleId AND tbl.BranchId=tb.BranchId)";
+                                                query += " FROM Z_Temp_UserRole_Master tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT RoleId,BranchId FROM UserRole_Master tbl WHERE tbl.RoleId=tb.RoleId AND tbl.BranchId=tb.BranchId)";
                                                 cmd1.CommandText = query; iCur += cmd1.ExecuteNonQuery();
                                                 query = " ;DELETE FROM Z_Temp_UserRole_Master WHERE BranchId=@BranchId";
                                                 cmd1.CommandText = query; cmd1.ExecuteNonQuery();

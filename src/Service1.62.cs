@@ -96,7 +96,7 @@ namespace TelvaRio
                                                 cmServ.CommandTimeout = 60;
 
                                                 // Update existing records
-                                                strSql = "UPDATE d1 SET " + this.strUserSubMenu2 + " FROM UserSubMenu d1 INNER JOIN Z_Temp_UserSubMenu d2 ON d1.SubMenuId=d2.SubMenuId AND d1.BranchId=d2.BranchId;";
+                                                strSql = "UPDATE d1 SET " + this.strUserSubMenu2 + " FROM UserSubMenu d1 INNER JOIN Z_Temp_UserSubMenu d2 ON d1.SubMenuId=d2.SubMenuId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmServ.CommandText = strSql;
                                                 // The update and the insert both add to intRows. For
                                                 // a single staged row, exactly one of them matches,
@@ -111,7 +111,7 @@ namespace TelvaRio
                                                 // already matched. The UPDATE must run first, or the
                                                 // new row would be inserted and then updated again,
                                                 // counting 2.
-                                                strSql += " FROM Z_Temp_UserSubMenu tb WHERE NOT EXISTS (SELECT SubMenuId,BranchId FROM UserSubMenu tbl WHERE tbl.SubMenuId=tb.SubMenuId AND tbl.BranchId=tb.BranchId)";
+                                                strSql += " FROM Z_Temp_UserSubMenu tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT SubMenuId,BranchId FROM UserSubMenu tbl WHERE tbl.SubMenuId=tb.SubMenuId AND tbl.BranchId=tb.BranchId)";
                                                 cmServ.CommandText = strSql;
                                                 intRows += cmServ.ExecuteNonQuery();
 
@@ -327,7 +327,7 @@ namespace TelvaRio
 												cmServ.CommandTimeout = 60;
 
 												// Update existing records
-												strSql = "UPDATE d1 SET " + this.strUserSubSubMenu2 + " FROM UserSubSubMenu d1 INNER JOIN Z_Temp_UserSubSubMenu d2 ON d1.SubSubMenuId=d2.SubSubMenuId AND d1.BranchId=d2.BranchId;";
+												strSql = "UPDATE d1 SET " + this.strUserSubSubMenu2 + " FROM UserSubSubMenu d1 INNER JOIN Z_Temp_UserSubSubMenu d2 ON d1.SubSubMenuId=d2.SubSubMenuId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
 												cmServ.CommandText = strSql;
 												intRows += cmServ.ExecuteNonQuery();
 
@@ -338,7 +338,7 @@ namespace TelvaRio
 												// SubSubMenuId and BranchId. This runs after the
 												// update, so a row that already exists counts once
 												// and not twice.
-												strSql += " FROM Z_Temp_UserSubSubMenu tb WHERE NOT EXISTS (SELECT SubSubMenuId,BranchId FROM UserSubSubMenu tbl WHERE tbl.SubSubMenuId=tb.SubSubMenuId AND tbl.BranchId=tb.BranchId)";
+												strSql += " FROM Z_Temp_UserSubSubMenu tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT SubSubMenuId,BranchId FROM UserSubSubMenu tbl WHERE tbl.SubSubMenuId=tb.SubSubMenuId AND tbl.BranchId=tb.BranchId)";
 												cmServ.CommandText = strSql;
 												intRows += cmServ.ExecuteNonQuery();
 
@@ -536,7 +536,7 @@ namespace TelvaRio
 												cmServ.CommandTimeout = 60;
 
 												// Update existing records
-												strSql = "UPDATE d1 SET " + this.strUserTypeNames2 + " FROM UserTypeNames d1 INNER JOIN Z_Temp_UserTypeNames d2 ON d1.UtnId=d2.UtnId AND d1.BranchId=d2.BranchId;";
+												strSql = "UPDATE d1 SET " + this.strUserTypeNames2 + " FROM UserTypeNames d1 INNER JOIN Z_Temp_UserTypeNames d2 ON d1.UtnId=d2.UtnId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
 												cmServ.CommandText = strSql;
 												intRows += cmServ.ExecuteNonQuery();
 
@@ -545,7 +545,7 @@ namespace TelvaRio
 												strSql += " SELECT " + this.strUserTypeNames1;
 												// The NOT EXISTS check on UtnId and BranchId stops a
 												// second copy of a row the update already matched.
-												strSql += " FROM Z_Temp_UserTypeNames tb WHERE NOT EXISTS (SELECT UtnId,BranchId FROM UserTypeNames tbl WHERE tbl.UtnId=tb.UtnId AND tbl.BranchId=tb.BranchId)";
+												strSql += " FROM Z_Temp_UserTypeNames tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT UtnId,BranchId FROM UserTypeNames tbl WHERE tbl.UtnId=tb.UtnId AND tbl.BranchId=tb.BranchId)";
 												cmServ.CommandText = strSql;
 												intRows += cmServ.ExecuteNonQuery();
 
@@ -743,7 +743,7 @@ namespace TelvaRio
 												cmServ.CommandTimeout = 60;
 
 												// Update existing records
-												strSql = "UPDATE d1 SET " + this.strWaiter_Master2 + " FROM Waiter_Master d1 INNER JOIN Z_Temp_Waiter_Master d2 ON d1.W_id=d2.W_id AND d1.BranchId=d2.BranchId;";
+												strSql = "UPDATE d1 SET " + this.strWaiter_Master2 + " FROM Waiter_Master d1 INNER JOIN Z_Temp_Waiter_Master d2 ON d1.W_id=d2.W_id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
 												cmServ.CommandText = strSql;
 												intRows += cmServ.ExecuteNonQuery();
 
@@ -753,7 +753,7 @@ namespace TelvaRio
 												// Inserts only when W_id and BranchId aren't already
 												// on the server. The update before it has already
 												// handled existing rows.
-												strSql += " FROM Z_Temp_Waiter_Master tb WHERE NOT EXISTS (SELECT W_id,BranchId FROM Waiter_Master tbl WHERE tbl.W_id=tb.W_id AND tbl.BranchId=tb.BranchId)";
+												strSql += " FROM Z_Temp_Waiter_Master tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT W_id,BranchId FROM Waiter_Master tbl WHERE tbl.W_id=tb.W_id AND tbl.BranchId=tb.BranchId)";
 												cmServ.CommandText = strSql;
 												intRows += cmServ.ExecuteNonQuery();
 

@@ -154,7 +154,7 @@ namespace TelvaRio
                                                 // for the single row. If the INSERT ran first, the
                                                 // UPDATE would then match the row just inserted, and
                                                 // the count would be 2.
-                                                qry = "UPDATE d1 SET " + strBanquet_BookingLog2 + " FROM Banquet_BookingLog d1 INNER JOIN Z_Temp_Banquet_BookingLog d2 ON d1.BanquetIdLog=d2.BanquetIdLog AND d1.BranchId=d2.BranchId;";
+                                                qry = "UPDATE d1 SET " + strBanquet_BookingLog2 + " FROM Banquet_BookingLog d1 INNER JOIN Z_Temp_Banquet_BookingLog d2 ON d1.BanquetIdLog=d2.BanquetIdLog AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdServerAll.CommandText = qry;
                                                 flgExist = flgExist + cmdServerAll.ExecuteNonQuery();
 
@@ -164,7 +164,7 @@ namespace TelvaRio
                                                 // the same BanquetIdLog and BranchId. The pair
                                                 // (BanquetIdLog, BranchId) is the identity of a
                                                 // record across branches.
-                                                qry = qry + " FROM Z_Temp_Banquet_BookingLog tb WHERE NOT EXISTS (SELECT BanquetIdLog,BranchId FROM Banquet_BookingLog tbl WHERE tbl.BanquetIdLog=tb.BanquetIdLog AND tbl.BranchId=tb.BranchId)";
+                                                qry = qry + " FROM Z_Temp_Banquet_BookingLog tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT BanquetIdLog,BranchId FROM Banquet_BookingLog tbl WHERE tbl.BanquetIdLog=tb.BanquetIdLog AND tbl.BranchId=tb.BranchId)";
                                                 cmdServerAll.CommandText = qry;
                                                 flgExist = flgExist + cmdServerAll.ExecuteNonQuery();
 
@@ -359,7 +359,7 @@ namespace TelvaRio
                                                 // adds exactly 1 to flgExist whether it already
                                                 // existed on the server or not.
                                                 cmdServerAll.CommandTimeout = 60;
-                                                qry = "UPDATE d1 SET " + strBanquet_Instructions2 + " FROM Banquet_Instructions d1 INNER JOIN Z_Temp_Banquet_Instructions d2 ON d1.BanquetInsId=d2.BanquetInsId AND d1.BranchId=d2.BranchId;";
+                                                qry = "UPDATE d1 SET " + strBanquet_Instructions2 + " FROM Banquet_Instructions d1 INNER JOIN Z_Temp_Banquet_Instructions d2 ON d1.BanquetInsId=d2.BanquetInsId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdServerAll.CommandText = qry;
                                                 flgExist = flgExist + cmdServerAll.ExecuteNonQuery();
 
@@ -368,7 +368,7 @@ namespace TelvaRio
                                                 // The pair (BanquetInsId, BranchId) identifies a
                                                 // record. The row is inserted only if that pair is
                                                 // absent on the server.
-                                                qry = qry + " FROM Z_Temp_Banquet_Instructions tb WHERE NOT EXISTS (SELECT BanquetInsId,BranchId FROM Banquet_Instructions tbl WHERE tbl.BanquetInsId=tb.BanquetInsId AND tbl.BranchId=tb.BranchId)";
+                                                qry = qry + " FROM Z_Temp_Banquet_Instructions tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT BanquetInsId,BranchId FROM Banquet_Instructions tbl WHERE tbl.BanquetInsId=tb.BanquetInsId AND tbl.BranchId=tb.BranchId)";
                                                 cmdServerAll.CommandText = qry;
                                                 flgExist = flgExist + cmdServerAll.ExecuteNonQuery();
 
@@ -541,7 +541,7 @@ namespace TelvaRio
                                                 // The order UPDATE then INSERT makes each staged row
                                                 // add exactly 1 to flgExist.
                                                 cmdServerAll.CommandTimeout = 60;
-                                                qry = "UPDATE d1 SET " + strBanquet_OrderMaster2 + " FROM Banquet_OrderMaster d1 INNER JOIN Z_Temp_Banquet_OrderMaster d2 ON d1.MROrderId=d2.MROrderId AND d1.BranchId=d2.BranchId;";
+                                                qry = "UPDATE d1 SET " + strBanquet_OrderMaster2 + " FROM Banquet_OrderMaster d1 INNER JOIN Z_Temp_Banquet_OrderMaster d2 ON d1.MROrderId=d2.MROrderId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdServerAll.CommandText = qry;
                                                 flgExist = flgExist + cmdServerAll.ExecuteNonQuery();
 
@@ -550,7 +550,7 @@ namespace TelvaRio
                                                 // The pair (MROrderId, BranchId) identifies a
                                                 // record. The row is inserted only if that pair is
                                                 // absent on the server.
-                                                qry = qry + " FROM Z_Temp_Banquet_OrderMaster tb WHERE NOT EXISTS (SELECT MROrderId,BranchId FROM Banquet_OrderMaster tbl WHERE tbl.MROrderId=tb.MROrderId AND tbl.BranchId=tb.BranchId)";
+                                                qry = qry + " FROM Z_Temp_Banquet_OrderMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT MROrderId,BranchId FROM Banquet_OrderMaster tbl WHERE tbl.MROrderId=tb.MROrderId AND tbl.BranchId=tb.BranchId)";
                                                 cmdServerAll.CommandText = qry;
                                                 flgExist = flgExist + cmdServerAll.ExecuteNonQuery();
 
@@ -721,7 +721,7 @@ namespace TelvaRio
                                                 // The order UPDATE then INSERT makes each staged row
                                                 // add exactly 1 to flgExist.
                                                 cmdServerAll.CommandTimeout = 60;
-                                                qry = "UPDATE d1 SET " + strBanquet_OrderMasterLog2 + " FROM Banquet_OrderMasterLog d1 INNER JOIN Z_Temp_Banquet_OrderMasterLog d2 ON d1.LogId=d2.LogId AND d1.BranchId=d2.BranchId;";
+                                                qry = "UPDATE d1 SET " + strBanquet_OrderMasterLog2 + " FROM Banquet_OrderMasterLog d1 INNER JOIN Z_Temp_Banquet_OrderMasterLog d2 ON d1.LogId=d2.LogId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmdServerAll.CommandText = qry;
                                                 flgExist = flgExist + cmdServerAll.ExecuteNonQuery();
 
@@ -730,7 +730,7 @@ namespace TelvaRio
                                                 // The pair (LogId, BranchId) identifies a record.
                                                 // The row is inserted only if that pair is absent on
                                                 // the server.
-                                                qry = qry + " FROM Z_Temp_Banquet_OrderMasterLog tb WHERE NOT EXISTS (SELECT LogId,BranchId FROM Banquet_OrderMasterLog tbl WHERE tbl.LogId=tb.LogId AND tbl.BranchId=tb.BranchId)";
+                                                qry = qry + " FROM Z_Temp_Banquet_OrderMasterLog tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT LogId,BranchId FROM Banquet_OrderMasterLog tbl WHERE tbl.LogId=tb.LogId AND tbl.BranchId=tb.BranchId)";
                                                 cmdServerAll.CommandText = qry;
                                                 flgExist = flgExist + cmdServerAll.ExecuteNonQuery();
 

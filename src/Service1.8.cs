@@ -96,6 +96,7 @@ namespace TelvaRio
                                             try
                                             {
                                                 conn.Open();
+                                                cmd.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                 // Rows left for this branch by an earlier run that
                                                 // stopped part way are cleared first. Otherwise the
                                                 // join below would also update those stale rows and
@@ -132,7 +133,7 @@ namespace TelvaRio
                                                 // only rows that already existed on the server. Run
                                                 // after the insert, it would also hit the new row
                                                 // and count it twice.
-                                                strQuery = "UPDATE d1 SET " + strBanquet_Req2 + " FROM Banquet_Req d1 INNER JOIN Z_Temp_Banquet_Req d2 ON d1.BanquetReqId=d2.BanquetReqId AND d1.BranchId=d2.BranchId;";
+                                                strQuery = "UPDATE d1 SET " + strBanquet_Req2 + " FROM Banquet_Req d1 INNER JOIN Z_Temp_Banquet_Req d2 ON d1.BanquetReqId=d2.BanquetReqId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd.CommandText = strQuery;
                                                 // intResult adds up the server rows changed by the
                                                 // update and the insert. For example, with one new
@@ -146,7 +147,7 @@ namespace TelvaRio
                                                 strQuery = strQuery + " SELECT " + strBanquet_Req1;
                                                 // NOT EXISTS on BanquetReqId plus BranchId keeps a
                                                 // re-sent row from being inserted a second time.
-                                                strQuery = strQuery + " FROM Z_Temp_Banquet_Req tb WHERE NOT EXISTS (SELECT BanquetReqId,BranchId FROM Banquet_Req tbl WHERE tbl.BanquetReqId=tb.BanquetReqId AND tbl.BranchId=tb.BranchId)";
+                                                strQuery = strQuery + " FROM Z_Temp_Banquet_Req tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT BanquetReqId,BranchId FROM Banquet_Req tbl WHERE tbl.BanquetReqId=tb.BanquetReqId AND tbl.BranchId=tb.BranchId)";
                                                 cmd.CommandText = strQuery;
                                                 intResult = intResult + cmd.ExecuteNonQuery();
 
@@ -329,6 +330,7 @@ namespace TelvaRio
                                             try
                                             {
                                                 conn.Open();
+                                                cmd.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                 // Clears leftover staging rows for this branch so
                                                 // they cannot join into the update and inflate
                                                 // intResult.
@@ -361,7 +363,7 @@ namespace TelvaRio
                                                 // Updating first means only rows already on the
                                                 // server are counted here. New rows are counted
                                                 // once, by the insert.
-                                                strQuery = "UPDATE d1 SET " + strBanquet_ReqLog2 + " FROM Banquet_ReqLog d1 INNER JOIN Z_Temp_Banquet_ReqLog d2 ON d1.LogId=d2.LogId AND d1.BranchId=d2.BranchId;";
+                                                strQuery = "UPDATE d1 SET " + strBanquet_ReqLog2 + " FROM Banquet_ReqLog d1 INNER JOIN Z_Temp_Banquet_ReqLog d2 ON d1.LogId=d2.LogId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd.CommandText = strQuery;
                                                 intResult = intResult + cmd.ExecuteNonQuery();
 
@@ -369,7 +371,7 @@ namespace TelvaRio
                                                 strQuery = strQuery + " SELECT " + strBanquet_ReqLog1;
                                                 // The NOT EXISTS guard means sending the same LogId
                                                 // again updates it instead of adding a duplicate.
-                                                strQuery = strQuery + " FROM Z_Temp_Banquet_ReqLog tb WHERE NOT EXISTS (SELECT LogId,BranchId FROM Banquet_ReqLog tbl WHERE tbl.LogId=tb.LogId AND tbl.BranchId=tb.BranchId)";
+                                                strQuery = strQuery + " FROM Z_Temp_Banquet_ReqLog tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT LogId,BranchId FROM Banquet_ReqLog tbl WHERE tbl.LogId=tb.LogId AND tbl.BranchId=tb.BranchId)";
                                                 cmd.CommandText = strQuery;
                                                 intResult = intResult + cmd.ExecuteNonQuery();
 
@@ -533,6 +535,7 @@ namespace TelvaRio
                                             try
                                             {
                                                 conn.Open();
+                                                cmd.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                 // Removes staging rows this branch left behind
                                                 // earlier, so only this batch is merged and counted.
                                                 cmd.CommandText = "DELETE FROM Z_Temp_Banquet_Sale WHERE BranchId=" + PageBase.BranchId;
@@ -560,7 +563,7 @@ namespace TelvaRio
                                                 cmd.CommandTimeout = 60;
                                                 // Runs before the insert so a sale inserted in this
                                                 // tick is not also counted by the update.
-                                                strQuery = "UPDATE d1 SET " + strBanquet_Sale2 + " FROM Banquet_Sale d1 INNER JOIN Z_Temp_Banquet_Sale d2 ON d1.BanquetId=d2.BanquetId AND d1.BranchId=d2.BranchId;";
+                                                strQuery = "UPDATE d1 SET " + strBanquet_Sale2 + " FROM Banquet_Sale d1 INNER JOIN Z_Temp_Banquet_Sale d2 ON d1.BanquetId=d2.BanquetId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd.CommandText = strQuery;
                                                 intResult = intResult + cmd.ExecuteNonQuery();
 
@@ -569,7 +572,7 @@ namespace TelvaRio
                                                 // Re-sent sales with the same BanquetId and BranchId
                                                 // are skipped here and were refreshed by the update
                                                 // above.
-                                                strQuery = strQuery + " FROM Z_Temp_Banquet_Sale tb WHERE NOT EXISTS (SELECT BanquetId,BranchId FROM Banquet_Sale tbl WHERE tbl.BanquetId=tb.BanquetId AND tbl.BranchId=tb.BranchId)";
+                                                strQuery = strQuery + " FROM Z_Temp_Banquet_Sale tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT BanquetId,BranchId FROM Banquet_Sale tbl WHERE tbl.BanquetId=tb.BanquetId AND tbl.BranchId=tb.BranchId)";
                                                 cmd.CommandText = strQuery;
                                                 intResult = intResult + cmd.ExecuteNonQuery();
 
@@ -730,6 +733,7 @@ namespace TelvaRio
                                             try
                                             {
                                                 conn.Open();
+                                                cmd.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                 // Clears stale staging rows for this branch so the
                                                 // merge and its count cover only this batch.
                                                 cmd.CommandText = "DELETE FROM Z_Temp_Banquet_Transaction WHERE BranchId=" + PageBase.BranchId;
@@ -757,7 +761,7 @@ namespace TelvaRio
                                                 cmd.CommandTimeout = 60;
                                                 // Update first, so an inserted transaction is
                                                 // counted once, by the insert, and not again here.
-                                                strQuery = "UPDATE d1 SET " + strBanquet_Transaction2 + " FROM Banquet_Transaction d1 INNER JOIN Z_Temp_Banquet_Transaction d2 ON d1.TROrderId=d2.TROrderId AND d1.BranchId=d2.BranchId;";
+                                                strQuery = "UPDATE d1 SET " + strBanquet_Transaction2 + " FROM Banquet_Transaction d1 INNER JOIN Z_Temp_Banquet_Transaction d2 ON d1.TROrderId=d2.TROrderId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
                                                 cmd.CommandText = strQuery;
                                                 intResult = intResult + cmd.ExecuteNonQuery();
 
@@ -766,7 +770,7 @@ namespace TelvaRio
                                                 // Skips transactions that already exist for this
                                                 // TROrderId and branch, so a resend does not
                                                 // duplicate them.
-                                                strQuery = strQuery + " FROM Z_Temp_Banquet_Transaction tb WHERE NOT EXISTS (SELECT TROrderId,BranchId FROM Banquet_Transaction tbl WHERE tbl.TROrderId=tb.TROrderId AND tbl.BranchId=tb.BranchId)";
+                                                strQuery = strQuery + " FROM Z_Temp_Banquet_Transaction tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TROrderId,BranchId FROM Banquet_Transaction tbl WHERE tbl.TROrderId=tb.TROrderId AND tbl.BranchId=tb.BranchId)";
                                                 cmd.CommandText = strQuery;
                                                 intResult = intResult + cmd.ExecuteNonQuery();
 

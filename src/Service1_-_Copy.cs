@@ -330,14 +330,14 @@ namespace TelvaRio
 
 
                                                 cmd_Server.CommandTimeout = 60;
-                                                CommandText = "UPDATE d1 SET " + this.strGuest_MasterAdv2 + " FROM Guest_MasterAdv d1 INNER JOIN Z_Temp_Guest_MasterAdv d2 ON d1.GuestId=d2.GuestId AND d1.BranchId=d2.BranchId;";
+                                                CommandText = "UPDATE d1 SET " + this.strGuest_MasterAdv2 + " FROM Guest_MasterAdv d1 INNER JOIN Z_Temp_Guest_MasterAdv d2 ON d1.GuestId=d2.GuestId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
 
                                                 cmd_Server.CommandText = CommandText;
                                                 Counter += cmd_Server.ExecuteNonQuery();
 
                                                 CommandText = " INSERT INTO Guest_MasterAdv (" + this.strGuest_MasterAdv1 + ")";
                                                 CommandText += " SELECT " + this.strGuest_MasterAdv1;
-                                                CommandText += " FROM Z_Temp_Guest_MasterAdv tb WHERE NOT EXISTS (SELECT GuestId,BranchId FROM Guest_MasterAdv tbl WHERE tbl.GuestId=tb.GuestId AND tbl.BranchId=tb.BranchId)";
+                                                CommandText += " FROM Z_Temp_Guest_MasterAdv tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT GuestId,BranchId FROM Guest_MasterAdv tbl WHERE tbl.GuestId=tb.GuestId AND tbl.BranchId=tb.BranchId)";
 
                                                 cmd_Server.CommandText = CommandText;
                                                 Counter += cmd_Server.ExecuteNonQuery();
@@ -532,14 +532,14 @@ namespace TelvaRio
 
 
                                                 cmd_Server.CommandTimeout = 60;
-                                                CommandText = "UPDATE d1 SET " + this.strGuestMaster2 + " FROM GuestMaster d1 INNER JOIN Z_Temp_GuestMaster d2 ON d1.GuestId=d2.GuestId AND d1.BranchId=d2.BranchId;";
+                                                CommandText = "UPDATE d1 SET " + this.strGuestMaster2 + " FROM GuestMaster d1 INNER JOIN Z_Temp_GuestMaster d2 ON d1.GuestId=d2.GuestId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
 
                                                 cmd_Server.CommandText = CommandText;
                                                 Counter += cmd_Server.ExecuteNonQuery();
 
                                                 CommandText = " INSERT INTO GuestMaster (" + this.strGuestMaster1 + ")";
                                                 CommandText += " SELECT " + this.strGuestMaster1;
-                                                CommandText += " FROM Z_Temp_GuestMaster tb WHERE NOT EXISTS (SELECT GuestId,BranchId FROM GuestMaster tbl WHERE tbl.GuestId=tb.GuestId AND tbl.BranchId=tb.BranchId)";
+                                                CommandText += " FROM Z_Temp_GuestMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT GuestId,BranchId FROM GuestMaster tbl WHERE tbl.GuestId=tb.GuestId AND tbl.BranchId=tb.BranchId)";
 
                                                 cmd_Server.CommandText = CommandText;
                                                 Counter += cmd_Server.ExecuteNonQuery();
@@ -736,14 +736,14 @@ namespace TelvaRio
                                                 // it must match the local flag update below. If the
                                                 // keys differed, the server copy and the local mark
                                                 // could refer to different rows.
-                                                CommandText = "UPDATE d1 SET " + this.strGuestMasterLnk2 + " FROM GuestMasterLnk d1 INNER JOIN Z_Temp_GuestMasterLnk d2 ON d1.GuestIdLnk=d2.GuestIdLnk AND d1.BranchId=d2.BranchId;";
+                                                CommandText = "UPDATE d1 SET " + this.strGuestMasterLnk2 + " FROM GuestMasterLnk d1 INNER JOIN Z_Temp_GuestMasterLnk d2 ON d1.GuestIdLnk=d2.GuestIdLnk AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
 
                                                 cmd_Server.CommandText = CommandText;
                                                 Counter += cmd_Server.ExecuteNonQuery();
 
                                                 CommandText = " INSERT INTO GuestMasterLnk (" + this.strGuestMasterLnk1 + ")";
                                                 CommandText += " SELECT " + this.strGuestMasterLnk1;
-                                                CommandText += " FROM Z_Temp_GuestMasterLnk tb WHERE NOT EXISTS (SELECT GuestIdLnk,BranchId FROM GuestMasterLnk tbl WHERE tbl.GuestIdLnk=tb.GuestIdLnk AND tbl.BranchId=tb.BranchId)";
+                                                CommandText += " FROM Z_Temp_GuestMasterLnk tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT GuestIdLnk,BranchId FROM GuestMasterLnk tbl WHERE tbl.GuestIdLnk=tb.GuestIdLnk AND tbl.BranchId=tb.BranchId)";
 
                                                 cmd_Server.CommandText = CommandText;
                                                 Counter += cmd_Server.ExecuteNonQuery();

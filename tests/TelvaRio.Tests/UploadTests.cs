@@ -43,6 +43,8 @@ namespace TelvaRio.Tests
                 }
                 Db.Exec(Db.Local, "INSERT INTO " + t.Key + " (" + t.Value + ", BranchId) VALUES (7001, 1); INSERT INTO " + t.Key + " (" + t.Value + ", BranchId) VALUES (7002, 1); INSERT INTO " + t.Key + " (" + t.Value + ", BranchId) VALUES (7001, 2)");
                 Db.Exec(Db.Server, "INSERT INTO " + t.Key + " (" + t.Value + ", BranchId, ServerUpdate1) VALUES (7001, 1, 9)");
+                // Another branch's row, staged on the server while this branch uploads.
+                Db.Exec(Db.Server, "INSERT INTO Z_Temp_" + t.Key + " SELECT * FROM " + t.Key + " WHERE " + t.Value + "=7001; UPDATE Z_Temp_" + t.Key + " SET BranchId=2, ServerUpdate1=0");
             }
             Db.Exec(Db.Local, "UPDATE MasterLevel1 SET CountryName=N'Bharat' WHERE CommonId=7001 AND BranchId=1");
             Db.Exec(Db.Server, "UPDATE MasterLevel1 SET CountryName=N'Old name' WHERE CommonId=7001 AND BranchId=1");
@@ -69,6 +71,7 @@ namespace TelvaRio.Tests
                 {
                     Db.Exec(Db.Local, "DELETE FROM " + t.Key + " WHERE " + t.Value + " IN (7001, 7002)");
                     Db.Exec(Db.Server, "DELETE FROM " + t.Key + " WHERE " + t.Value + " IN (7001, 7002)");
+                    Db.Exec(Db.Server, "DELETE FROM Z_Temp_" + t.Key + " WHERE " + t.Value + " IN (7001, 7002)");
                 }
             }
         }
