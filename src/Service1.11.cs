@@ -166,16 +166,16 @@ namespace TelvaRio
                                     // sends them again.
                                     if (_responseFromCloud1 >= ds.Tables[0].Rows.Count)
                                     {
-                                        using (var cnCloud = new SqlConnection(cn.getConnection()))
+                                        using (var cnLocal = new SqlConnection(cn.getConnection()))
                                         {
-                                            using (SqlCommand cmdCloud = new SqlCommand("", cnCloud))
+                                            using (SqlCommand cmdLocal = new SqlCommand("", cnLocal))
                                             {
                                                 try
                                                 {
                                                     try
                                                     {
-                                                        cnCloud.Open();
-                                                        cmdCloud.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
+                                                        cnLocal.Open();
+                                                        cmdLocal.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
 
                                                         // This second round copies the same rows into a
                                                         // staging table of the same name on the local
@@ -183,10 +183,10 @@ namespace TelvaRio
                                                         // that were actually uploaded, since they are
                                                         // matched by key and not by the ServerUpdate1
                                                         // filter, which a newer row could also satisfy.
-                                                        cmdCloud.CommandText = "DELETE FROM Z_Temp_BillingServicesBill WHERE BranchId=@BranchId";
-                                                        cmdCloud.ExecuteNonQuery();
+                                                        cmdLocal.CommandText = "DELETE FROM Z_Temp_BillingServicesBill WHERE BranchId=@BranchId";
+                                                        cmdLocal.ExecuteNonQuery();
 
-                                                        using (var bulkInsert = new SqlBulkCopy(cnCloud))
+                                                        using (var bulkInsert = new SqlBulkCopy(cnLocal))
                                                         {
                                                             try
                                                             {
@@ -208,7 +208,7 @@ namespace TelvaRio
                                                         // The marking step uses a 60000-second command
                                                         // timeout, unlike the 60 seconds used on the server
                                                         // side.
-                                                        cmdCloud.CommandTimeout = 60000;
+                                                        cmdLocal.CommandTimeout = 60000;
                                                         // Only ServerUpdate1 is set locally, so the next
                                                         // tick's SELECT TOP 1 moves on to the next unsent
                                                         // row. The delete that follows in the same batch
@@ -217,8 +217,8 @@ namespace TelvaRio
                                                         sql = "UPDATE d1 SET ServerUpdate1=1 FROM BillingServicesBill d1 INNER JOIN Z_Temp_BillingServicesBill d2 ON d1.BSBId=d2.BSBId AND d1.BranchId=d2.BranchId;";
 
                                                         sql = sql + " ;DELETE FROM Z_Temp_BillingServicesBill WHERE BranchId=@BranchId";
-                                                        cmdCloud.CommandText = sql;
-                                                        cmdCloud.ExecuteNonQuery();
+                                                        cmdLocal.CommandText = sql;
+                                                        cmdLocal.ExecuteNonQuery();
                                                     }
                                                     catch (Exception ex)
                                                     {
@@ -227,7 +227,7 @@ namespace TelvaRio
                                                 }
                                                 finally
                                                 {
-                                                    cnCloud.Close();
+                                                    cnLocal.Close();
                                                 }
                                             }
                                         }
@@ -402,21 +402,21 @@ namespace TelvaRio
                                     // sent.
                                     if (_responseFromCloud1 >= ds.Tables[0].Rows.Count)
                                     {
-                                        using (var cnCloud = new SqlConnection(cn.getConnection()))
+                                        using (var cnLocal = new SqlConnection(cn.getConnection()))
                                         {
-                                            using (SqlCommand cmdCloud = new SqlCommand("", cnCloud))
+                                            using (SqlCommand cmdLocal = new SqlCommand("", cnLocal))
                                             {
                                                 try
                                                 {
                                                     try
                                                     {
-                                                        cnCloud.Open();
-                                                        cmdCloud.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
+                                                        cnLocal.Open();
+                                                        cmdLocal.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
 
-                                                        cmdCloud.CommandText = "DELETE FROM Z_Temp_BranchRegistration WHERE BranchId=@BranchId";
-                                                        cmdCloud.ExecuteNonQuery();
+                                                        cmdLocal.CommandText = "DELETE FROM Z_Temp_BranchRegistration WHERE BranchId=@BranchId";
+                                                        cmdLocal.ExecuteNonQuery();
 
-                                                        using (var bulkInsert = new SqlBulkCopy(cnCloud))
+                                                        using (var bulkInsert = new SqlBulkCopy(cnLocal))
                                                         {
                                                             try
                                                             {
@@ -435,15 +435,15 @@ namespace TelvaRio
                                                             }
                                                         }
 
-                                                        cmdCloud.CommandTimeout = 60000;
+                                                        cmdLocal.CommandTimeout = 60000;
                                                         // This marks every local BranchRegistration row of
                                                         // this branch that matches a staged BranchId as
                                                         // sent.
                                                         sql = "UPDATE d1 SET ServerUpdate1=1 FROM BranchRegistration d1 INNER JOIN Z_Temp_BranchRegistration d2 ON d1.BranchId=d2.BranchId AND d1.BranchId=d2.BranchId;";
 
                                                         sql = sql + " ;DELETE FROM Z_Temp_BranchRegistration WHERE BranchId=@BranchId";
-                                                        cmdCloud.CommandText = sql;
-                                                        cmdCloud.ExecuteNonQuery();
+                                                        cmdLocal.CommandText = sql;
+                                                        cmdLocal.ExecuteNonQuery();
                                                     }
                                                     catch (Exception ex)
                                                     {
@@ -452,7 +452,7 @@ namespace TelvaRio
                                                 }
                                                 finally
                                                 {
-                                                    cnCloud.Close();
+                                                    cnLocal.Close();
                                                 }
                                             }
                                         }
@@ -617,21 +617,21 @@ namespace TelvaRio
                                     // were read.
                                     if (_responseFromCloud1 >= ds.Tables[0].Rows.Count)
                                     {
-                                        using (var cnCloud = new SqlConnection(cn.getConnection()))
+                                        using (var cnLocal = new SqlConnection(cn.getConnection()))
                                         {
-                                            using (SqlCommand cmdCloud = new SqlCommand("", cnCloud))
+                                            using (SqlCommand cmdLocal = new SqlCommand("", cnLocal))
                                             {
                                                 try
                                                 {
                                                     try
                                                     {
-                                                        cnCloud.Open();
-                                                        cmdCloud.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
+                                                        cnLocal.Open();
+                                                        cmdLocal.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
 
-                                                        cmdCloud.CommandText = "DELETE FROM Z_Temp_CancelBSK WHERE BranchId=@BranchId";
-                                                        cmdCloud.ExecuteNonQuery();
+                                                        cmdLocal.CommandText = "DELETE FROM Z_Temp_CancelBSK WHERE BranchId=@BranchId";
+                                                        cmdLocal.ExecuteNonQuery();
 
-                                                        using (var bulkInsert = new SqlBulkCopy(cnCloud))
+                                                        using (var bulkInsert = new SqlBulkCopy(cnLocal))
                                                         {
                                                             try
                                                             {
@@ -650,14 +650,14 @@ namespace TelvaRio
                                                             }
                                                         }
 
-                                                        cmdCloud.CommandTimeout = 60000;
+                                                        cmdLocal.CommandTimeout = 60000;
                                                         // The local rows are matched on CancelId and
                                                         // BranchId, the same key used on the server.
                                                         sql = "UPDATE d1 SET ServerUpdate1=1 FROM CancelBSK d1 INNER JOIN Z_Temp_CancelBSK d2 ON d1.CancelId=d2.CancelId AND d1.BranchId=d2.BranchId;";
 
                                                         sql = sql + " ;DELETE FROM Z_Temp_CancelBSK WHERE BranchId=@BranchId";
-                                                        cmdCloud.CommandText = sql;
-                                                        cmdCloud.ExecuteNonQuery();
+                                                        cmdLocal.CommandText = sql;
+                                                        cmdLocal.ExecuteNonQuery();
                                                     }
                                                     catch (Exception ex)
                                                     {
@@ -666,7 +666,7 @@ namespace TelvaRio
                                                 }
                                                 finally
                                                 {
-                                                    cnCloud.Close();
+                                                    cnLocal.Close();
                                                 }
                                             }
                                         }
@@ -832,21 +832,21 @@ namespace TelvaRio
                                     // confirms at least one affected row for each row read.
                                     if (_responseFromCloud1 >= ds.Tables[0].Rows.Count)
                                     {
-                                        using (var cnCloud = new SqlConnection(cn.getConnection()))
+                                        using (var cnLocal = new SqlConnection(cn.getConnection()))
                                         {
-                                            using (SqlCommand cmdCloud = new SqlCommand("", cnCloud))
+                                            using (SqlCommand cmdLocal = new SqlCommand("", cnLocal))
                                             {
                                                 try
                                                 {
                                                     try
                                                     {
-                                                        cnCloud.Open();
-                                                        cmdCloud.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
+                                                        cnLocal.Open();
+                                                        cmdLocal.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
 
-                                                        cmdCloud.CommandText = "DELETE FROM Z_Temp_CategoryMaster WHERE BranchId=@BranchId";
-                                                        cmdCloud.ExecuteNonQuery();
+                                                        cmdLocal.CommandText = "DELETE FROM Z_Temp_CategoryMaster WHERE BranchId=@BranchId";
+                                                        cmdLocal.ExecuteNonQuery();
 
-                                                        using (var bulkInsert = new SqlBulkCopy(cnCloud))
+                                                        using (var bulkInsert = new SqlBulkCopy(cnLocal))
                                                         {
                                                             try
                                                             {
@@ -865,14 +865,14 @@ namespace TelvaRio
                                                             }
                                                         }
 
-                                                        cmdCloud.CommandTimeout = 60000;
+                                                        cmdLocal.CommandTimeout = 60000;
                                                         // This marks the local category rows whose
                                                         // CategoryID and BranchId were staged as sent.
                                                         sql = "UPDATE d1 SET ServerUpdate1=1 FROM CategoryMaster d1 INNER JOIN Z_Temp_CategoryMaster d2 ON d1.CategoryID=d2.CategoryID AND d1.BranchId=d2.BranchId;";
 
                                                         sql = sql + " ;DELETE FROM Z_Temp_CategoryMaster WHERE BranchId=@BranchId";
-                                                        cmdCloud.CommandText = sql;
-                                                        cmdCloud.ExecuteNonQuery();
+                                                        cmdLocal.CommandText = sql;
+                                                        cmdLocal.ExecuteNonQuery();
                                                     }
                                                     catch (Exception ex)
                                                     {
@@ -881,7 +881,7 @@ namespace TelvaRio
                                                 }
                                                 finally
                                                 {
-                                                    cnCloud.Close();
+                                                    cnLocal.Close();
                                                 }
                                             }
                                         }

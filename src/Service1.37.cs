@@ -53,10 +53,10 @@ namespace TelvaRio
                     // TOP 1 ordered by id means only the oldest unsent row for this branch moves
                     // per tick. The column list is concatenated into the SQL text, so it must be
                     // set before the first tick and must match the staging table's layout.
-                    String strHQ = "SELECT TOP 1 " + strPurchaseOrder1 + " FROM PurchaseOrder WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY PurchaseOrderId";
+                    String strLocal = "SELECT TOP 1 " + strPurchaseOrder1 + " FROM PurchaseOrder WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY PurchaseOrderId";
                     if (cnn.State == System.Data.ConnectionState.Open) cnn.Close();
                     cnn.Open();
-                    cmd.CommandText = strHQ;
+                    cmd.CommandText = strLocal;
                     cmd.Connection = cnn;
                     cmd.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                     adapter.SelectCommand = cmd;
@@ -157,19 +157,19 @@ namespace TelvaRio
                         {
                             // Marks the local row as sent. This step uses the local connection and
                             // a local table also named Z_Temp_PurchaseOrder, not the server one.
-                            using (SqlConnection cnHQ = new SqlConnection(cn.getConnection()))
-                            using (SqlCommand cmdHQ = new SqlCommand("", cnHQ))
+                            using (SqlConnection cnLocal = new SqlConnection(cn.getConnection()))
+                            using (SqlCommand cmdLocal = new SqlCommand("", cnLocal))
                             {
                                 try
                                 {
-                                    cnHQ.Open();
-                                    cmdHQ.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
+                                    cnLocal.Open();
+                                    cmdLocal.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                     // Clears the local staging rows for this branch so the flag
                                     // join below touches only the row just uploaded.
-                                    cmdHQ.CommandText = "DELETE FROM Z_Temp_PurchaseOrder WHERE BranchId=@BranchId";
-                                    cmdHQ.ExecuteNonQuery();
+                                    cmdLocal.CommandText = "DELETE FROM Z_Temp_PurchaseOrder WHERE BranchId=@BranchId";
+                                    cmdLocal.ExecuteNonQuery();
 
-                                    using (SqlBulkCopy bcp = new SqlBulkCopy(cnHQ))
+                                    using (SqlBulkCopy bcp = new SqlBulkCopy(cnLocal))
                                     {
                                         try
                                         {
@@ -195,14 +195,14 @@ namespace TelvaRio
                                     }
                                     //TO UPDATE RECORD
 
-                                    cmdHQ.CommandTimeout = 60000;
+                                    cmdLocal.CommandTimeout = 60000;
                                     // The join on PurchaseOrderId plus BranchId sets
                                     // ServerUpdate1=1 only for the staged rows. This keeps the row
                                     // out of the next tick's TOP 1 select.
-                                    String strQryHQ = "UPDATE d1 SET ServerUpdate1=1 FROM PurchaseOrder d1 INNER JOIN Z_Temp_PurchaseOrder d2 ON d1.PurchaseOrderId=d2.PurchaseOrderId AND d1.BranchId=d2.BranchId;";
-                                    strQryHQ = strQryHQ + " ;DELETE FROM Z_Temp_PurchaseOrder WHERE BranchId=@BranchId";
-                                    cmdHQ.CommandText = strQryHQ;
-                                    cmdHQ.ExecuteNonQuery();
+                                    String strQryLocal = "UPDATE d1 SET ServerUpdate1=1 FROM PurchaseOrder d1 INNER JOIN Z_Temp_PurchaseOrder d2 ON d1.PurchaseOrderId=d2.PurchaseOrderId AND d1.BranchId=d2.BranchId;";
+                                    strQryLocal = strQryLocal + " ;DELETE FROM Z_Temp_PurchaseOrder WHERE BranchId=@BranchId";
+                                    cmdLocal.CommandText = strQryLocal;
+                                    cmdLocal.ExecuteNonQuery();
 
                                 }
                                 catch (Exception ex)
@@ -211,7 +211,7 @@ namespace TelvaRio
                                 }
                                 finally
                                 {
-                                    cnHQ.Close();
+                                    cnLocal.Close();
                                 }
                             }
                         }
@@ -287,10 +287,10 @@ namespace TelvaRio
                 {
                     // Sends one unsent line per tick, the oldest by PurchaseOrderTransId. It needs
                     // strPurchaseOrderTrans1 to be loaded by tmrPurchaseOrderTrans_Get first.
-                    String strHQ = "SELECT TOP 1 " + strPurchaseOrderTrans1 + " FROM PurchaseOrderTrans WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY PurchaseOrderTransId";
+                    String strLocal = "SELECT TOP 1 " + strPurchaseOrderTrans1 + " FROM PurchaseOrderTrans WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY PurchaseOrderTransId";
                     if (cnn.State == System.Data.ConnectionState.Open) cnn.Close();
                     cnn.Open();
-                    cmd.CommandText = strHQ;
+                    cmd.CommandText = strLocal;
                     cmd.Connection = cnn;
                     cmd.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                     adapter.SelectCommand = cmd;
@@ -366,19 +366,19 @@ namespace TelvaRio
                         // unsent for a retry.
                         if (iRecUpdate >= ds.Tables[0].Rows.Count)
                         {
-                            using (SqlConnection cnHQ = new SqlConnection(cn.getConnection()))
-                            using (SqlCommand cmdHQ = new SqlCommand("", cnHQ))
+                            using (SqlConnection cnLocal = new SqlConnection(cn.getConnection()))
+                            using (SqlCommand cmdLocal = new SqlCommand("", cnLocal))
                             {
                                 try
                                 {
-                                    cnHQ.Open();
-                                    cmdHQ.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
+                                    cnLocal.Open();
+                                    cmdLocal.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                     // The local staging table has the same name as the server one,
                                     // and is cleared the same way before it is used for flagging.
-                                    cmdHQ.CommandText = "DELETE FROM Z_Temp_PurchaseOrderTrans WHERE BranchId=@BranchId";
-                                    cmdHQ.ExecuteNonQuery();
+                                    cmdLocal.CommandText = "DELETE FROM Z_Temp_PurchaseOrderTrans WHERE BranchId=@BranchId";
+                                    cmdLocal.ExecuteNonQuery();
 
-                                    using (SqlBulkCopy bcp = new SqlBulkCopy(cnHQ))
+                                    using (SqlBulkCopy bcp = new SqlBulkCopy(cnLocal))
                                     {
                                         try
                                         {
@@ -396,13 +396,13 @@ namespace TelvaRio
                                         }
                                     }
                                     //TO UPDATE RECORD
-                                    cmdHQ.CommandTimeout = 60000;
+                                    cmdLocal.CommandTimeout = 60000;
                                     // Sets ServerUpdate1=1 only for the uploaded line, then clears
                                     // the local staging rows in the same batch.
-                                    String strQryHQ = "UPDATE d1 SET ServerUpdate1=1 FROM PurchaseOrderTrans d1 INNER JOIN Z_Temp_PurchaseOrderTrans d2 ON d1.PurchaseOrderTransId=d2.PurchaseOrderTransId AND d1.BranchId=d2.BranchId;";
-                                    strQryHQ = strQryHQ + " ;DELETE FROM Z_Temp_PurchaseOrderTrans WHERE BranchId=@BranchId";
-                                    cmdHQ.CommandText = strQryHQ;
-                                    cmdHQ.ExecuteNonQuery();
+                                    String strQryLocal = "UPDATE d1 SET ServerUpdate1=1 FROM PurchaseOrderTrans d1 INNER JOIN Z_Temp_PurchaseOrderTrans d2 ON d1.PurchaseOrderTransId=d2.PurchaseOrderTransId AND d1.BranchId=d2.BranchId;";
+                                    strQryLocal = strQryLocal + " ;DELETE FROM Z_Temp_PurchaseOrderTrans WHERE BranchId=@BranchId";
+                                    cmdLocal.CommandText = strQryLocal;
+                                    cmdLocal.ExecuteNonQuery();
 
                                 }
                                 catch (Exception ex)
@@ -411,7 +411,7 @@ namespace TelvaRio
                                 }
                                 finally
                                 {
-                                    cnHQ.Close();
+                                    cnLocal.Close();
                                 }
                             }
                         }
@@ -479,10 +479,10 @@ namespace TelvaRio
                 {
                     // Sends one unsent return per tick, oldest first. It needs strPurchaseReturn1
                     // to be loaded by tmrPurchaseReturn_Get.
-                    String strHQ = "SELECT TOP 1 " + strPurchaseReturn1 + " FROM PurchaseReturn WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY PurchaseReturnID";
+                    String strLocal = "SELECT TOP 1 " + strPurchaseReturn1 + " FROM PurchaseReturn WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY PurchaseReturnID";
                     if (cnn.State == System.Data.ConnectionState.Open) cnn.Close();
                     cnn.Open();
-                    cmd.CommandText = strHQ;
+                    cmd.CommandText = strLocal;
                     cmd.Connection = cnn;
                     cmd.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                     adapter.SelectCommand = cmd;
@@ -553,17 +553,17 @@ namespace TelvaRio
                         // least as many rows as were read.
                         if (iRecUpdate >= ds.Tables[0].Rows.Count)
                         {
-                            using (SqlConnection cnHQ = new SqlConnection(cn.getConnection()))
-                            using (SqlCommand cmdHQ = new SqlCommand("", cnHQ))
+                            using (SqlConnection cnLocal = new SqlConnection(cn.getConnection()))
+                            using (SqlCommand cmdLocal = new SqlCommand("", cnLocal))
                             {
                                 try
                                 {
-                                    cnHQ.Open();
-                                    cmdHQ.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
-                                    cmdHQ.CommandText = "DELETE FROM Z_Temp_PurchaseReturn WHERE BranchId=@BranchId";
-                                    cmdHQ.ExecuteNonQuery();
+                                    cnLocal.Open();
+                                    cmdLocal.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
+                                    cmdLocal.CommandText = "DELETE FROM Z_Temp_PurchaseReturn WHERE BranchId=@BranchId";
+                                    cmdLocal.ExecuteNonQuery();
 
-                                    using (SqlBulkCopy bcp = new SqlBulkCopy(cnHQ))
+                                    using (SqlBulkCopy bcp = new SqlBulkCopy(cnLocal))
                                     {
                                         try
                                         {
@@ -581,13 +581,13 @@ namespace TelvaRio
                                         }
                                     }
                                     //TO UPDATE RECORD
-                                    cmdHQ.CommandTimeout = 60000;
+                                    cmdLocal.CommandTimeout = 60000;
                                     // Marks the uploaded return as sent locally and clears the
                                     // local staging rows.
-                                    String strQryHQ = "UPDATE d1 SET ServerUpdate1=1 FROM PurchaseReturn d1 INNER JOIN Z_Temp_PurchaseReturn d2 ON d1.PurchaseReturnID=d2.PurchaseReturnID AND d1.BranchId=d2.BranchId;";
-                                    strQryHQ = strQryHQ + " ;DELETE FROM Z_Temp_PurchaseReturn WHERE BranchId=@BranchId";
-                                    cmdHQ.CommandText = strQryHQ;
-                                    cmdHQ.ExecuteNonQuery();
+                                    String strQryLocal = "UPDATE d1 SET ServerUpdate1=1 FROM PurchaseReturn d1 INNER JOIN Z_Temp_PurchaseReturn d2 ON d1.PurchaseReturnID=d2.PurchaseReturnID AND d1.BranchId=d2.BranchId;";
+                                    strQryLocal = strQryLocal + " ;DELETE FROM Z_Temp_PurchaseReturn WHERE BranchId=@BranchId";
+                                    cmdLocal.CommandText = strQryLocal;
+                                    cmdLocal.ExecuteNonQuery();
 
                                 }
                                 catch (Exception ex)
@@ -596,7 +596,7 @@ namespace TelvaRio
                                 }
                                 finally
                                 {
-                                    cnHQ.Close();
+                                    cnLocal.Close();
                                 }
                             }
                         }
@@ -662,10 +662,10 @@ namespace TelvaRio
                 using (DataSet ds = new DataSet())
                 {
                     // Sends one unsent returned item per tick, in TransID order.
-                    String strHQ = "SELECT TOP 1 " + strPurchaseReturn_Items1 + " FROM PurchaseReturn_Items WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY TransID";
+                    String strLocal = "SELECT TOP 1 " + strPurchaseReturn_Items1 + " FROM PurchaseReturn_Items WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY TransID";
                     if (cnn.State == System.Data.ConnectionState.Open) cnn.Close();
                     cnn.Open();
-                    cmd.CommandText = strHQ;
+                    cmd.CommandText = strLocal;
                     cmd.Connection = cnn;
                     cmd.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                     adapter.SelectCommand = cmd;
@@ -736,17 +736,17 @@ namespace TelvaRio
                         // item stays unsent.
                         if (iRecUpdate >= ds.Tables[0].Rows.Count)
                         {
-                            using (SqlConnection cnHQ = new SqlConnection(cn.getConnection()))
-                            using (SqlCommand cmdHQ = new SqlCommand("", cnHQ))
+                            using (SqlConnection cnLocal = new SqlConnection(cn.getConnection()))
+                            using (SqlCommand cmdLocal = new SqlCommand("", cnLocal))
                             {
                                 try
                                 {
-                                    cnHQ.Open();
-                                    cmdHQ.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
-                                    cmdHQ.CommandText = "DELETE FROM Z_Temp_PurchaseReturn_Items WHERE BranchId=@BranchId";
-                                    cmdHQ.ExecuteNonQuery();
+                                    cnLocal.Open();
+                                    cmdLocal.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
+                                    cmdLocal.CommandText = "DELETE FROM Z_Temp_PurchaseReturn_Items WHERE BranchId=@BranchId";
+                                    cmdLocal.ExecuteNonQuery();
 
-                                    using (SqlBulkCopy bcp = new SqlBulkCopy(cnHQ))
+                                    using (SqlBulkCopy bcp = new SqlBulkCopy(cnLocal))
                                     {
                                         try
                                         {
@@ -764,13 +764,13 @@ namespace TelvaRio
                                         }
                                     }
                                     //TO UPDATE RECORD
-                                    cmdHQ.CommandTimeout = 60000;
+                                    cmdLocal.CommandTimeout = 60000;
                                     // Flags the uploaded item locally and clears the local staging
                                     // rows.
-                                    String strQryHQ = "UPDATE d1 SET ServerUpdate1=1 FROM PurchaseReturn_Items d1 INNER JOIN Z_Temp_PurchaseReturn_Items d2 ON d1.TransID=d2.TransID AND d1.BranchId=d2.BranchId;";
-                                    strQryHQ = strQryHQ + " ;DELETE FROM Z_Temp_PurchaseReturn_Items WHERE BranchId=@BranchId";
-                                    cmdHQ.CommandText = strQryHQ;
-                                    cmdHQ.ExecuteNonQuery();
+                                    String strQryLocal = "UPDATE d1 SET ServerUpdate1=1 FROM PurchaseReturn_Items d1 INNER JOIN Z_Temp_PurchaseReturn_Items d2 ON d1.TransID=d2.TransID AND d1.BranchId=d2.BranchId;";
+                                    strQryLocal = strQryLocal + " ;DELETE FROM Z_Temp_PurchaseReturn_Items WHERE BranchId=@BranchId";
+                                    cmdLocal.CommandText = strQryLocal;
+                                    cmdLocal.ExecuteNonQuery();
 
                                 }
                                 catch (Exception ex)
@@ -779,7 +779,7 @@ namespace TelvaRio
                                 }
                                 finally
                                 {
-                                    cnHQ.Close();
+                                    cnLocal.Close();
                                 }
                             }
                         }

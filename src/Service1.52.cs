@@ -151,19 +151,19 @@ namespace TelvaRio
                                         // The same staging table name is used in the local
                                         // database. The sent row is copied there so it can be
                                         // joined back to its source row by key.
-                                        using (SqlConnection concentral = new SqlConnection(cn.getConnection()))
+                                        using (SqlConnection conLocal = new SqlConnection(cn.getConnection()))
                                         {
-                                            using (SqlCommand cmdcentral = new SqlCommand("", concentral))
+                                            using (SqlCommand cmdLocal = new SqlCommand("", conLocal))
                                             {
                                                 try
                                                 {
-                                                    concentral.Open();
-                                                    cmdcentral.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
+                                                    conLocal.Open();
+                                                    cmdLocal.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                     // Local leftovers for this branch are cleared first,
                                                     // so only the row just sent gets flagged.
-                                                    cmdcentral.CommandText = "DELETE FROM Z_Temp_tbl_item_barcode_master WHERE BranchId=@BranchId";
-                                                    cmdcentral.ExecuteNonQuery();
-                                                    using (SqlBulkCopy sqlBulk = new SqlBulkCopy(concentral))
+                                                    cmdLocal.CommandText = "DELETE FROM Z_Temp_tbl_item_barcode_master WHERE BranchId=@BranchId";
+                                                    cmdLocal.ExecuteNonQuery();
+                                                    using (SqlBulkCopy sqlBulk = new SqlBulkCopy(conLocal))
                                                     {
                                                         try
                                                         {
@@ -184,15 +184,15 @@ namespace TelvaRio
                                                             sqlBulk.Close();
                                                         }
                                                     }
-                                                    cmdcentral.CommandTimeout = 60000;
+                                                    cmdLocal.CommandTimeout = 60000;
                                                     // Setting ServerUpdate1=1 takes the row out of the
                                                     // TOP 1 query, so the next tick moves on to the next
                                                     // unsent row. The local staging rows are then
                                                     // removed in the same batch.
                                                     query = "UPDATE d1 SET ServerUpdate1=1 FROM tbl_item_barcode_master d1 INNER JOIN Z_Temp_tbl_item_barcode_master d2 ON d1.StockId=d2.StockId AND d1.BranchId=d2.BranchId;";
                                                     query = query + " ;DELETE FROM Z_Temp_tbl_item_barcode_master WHERE BranchId=@BranchId";
-                                                    cmdcentral.CommandText = query;
-                                                    cmdcentral.ExecuteNonQuery();
+                                                    cmdLocal.CommandText = query;
+                                                    cmdLocal.ExecuteNonQuery();
                                                 }
                                                 catch (Exception ex)
                                                 {
@@ -203,7 +203,7 @@ namespace TelvaRio
                                                 }
                                                 finally
                                                 {
-                                                    concentral.Close();
+                                                    conLocal.Close();
                                                 }
                                             }
                                         }
@@ -375,19 +375,19 @@ namespace TelvaRio
                                     // while cnt 0 means it is retried next tick.
                                     if (cnt >= ds.Tables[0].Rows.Count)
                                     {
-                                        using (SqlConnection concentral = new SqlConnection(cn.getConnection()))
+                                        using (SqlConnection conLocal = new SqlConnection(cn.getConnection()))
                                         {
-                                            using (SqlCommand cmdcentral = new SqlCommand("", concentral))
+                                            using (SqlCommand cmdLocal = new SqlCommand("", conLocal))
                                             {
                                                 try
                                                 {
-                                                    concentral.Open();
-                                                    cmdcentral.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
+                                                    conLocal.Open();
+                                                    cmdLocal.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                     // The local staging table is used to join the sent
                                                     // row back to its source row.
-                                                    cmdcentral.CommandText = "DELETE FROM Z_Temp_Tbl_Item_Westage_master WHERE BranchId=@BranchId";
-                                                    cmdcentral.ExecuteNonQuery();
-                                                    using (SqlBulkCopy sqlBulk = new SqlBulkCopy(concentral))
+                                                    cmdLocal.CommandText = "DELETE FROM Z_Temp_Tbl_Item_Westage_master WHERE BranchId=@BranchId";
+                                                    cmdLocal.ExecuteNonQuery();
+                                                    using (SqlBulkCopy sqlBulk = new SqlBulkCopy(conLocal))
                                                     {
                                                         try
                                                         {
@@ -407,14 +407,14 @@ namespace TelvaRio
                                                             sqlBulk.Close();
                                                         }
                                                     }
-                                                    cmdcentral.CommandTimeout = 60000;
+                                                    cmdLocal.CommandTimeout = 60000;
                                                     // The row is flagged so the TOP 1 query skips it
                                                     // from now on, and the local staging rows are
                                                     // removed in the same batch.
                                                     query = "UPDATE d1 SET ServerUpdate1=1 FROM Tbl_Item_Westage_master d1 INNER JOIN Z_Temp_Tbl_Item_Westage_master d2 ON d1.wid=d2.wid AND d1.BranchId=d2.BranchId;";
                                                     query = query + " ;DELETE FROM Z_Temp_Tbl_Item_Westage_master WHERE BranchId=@BranchId";
-                                                    cmdcentral.CommandText = query;
-                                                    cmdcentral.ExecuteNonQuery();
+                                                    cmdLocal.CommandText = query;
+                                                    cmdLocal.ExecuteNonQuery();
                                                 }
                                                 catch (Exception ex)
                                                 {
@@ -422,7 +422,7 @@ namespace TelvaRio
                                                 }
                                                 finally
                                                 {
-                                                    concentral.Close();
+                                                    conLocal.Close();
                                                 }
                                             }
                                         }
@@ -584,20 +584,20 @@ namespace TelvaRio
                                     // at ServerUpdate1=0 for the next tick.
                                     if (cnt >= ds.Tables[0].Rows.Count)
                                     {
-                                        using (SqlConnection concentral = new SqlConnection(cn.getConnection()))
+                                        using (SqlConnection conLocal = new SqlConnection(cn.getConnection()))
                                         {
-                                            using (SqlCommand cmdcentral = new SqlCommand("", concentral))
+                                            using (SqlCommand cmdLocal = new SqlCommand("", conLocal))
                                             {
                                                 try
                                                 {
-                                                    concentral.Open();
-                                                    cmdcentral.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
+                                                    conLocal.Open();
+                                                    cmdLocal.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                     // The local staging table is cleared and then
                                                     // refilled with the sent row, for the join that
                                                     // flags it.
-                                                    cmdcentral.CommandText = "DELETE FROM Z_Temp_tbl_lost_found_item WHERE BranchId=@BranchId";
-                                                    cmdcentral.ExecuteNonQuery();
-                                                    using (SqlBulkCopy sqlBulk = new SqlBulkCopy(concentral))
+                                                    cmdLocal.CommandText = "DELETE FROM Z_Temp_tbl_lost_found_item WHERE BranchId=@BranchId";
+                                                    cmdLocal.ExecuteNonQuery();
+                                                    using (SqlBulkCopy sqlBulk = new SqlBulkCopy(conLocal))
                                                     {
                                                         try
                                                         {
@@ -614,13 +614,13 @@ namespace TelvaRio
                                                             sqlBulk.Close();
                                                         }
                                                     }
-                                                    cmdcentral.CommandTimeout = 60000;
+                                                    cmdLocal.CommandTimeout = 60000;
                                                     // The row is flagged as sent and the local staging
                                                     // rows are cleared in the same batch.
                                                     query = "UPDATE d1 SET ServerUpdate1=1 FROM tbl_lost_found_item d1 INNER JOIN Z_Temp_tbl_lost_found_item d2 ON d1.id=d2.id AND d1.BranchId=d2.BranchId;";
                                                     query = query + " ;DELETE FROM Z_Temp_tbl_lost_found_item WHERE BranchId=@BranchId";
-                                                    cmdcentral.CommandText = query;
-                                                    cmdcentral.ExecuteNonQuery();
+                                                    cmdLocal.CommandText = query;
+                                                    cmdLocal.ExecuteNonQuery();
                                                 }
                                                 catch (Exception ex)
                                                 {
@@ -628,7 +628,7 @@ namespace TelvaRio
                                                 }
                                                 finally
                                                 {
-                                                    concentral.Close();
+                                                    conLocal.Close();
                                                 }
                                             }
                                         }
@@ -788,20 +788,20 @@ namespace TelvaRio
                                     // row read. Example: 1 read and cnt 1 means marked.
                                     if (cnt >= ds.Tables[0].Rows.Count)
                                     {
-                                        using (SqlConnection concentral = new SqlConnection(cn.getConnection()))
+                                        using (SqlConnection conLocal = new SqlConnection(cn.getConnection()))
                                         {
-                                            using (SqlCommand cmdcentral = new SqlCommand("", concentral))
+                                            using (SqlCommand cmdLocal = new SqlCommand("", conLocal))
                                             {
                                                 try
                                                 {
-                                                    concentral.Open();
-                                                    cmdcentral.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
+                                                    conLocal.Open();
+                                                    cmdLocal.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                                     // The local staging table is refilled with the sent
                                                     // row so it can be matched back to its source by
                                                     // key.
-                                                    cmdcentral.CommandText = "DELETE FROM Z_Temp_TBL_Physical_Stock_Varification WHERE BranchId=@BranchId";
-                                                    cmdcentral.ExecuteNonQuery();
-                                                    using (SqlBulkCopy sqlBulk = new SqlBulkCopy(concentral))
+                                                    cmdLocal.CommandText = "DELETE FROM Z_Temp_TBL_Physical_Stock_Varification WHERE BranchId=@BranchId";
+                                                    cmdLocal.ExecuteNonQuery();
+                                                    using (SqlBulkCopy sqlBulk = new SqlBulkCopy(conLocal))
                                                     {
                                                         try
                                                         {
@@ -818,14 +818,14 @@ namespace TelvaRio
                                                             sqlBulk.Close();
                                                         }
                                                     }
-                                                    cmdcentral.CommandTimeout = 60000;
+                                                    cmdLocal.CommandTimeout = 60000;
                                                     // Flagging the row moves the next tick on to the
                                                     // next StockID, and the local staging rows are
                                                     // cleared in the same batch.
                                                     query = "UPDATE d1 SET ServerUpdate1=1 FROM TBL_Physical_Stock_Varification d1 INNER JOIN Z_Temp_TBL_Physical_Stock_Varification d2 ON d1.StockID=d2.StockID AND d1.BranchId=d2.BranchId;";
                                                     query = query + " ;DELETE FROM Z_Temp_TBL_Physical_Stock_Varification WHERE BranchId=@BranchId";
-                                                    cmdcentral.CommandText = query;
-                                                    cmdcentral.ExecuteNonQuery();
+                                                    cmdLocal.CommandText = query;
+                                                    cmdLocal.ExecuteNonQuery();
                                                 }
                                                 catch (Exception ex)
                                                 {
@@ -833,7 +833,7 @@ namespace TelvaRio
                                                 }
                                                 finally
                                                 {
-                                                    concentral.Close();
+                                                    conLocal.Close();
                                                 }
                                             }
                                         }

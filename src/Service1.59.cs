@@ -25,7 +25,7 @@ namespace TelvaRio
                 // next tick. Both exit paths turn it back on.
                 tmrTelephoneDirectory.Enabled = false;
                 int ctExcecute = 0; String strSQL = "";
-                using (SqlConnection cn_Serv = new SqlConnection(cn.getConnection()))
+                using (SqlConnection cn_Local = new SqlConnection(cn.getConnection()))
                 {
                     using (SqlCommand cmd_Serv = new SqlCommand())
                     {
@@ -39,15 +39,15 @@ namespace TelvaRio
                                 strSQL = "SELECT TOP 1 " + strTelephoneDirectory1 + " FROM TelephoneDirectory WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY TDId";
                                 // A new connection is never open, so this check does nothing. The
                                 // connection is still opened just before the fill.
-                                if (cn_Serv.State == ConnectionState.Open) cn_Serv.Close();
-                                cn_Serv.Open();
+                                if (cn_Local.State == ConnectionState.Open) cn_Local.Close();
+                                cn_Local.Open();
 
                                 cmd_Serv.CommandText = strSQL;
                                 cmd_Serv.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
-                                cmd_Serv.Connection = cn_Serv;
+                                cmd_Serv.Connection = cn_Local;
                                 da_Serv.SelectCommand = cmd_Serv;
                                 da_Serv.Fill(ds_Serv);
-                                cn_Serv.Close();
+                                cn_Local.Close();
 
                                 // If nothing is pending, neither server is touched on this tick.
                                 if (ds_Serv.Tables.Count > 0 && ds_Serv.Tables[0].Rows.Count > 0)
@@ -275,7 +275,7 @@ namespace TelvaRio
             {
                 tmrTypeNames.Enabled = false;
                 int ctExcecute = 0; String strSQL = "";
-                using (SqlConnection cn_Serv = new SqlConnection(cn.getConnection()))
+                using (SqlConnection cn_Local = new SqlConnection(cn.getConnection()))
                 {
                     using (SqlCommand cmd_Serv = new SqlCommand())
                     {
@@ -287,15 +287,15 @@ namespace TelvaRio
                                 // ran, this SQL is invalid. The outer catch logs the error, and
                                 // every later tick fails the same way.
                                 strSQL = "SELECT TOP 1 " + strTypeNames1 + " FROM TypeNames WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY TNId";
-                                if (cn_Serv.State == ConnectionState.Open) cn_Serv.Close();
-                                cn_Serv.Open();
+                                if (cn_Local.State == ConnectionState.Open) cn_Local.Close();
+                                cn_Local.Open();
 
                                 cmd_Serv.CommandText = strSQL;
                                 cmd_Serv.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
-                                cmd_Serv.Connection = cn_Serv;
+                                cmd_Serv.Connection = cn_Local;
                                 da_Serv.SelectCommand = cmd_Serv;
                                 da_Serv.Fill(ds_Serv);
-                                cn_Serv.Close();
+                                cn_Local.Close();
 
                                 if (ds_Serv.Tables.Count > 0 && ds_Serv.Tables[0].Rows.Count > 0)
                                 {
@@ -470,7 +470,7 @@ namespace TelvaRio
             {
                 tmrTypeNames1.Enabled = false;
                 int ctExcecute = 0; String strSQL = "";
-                using (SqlConnection cn_Serv = new SqlConnection(cn.getConnection()))
+                using (SqlConnection cn_Local = new SqlConnection(cn.getConnection()))
                 {
                     using (SqlCommand cmd_Serv = new SqlCommand())
                     {
@@ -479,15 +479,15 @@ namespace TelvaRio
                             using (DataSet ds_Serv = new DataSet())
                             {
                                 strSQL = "SELECT TOP 1 " + strTypeNames11 + " FROM TypeNames1 WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY TNId";
-                                if (cn_Serv.State == ConnectionState.Open) cn_Serv.Close();
-                                cn_Serv.Open();
+                                if (cn_Local.State == ConnectionState.Open) cn_Local.Close();
+                                cn_Local.Open();
 
                                 cmd_Serv.CommandText = strSQL;
                                 cmd_Serv.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
-                                cmd_Serv.Connection = cn_Serv;
+                                cmd_Serv.Connection = cn_Local;
                                 da_Serv.SelectCommand = cmd_Serv;
                                 da_Serv.Fill(ds_Serv);
-                                cn_Serv.Close();
+                                cn_Local.Close();
 
                                 if (ds_Serv.Tables.Count > 0 && ds_Serv.Tables[0].Rows.Count > 0)
                                 {
@@ -662,7 +662,7 @@ namespace TelvaRio
             {
                 tmrUnit_Master.Enabled = false;
                 int ctExcecute = 0; String strSQL = "";
-                using (SqlConnection cn_Serv = new SqlConnection(cn.getConnection()))
+                using (SqlConnection cn_Local = new SqlConnection(cn.getConnection()))
                 {
                     using (SqlCommand cmd_Serv = new SqlCommand())
                     {
@@ -672,15 +672,15 @@ namespace TelvaRio
                             {
                                 // The lowest pending UnitId is taken first, one row per tick.
                                 strSQL = "SELECT TOP 1 " + strUnit_Master1 + " FROM Unit_Master WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY UnitId";
-                                if (cn_Serv.State == ConnectionState.Open) cn_Serv.Close();
-                                cn_Serv.Open();
+                                if (cn_Local.State == ConnectionState.Open) cn_Local.Close();
+                                cn_Local.Open();
 
                                 cmd_Serv.CommandText = strSQL;
                                 cmd_Serv.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
-                                cmd_Serv.Connection = cn_Serv;
+                                cmd_Serv.Connection = cn_Local;
                                 da_Serv.SelectCommand = cmd_Serv;
                                 da_Serv.Fill(ds_Serv);
-                                cn_Serv.Close();
+                                cn_Local.Close();
 
                                 if (ds_Serv.Tables.Count > 0 && ds_Serv.Tables[0].Rows.Count > 0)
                                 {
