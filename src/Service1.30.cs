@@ -25,7 +25,7 @@ namespace TelvaRio
 
                 int intstrcount = 0;
 
-                string data = "";
+                string sql = "";
                 //*******************************************************
                 //*******************************************************
                 //Select Data
@@ -45,10 +45,10 @@ namespace TelvaRio
                                 // strMMS_AddLossDamage1, which the matching _Get method fills. If
                                 // it is empty, the SQL is malformed, and the outer catch logs the
                                 // error and re-enables the timer.
-                                data = "SELECT TOP 1 " + strMMS_AddLossDamage1 + " FROM MMS_AddLossDamage WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY ID";
+                                sql = "SELECT TOP 1 " + strMMS_AddLossDamage1 + " FROM MMS_AddLossDamage WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY ID";
                                 if (con.State == ConnectionState.Open) { con.Close(); }
                                 con.Open();
-                                com.CommandText = data;
+                                com.CommandText = sql;
                                 com.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                 com.Connection = con;
                                 adpt.SelectCommand = com;
@@ -114,22 +114,22 @@ namespace TelvaRio
                                                 // intstrcount. strMMS_AddLossDamage2 is placed
                                                 // straight after SET, so it must be a complete
                                                 // assignment list over the d1/d2 aliases.
-                                                data = "UPDATE d1 SET " + strMMS_AddLossDamage2 + " FROM MMS_AddLossDamage d1"
+                                                sql = "UPDATE d1 SET " + strMMS_AddLossDamage2 + " FROM MMS_AddLossDamage d1"
                                                     + " INNER JOIN Z_Temp_MMS_AddLossDamage d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId AND d2.BranchId=@BranchId;";
-                                                com0.CommandText = data;
+                                                com0.CommandText = sql;
                                                 intstrcount += com0.ExecuteNonQuery();
-                                                data = " INSERT INTO MMS_AddLossDamage (" + strMMS_AddLossDamage1 + ")";
-                                                data += " SELECT " + strMMS_AddLossDamage1;
-                                                data += " FROM Z_Temp_MMS_AddLossDamage tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM MMS_AddLossDamage tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
-                                                com0.CommandText = data;
+                                                sql = " INSERT INTO MMS_AddLossDamage (" + strMMS_AddLossDamage1 + ")";
+                                                sql += " SELECT " + strMMS_AddLossDamage1;
+                                                sql += " FROM Z_Temp_MMS_AddLossDamage tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT ID,BranchId FROM MMS_AddLossDamage tbl WHERE tbl.ID=tb.ID AND tbl.BranchId=tb.BranchId)";
+                                                com0.CommandText = sql;
                                                 intstrcount += com0.ExecuteNonQuery();
                                                 // This clears this branch's staging rows after a
                                                 // successful merge, so the next tick starts empty.
                                                 // If an earlier statement throws, this line is
                                                 // skipped, and the DELETE at the start of the next
                                                 // run clears those rows instead.
-                                                data = " ;DELETE FROM Z_Temp_MMS_AddLossDamage WHERE BranchId=@BranchId";
-                                                com0.CommandText = data;
+                                                sql = " ;DELETE FROM Z_Temp_MMS_AddLossDamage WHERE BranchId=@BranchId";
+                                                com0.CommandText = sql;
                                                 com0.ExecuteNonQuery();
                                             }
                                             catch (Exception ex)
@@ -204,10 +204,10 @@ namespace TelvaRio
                                                     // re-staged from ds.Tables[0], the same rows the
                                                     // server accepted. Other local rows still at
                                                     // ServerUpdate1=0 are left for later ticks.
-                                                    data = "UPDATE d1 SET ServerUpdate1=1 FROM MMS_AddLossDamage d1"
+                                                    sql = "UPDATE d1 SET ServerUpdate1=1 FROM MMS_AddLossDamage d1"
                                                        + " INNER JOIN Z_Temp_MMS_AddLossDamage d2 ON d1.ID=d2.ID AND d1.BranchId=d2.BranchId;";
-                                                    data = data + " ;DELETE FROM Z_Temp_MMS_AddLossDamage WHERE BranchId=@BranchId";
-                                                    com0.CommandText = data;
+                                                    sql = sql + " ;DELETE FROM Z_Temp_MMS_AddLossDamage WHERE BranchId=@BranchId";
+                                                    com0.CommandText = sql;
                                                     com0.ExecuteNonQuery();
                                                 }
                                                 catch (Exception ex)
@@ -228,7 +228,7 @@ namespace TelvaRio
                         }
                     }
                 }
-                data = null;
+                sql = null;
 
                 tmrMMS_AddLossDamage.Enabled = true;
             }
@@ -302,7 +302,7 @@ namespace TelvaRio
 
                 int intstrcount = 0;
 
-                string data = "";
+                string sql = "";
                 //*******************************************************
                 //*******************************************************
                 //Select Data
@@ -319,10 +319,10 @@ namespace TelvaRio
                                 // One row per tick, lowest Id first. strMobile_MSG1 must already
                                 // be loaded by tmrMobile_MSG_Get; otherwise the SQL is malformed
                                 // and the outer catch logs code 5.
-                                data = "SELECT TOP 1 " + strMobile_MSG1 + " FROM Mobile_MSG WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY Id";
+                                sql = "SELECT TOP 1 " + strMobile_MSG1 + " FROM Mobile_MSG WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY Id";
                                 if (con.State == ConnectionState.Open) { con.Close(); }
                                 con.Open();
-                                com.CommandText = data;
+                                com.CommandText = sql;
                                 com.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                 com.Connection = con;
                                 adpt.SelectCommand = com;
@@ -377,17 +377,17 @@ namespace TelvaRio
                                                 // excludes rows already present. A row that existed
                                                 // adds 1 through the UPDATE, and a new row adds 1
                                                 // through the INSERT.
-                                                data = "UPDATE d1 SET " + strMobile_MSG2 + " FROM Mobile_MSG d1"
+                                                sql = "UPDATE d1 SET " + strMobile_MSG2 + " FROM Mobile_MSG d1"
                                                     + " INNER JOIN Z_Temp_Mobile_MSG d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId AND d2.BranchId=@BranchId;";
-                                                com0.CommandText = data;
+                                                com0.CommandText = sql;
                                                 intstrcount += com0.ExecuteNonQuery();
-                                                data = " INSERT INTO Mobile_MSG (" + strMobile_MSG1 + ")";
-                                                data += " SELECT " + strMobile_MSG1;
-                                                data += " FROM Z_Temp_Mobile_MSG tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Id,BranchId FROM Mobile_MSG tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
-                                                com0.CommandText = data;
+                                                sql = " INSERT INTO Mobile_MSG (" + strMobile_MSG1 + ")";
+                                                sql += " SELECT " + strMobile_MSG1;
+                                                sql += " FROM Z_Temp_Mobile_MSG tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Id,BranchId FROM Mobile_MSG tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
+                                                com0.CommandText = sql;
                                                 intstrcount += com0.ExecuteNonQuery();
-                                                data = " ;DELETE FROM Z_Temp_Mobile_MSG WHERE BranchId=@BranchId";
-                                                com0.CommandText = data;
+                                                sql = " ;DELETE FROM Z_Temp_Mobile_MSG WHERE BranchId=@BranchId";
+                                                com0.CommandText = sql;
                                                 com0.ExecuteNonQuery();
                                             }
                                             catch (Exception ex)
@@ -449,10 +449,10 @@ namespace TelvaRio
                                                     // ds.Tables[0] get ServerUpdate1=1. The trailing
                                                     // DELETE empties the local staging rows in the same
                                                     // batch.
-                                                    data = "UPDATE d1 SET ServerUpdate1=1 FROM Mobile_MSG d1"
+                                                    sql = "UPDATE d1 SET ServerUpdate1=1 FROM Mobile_MSG d1"
                                                        + " INNER JOIN Z_Temp_Mobile_MSG d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId;";
-                                                    data = data + " ;DELETE FROM Z_Temp_Mobile_MSG WHERE BranchId=@BranchId";
-                                                    com0.CommandText = data;
+                                                    sql = sql + " ;DELETE FROM Z_Temp_Mobile_MSG WHERE BranchId=@BranchId";
+                                                    com0.CommandText = sql;
                                                     com0.ExecuteNonQuery();
                                                 }
                                                 catch (Exception ex)
@@ -473,7 +473,7 @@ namespace TelvaRio
                         }
                     }
                 }
-                data = null;
+                sql = null;
 
                 tmrMobile_MSG.Enabled = true;
             }
@@ -540,7 +540,7 @@ namespace TelvaRio
 
                 int intstrcount = 0;
 
-                string data = "";
+                string sql = "";
                 //*******************************************************
                 //*******************************************************
                 //Select Data
@@ -556,10 +556,10 @@ namespace TelvaRio
                             {
                                 // Rows are taken in ascending Id order, one per tick, and only
                                 // rows with ServerUpdate1=0 for this branch.
-                                data = "SELECT TOP 1 " + strMobile_MSG_Log1 + " FROM Mobile_MSG_Log WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY Id";
+                                sql = "SELECT TOP 1 " + strMobile_MSG_Log1 + " FROM Mobile_MSG_Log WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY Id";
                                 if (con.State == ConnectionState.Open) { con.Close(); }
                                 con.Open();
-                                com.CommandText = data;
+                                com.CommandText = sql;
                                 com.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                 com.Connection = con;
                                 adpt.SelectCommand = com;
@@ -613,17 +613,17 @@ namespace TelvaRio
                                                 // Update first, then insert only where no matching
                                                 // row exists, so the two counts never both include
                                                 // the same row.
-                                                data = "UPDATE d1 SET " + strMobile_MSG_Log2 + " FROM Mobile_MSG_Log d1"
+                                                sql = "UPDATE d1 SET " + strMobile_MSG_Log2 + " FROM Mobile_MSG_Log d1"
                                                     + " INNER JOIN Z_Temp_Mobile_MSG_Log d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId AND d2.BranchId=@BranchId;";
-                                                com0.CommandText = data;
+                                                com0.CommandText = sql;
                                                 intstrcount += com0.ExecuteNonQuery();
-                                                data = " INSERT INTO Mobile_MSG_Log (" + strMobile_MSG_Log1 + ")";
-                                                data += " SELECT " + strMobile_MSG_Log1;
-                                                data += " FROM Z_Temp_Mobile_MSG_Log tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Id,BranchId FROM Mobile_MSG_Log tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
-                                                com0.CommandText = data;
+                                                sql = " INSERT INTO Mobile_MSG_Log (" + strMobile_MSG_Log1 + ")";
+                                                sql += " SELECT " + strMobile_MSG_Log1;
+                                                sql += " FROM Z_Temp_Mobile_MSG_Log tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT Id,BranchId FROM Mobile_MSG_Log tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId)";
+                                                com0.CommandText = sql;
                                                 intstrcount += com0.ExecuteNonQuery();
-                                                data = " ;DELETE FROM Z_Temp_Mobile_MSG_Log WHERE BranchId=@BranchId";
-                                                com0.CommandText = data;
+                                                sql = " ;DELETE FROM Z_Temp_Mobile_MSG_Log WHERE BranchId=@BranchId";
+                                                com0.CommandText = sql;
                                                 com0.ExecuteNonQuery();
                                             }
                                             catch (Exception ex)
@@ -683,10 +683,10 @@ namespace TelvaRio
                                                     com0.CommandTimeout = 60000;
                                                     // Flags only the staged rows, then clears the local
                                                     // staging rows for this branch in the same command.
-                                                    data = "UPDATE d1 SET ServerUpdate1=1 FROM Mobile_MSG_Log d1"
+                                                    sql = "UPDATE d1 SET ServerUpdate1=1 FROM Mobile_MSG_Log d1"
                                                        + " INNER JOIN Z_Temp_Mobile_MSG_Log d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId;";
-                                                    data = data + " ;DELETE FROM Z_Temp_Mobile_MSG_Log WHERE BranchId=@BranchId";
-                                                    com0.CommandText = data;
+                                                    sql = sql + " ;DELETE FROM Z_Temp_Mobile_MSG_Log WHERE BranchId=@BranchId";
+                                                    com0.CommandText = sql;
                                                     com0.ExecuteNonQuery();
                                                 }
                                                 catch (Exception ex)
@@ -707,7 +707,7 @@ namespace TelvaRio
                         }
                     }
                 }
-                data = null;
+                sql = null;
 
                 tmrMobile_MSG_Log.Enabled = true;
             }
@@ -772,7 +772,7 @@ namespace TelvaRio
 
                 int intstrcount = 0;
 
-                string data = "";
+                string sql = "";
                 //*******************************************************
                 //*******************************************************
                 //Select Data
@@ -788,10 +788,10 @@ namespace TelvaRio
                             {
                                 // Ordered by DepartmentID, the key used in every join below, so
                                 // the oldest department row that is not yet synced goes first.
-                                data = "SELECT TOP 1 " + strNCDepartmentMaster1 + " FROM NCDepartmentMaster WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY DepartmentID";
+                                sql = "SELECT TOP 1 " + strNCDepartmentMaster1 + " FROM NCDepartmentMaster WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY DepartmentID";
                                 if (con.State == ConnectionState.Open) { con.Close(); }
                                 con.Open();
-                                com.CommandText = data;
+                                com.CommandText = sql;
                                 com.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                 com.Connection = con;
                                 adpt.SelectCommand = com;
@@ -847,17 +847,17 @@ namespace TelvaRio
                                                 // same DepartmentID in two branches stays two
                                                 // separate rows. UPDATE comes before INSERT, so each
                                                 // row is counted once.
-                                                data = "UPDATE d1 SET " + strNCDepartmentMaster2 + " FROM NCDepartmentMaster d1"
+                                                sql = "UPDATE d1 SET " + strNCDepartmentMaster2 + " FROM NCDepartmentMaster d1"
                                                     + " INNER JOIN Z_Temp_NCDepartmentMaster d2 ON d1.DepartmentID=d2.DepartmentID AND d1.BranchId=d2.BranchId AND d2.BranchId=@BranchId;";
-                                                com0.CommandText = data;
+                                                com0.CommandText = sql;
                                                 intstrcount += com0.ExecuteNonQuery();
-                                                data = " INSERT INTO NCDepartmentMaster (" + strNCDepartmentMaster1 + ")";
-                                                data += " SELECT " + strNCDepartmentMaster1;
-                                                data += " FROM Z_Temp_NCDepartmentMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT DepartmentID,BranchId FROM NCDepartmentMaster tbl WHERE tbl.DepartmentID=tb.DepartmentID AND tbl.BranchId=tb.BranchId)";
-                                                com0.CommandText = data;
+                                                sql = " INSERT INTO NCDepartmentMaster (" + strNCDepartmentMaster1 + ")";
+                                                sql += " SELECT " + strNCDepartmentMaster1;
+                                                sql += " FROM Z_Temp_NCDepartmentMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT DepartmentID,BranchId FROM NCDepartmentMaster tbl WHERE tbl.DepartmentID=tb.DepartmentID AND tbl.BranchId=tb.BranchId)";
+                                                com0.CommandText = sql;
                                                 intstrcount += com0.ExecuteNonQuery();
-                                                data = " ;DELETE FROM Z_Temp_NCDepartmentMaster WHERE BranchId=@BranchId";
-                                                com0.CommandText = data;
+                                                sql = " ;DELETE FROM Z_Temp_NCDepartmentMaster WHERE BranchId=@BranchId";
+                                                com0.CommandText = sql;
                                                 com0.ExecuteNonQuery();
                                             }
                                             catch (Exception ex)
@@ -918,10 +918,10 @@ namespace TelvaRio
                                                     // Marks only the department rows just staged and
                                                     // confirmed on the server, then clears local staging
                                                     // for this branch.
-                                                    data = "UPDATE d1 SET ServerUpdate1=1 FROM NCDepartmentMaster d1"
+                                                    sql = "UPDATE d1 SET ServerUpdate1=1 FROM NCDepartmentMaster d1"
                                                        + " INNER JOIN Z_Temp_NCDepartmentMaster d2 ON d1.DepartmentID=d2.DepartmentID AND d1.BranchId=d2.BranchId;";
-                                                    data = data + " ;DELETE FROM Z_Temp_NCDepartmentMaster WHERE BranchId=@BranchId";
-                                                    com0.CommandText = data;
+                                                    sql = sql + " ;DELETE FROM Z_Temp_NCDepartmentMaster WHERE BranchId=@BranchId";
+                                                    com0.CommandText = sql;
                                                     com0.ExecuteNonQuery();
                                                 }
                                                 catch (Exception ex)
@@ -942,7 +942,7 @@ namespace TelvaRio
                         }
                     }
                 }
-                data = null;
+                sql = null;
 
                 tmrNCDepartmentMaster.Enabled = true;
             }

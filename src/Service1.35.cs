@@ -22,7 +22,7 @@ namespace TelvaRio
                 tmrOutletMasterBill.Enabled = false;
 
                 int id1 = 0;
-                string path = "";
+                string sql = "";
 
                 using (SqlConnection SqlCon = new SqlConnection(cn.getConnection()))
                 {
@@ -36,14 +36,14 @@ namespace TelvaRio
                                 // OMBId), so a backlog of N rows needs N ticks to drain. The
                                 // column list comes from strOutletMasterBill1, which must be
                                 // populated before the first tick or the SELECT is malformed.
-                                path = "SELECT TOP 1 " + strOutletMasterBill1 + " FROM OutletMasterBill WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY OMBId";
+                                sql = "SELECT TOP 1 " + strOutletMasterBill1 + " FROM OutletMasterBill WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY OMBId";
 
                                 // A freshly constructed connection is never already open, so this
                                 // line effectively just opens it. The local connection is closed
                                 // again right after Fill so it is not held open during the remote
                                 // upload.
                                 if (SqlCon.State == ConnectionState.Open) SqlCon.Close(); SqlCon.Open();
-                                SqlCmd.CommandText = path;
+                                SqlCmd.CommandText = sql;
                                 SqlCmd.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                 SqlCmd.Connection = SqlCon;
                                 SqlDtA.SelectCommand = SqlCmd;
@@ -97,24 +97,24 @@ namespace TelvaRio
                                                 // order were reversed, a freshly inserted row would
                                                 // also be counted by the UPDATE, and id1 would
                                                 // double-count it against the row total.
-                                                path = "UPDATE d1 SET " + strOutletMasterBill2 + " FROM OutletMasterBill d1 INNER JOIN Z_Temp_OutletMasterBill d2 ON d1.OMBId=d2.OMBId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
-                                                SqlCmd2.CommandText = path;
+                                                sql = "UPDATE d1 SET " + strOutletMasterBill2 + " FROM OutletMasterBill d1 INNER JOIN Z_Temp_OutletMasterBill d2 ON d1.OMBId=d2.OMBId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
+                                                SqlCmd2.CommandText = sql;
                                                 id1 += SqlCmd2.ExecuteNonQuery();
-                                                path = " INSERT INTO OutletMasterBill (" + strOutletMasterBill1 + ")";
-                                                path = path + " SELECT " + strOutletMasterBill1;
+                                                sql = " INSERT INTO OutletMasterBill (" + strOutletMasterBill1 + ")";
+                                                sql = sql + " SELECT " + strOutletMasterBill1;
                                                 // NOT EXISTS on the (OMBId, BranchId) pair makes the
                                                 // insert idempotent, so re-sending a row that
                                                 // already reached the server updates it and never
                                                 // duplicates it.
-                                                path = path + " FROM Z_Temp_OutletMasterBill tb WHERE NOT EXISTS (SELECT OMBId,BranchId FROM OutletMasterBill tbl WHERE tbl.OMBId=tb.OMBId AND tbl.BranchId=tb.BranchId) AND tb.BranchId=@BranchId";
-                                                SqlCmd2.CommandText = path;
+                                                sql = sql + " FROM Z_Temp_OutletMasterBill tb WHERE NOT EXISTS (SELECT OMBId,BranchId FROM OutletMasterBill tbl WHERE tbl.OMBId=tb.OMBId AND tbl.BranchId=tb.BranchId) AND tb.BranchId=@BranchId";
+                                                SqlCmd2.CommandText = sql;
                                                 id1 += SqlCmd2.ExecuteNonQuery();
                                                 // Clearing the staging rows afterwards leaves the
                                                 // shared staging table empty for this branch between
                                                 // ticks. If this step fails, the delete at the start
                                                 // of the next upload covers it.
-                                                path = " ;DELETE FROM Z_Temp_OutletMasterBill WHERE BranchId=@BranchId";
-                                                SqlCmd2.CommandText = path;
+                                                sql = " ;DELETE FROM Z_Temp_OutletMasterBill WHERE BranchId=@BranchId";
+                                                SqlCmd2.CommandText = sql;
                                                 SqlCmd2.ExecuteNonQuery();
                                             }
                                             catch (Exception ex) { cn.write_Log("OutletMasterBill", "2", "***Error Found******" + ex.ToString() + "******Error Found***"); }
@@ -160,9 +160,9 @@ namespace TelvaRio
                                                     // row are flagged, so a row added locally between
                                                     // the read and this point keeps ServerUpdate1=0 and
                                                     // is picked up on a later tick.
-                                                    path = path = "UPDATE d1 SET ServerUpdate1=1 FROM OutletMasterBill d1 INNER JOIN Z_Temp_OutletMasterBill d2 ON d1.OMBId=d2.OMBId AND d1.BranchId=d2.BranchId;";
-                                                    path = path + " ;DELETE FROM Z_Temp_OutletMasterBill WHERE BranchId=@BranchId";
-                                                    SqlCmd2.CommandText = path;
+                                                    sql = "UPDATE d1 SET ServerUpdate1=1 FROM OutletMasterBill d1 INNER JOIN Z_Temp_OutletMasterBill d2 ON d1.OMBId=d2.OMBId AND d1.BranchId=d2.BranchId;";
+                                                    sql = sql + " ;DELETE FROM Z_Temp_OutletMasterBill WHERE BranchId=@BranchId";
+                                                    SqlCmd2.CommandText = sql;
                                                     SqlCmd2.ExecuteNonQuery();
                                                 }
                                                 catch (Exception ex) { cn.write_Log("OutletMasterBill", "4", "***Error Found******" + ex.ToString() + "******Error Found***"); }
@@ -177,7 +177,7 @@ namespace TelvaRio
                 }
                 // Reached only when no exception escaped; the outer catch re-enables the timer
                 // separately.
-                path = null;
+                sql = null;
                 tmrOutletMasterBill.Enabled = true;
             }
             catch (Exception ex) { cn.write_Log("OutletMasterBill", "5", "***Error Found******" + ex.ToString() + "******Error Found***"); tmrOutletMasterBill.Enabled = true; }
@@ -235,7 +235,7 @@ namespace TelvaRio
                 tmrPo_Instruction_Details.Enabled = false;
 
                 int id1 = 0;
-                string path = "";
+                string sql = "";
 
                 using (SqlConnection SqlCon = new SqlConnection(cn.getConnection()))
                 {
@@ -248,10 +248,10 @@ namespace TelvaRio
                                 // The column list comes from strPo_Instruction_Details1, filled by
                                 // tmrPo_Instruction_Details_Get, which must have run before this
                                 // tick.
-                                path = "SELECT TOP 1 " + strPo_Instruction_Details1 + " FROM Po_Instruction_Details WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY InsID";
+                                sql = "SELECT TOP 1 " + strPo_Instruction_Details1 + " FROM Po_Instruction_Details WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY InsID";
 
                                 if (SqlCon.State == ConnectionState.Open) SqlCon.Close(); SqlCon.Open();
-                                SqlCmd.CommandText = path;
+                                SqlCmd.CommandText = sql;
                                 SqlCmd.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                 SqlCmd.Connection = SqlCon;
                                 SqlDtA.SelectCommand = SqlCmd;
@@ -284,16 +284,16 @@ namespace TelvaRio
                                                 SqlCmd2.CommandTimeout = 60;
                                                 // The UPDATE runs before the INSERT so a newly
                                                 // inserted row is not also counted by the UPDATE.
-                                                path = "UPDATE d1 SET " + strPo_Instruction_Details2 + " FROM Po_Instruction_Details d1 INNER JOIN Z_Temp_Po_Instruction_Details d2 ON d1.InsID=d2.InsID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
-                                                SqlCmd2.CommandText = path;
+                                                sql = "UPDATE d1 SET " + strPo_Instruction_Details2 + " FROM Po_Instruction_Details d1 INNER JOIN Z_Temp_Po_Instruction_Details d2 ON d1.InsID=d2.InsID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
+                                                SqlCmd2.CommandText = sql;
                                                 id1 += SqlCmd2.ExecuteNonQuery();
-                                                path = " INSERT INTO Po_Instruction_Details (" + strPo_Instruction_Details1 + ")";
-                                                path = path + " SELECT " + strPo_Instruction_Details1;
-                                                path = path + " FROM Z_Temp_Po_Instruction_Details tb WHERE NOT EXISTS (SELECT InsID,BranchId FROM Po_Instruction_Details tbl WHERE tbl.InsID=tb.InsID AND tbl.BranchId=tb.BranchId) AND tb.BranchId=@BranchId";
-                                                SqlCmd2.CommandText = path;
+                                                sql = " INSERT INTO Po_Instruction_Details (" + strPo_Instruction_Details1 + ")";
+                                                sql = sql + " SELECT " + strPo_Instruction_Details1;
+                                                sql = sql + " FROM Z_Temp_Po_Instruction_Details tb WHERE NOT EXISTS (SELECT InsID,BranchId FROM Po_Instruction_Details tbl WHERE tbl.InsID=tb.InsID AND tbl.BranchId=tb.BranchId) AND tb.BranchId=@BranchId";
+                                                SqlCmd2.CommandText = sql;
                                                 id1 += SqlCmd2.ExecuteNonQuery();
-                                                path = " ;DELETE FROM Z_Temp_Po_Instruction_Details WHERE BranchId=@BranchId";
-                                                SqlCmd2.CommandText = path;
+                                                sql = " ;DELETE FROM Z_Temp_Po_Instruction_Details WHERE BranchId=@BranchId";
+                                                SqlCmd2.CommandText = sql;
                                                 SqlCmd2.ExecuteNonQuery();
                                             }
                                             catch (Exception ex) { cn.write_Log("Po_Instruction_Details", "2", "***Error Found******" + ex.ToString() + "******Error Found***"); }
@@ -330,9 +330,9 @@ namespace TelvaRio
                                                         finally { objbulk.Close(); }
                                                     }
                                                     SqlCmd2.CommandTimeout = 60000;
-                                                    path = path = "UPDATE d1 SET ServerUpdate1=1 FROM Po_Instruction_Details d1 INNER JOIN Z_Temp_Po_Instruction_Details d2 ON d1.InsID=d2.InsID AND d1.BranchId=d2.BranchId;";
-                                                    path = path + " ;DELETE FROM Z_Temp_Po_Instruction_Details WHERE BranchId=@BranchId";
-                                                    SqlCmd2.CommandText = path;
+                                                    sql = "UPDATE d1 SET ServerUpdate1=1 FROM Po_Instruction_Details d1 INNER JOIN Z_Temp_Po_Instruction_Details d2 ON d1.InsID=d2.InsID AND d1.BranchId=d2.BranchId;";
+                                                    sql = sql + " ;DELETE FROM Z_Temp_Po_Instruction_Details WHERE BranchId=@BranchId";
+                                                    SqlCmd2.CommandText = sql;
                                                     SqlCmd2.ExecuteNonQuery();
                                                 }
                                                 catch (Exception ex) { cn.write_Log("Po_Instruction_Details", "4", "***Error Found******" + ex.ToString() + "******Error Found***"); }
@@ -345,7 +345,7 @@ namespace TelvaRio
                         }
                     }
                 }
-                path = null;
+                sql = null;
                 tmrPo_Instruction_Details.Enabled = true;
             }
             catch (Exception ex) { cn.write_Log("Po_Instruction_Details", "5", "***Error Found******" + ex.ToString() + "******Error Found***"); tmrPo_Instruction_Details.Enabled = true; }
@@ -399,7 +399,7 @@ namespace TelvaRio
                 tmrPrinterBSK.Enabled = false;
 
                 int id1 = 0;
-                string path = "";
+                string sql = "";
 
                 using (SqlConnection SqlCon = new SqlConnection(cn.getConnection()))
                 {
@@ -409,10 +409,10 @@ namespace TelvaRio
                         {
                             using (DataSet SqlDs = new DataSet())
                             {
-                                path = "SELECT TOP 1 " + strPrinterBSK1 + " FROM PrinterBSK WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY PrinterId";
+                                sql = "SELECT TOP 1 " + strPrinterBSK1 + " FROM PrinterBSK WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY PrinterId";
 
                                 if (SqlCon.State == ConnectionState.Open) SqlCon.Close(); SqlCon.Open();
-                                SqlCmd.CommandText = path;
+                                SqlCmd.CommandText = sql;
                                 SqlCmd.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                 SqlCmd.Connection = SqlCon;
                                 SqlDtA.SelectCommand = SqlCmd;
@@ -447,16 +447,16 @@ namespace TelvaRio
                                                 SqlCmd2.CommandTimeout = 60;
                                                 // The UPDATE must precede the INSERT so each row is
                                                 // counted once in id1.
-                                                path = "UPDATE d1 SET " + strPrinterBSK2 + " FROM PrinterBSK d1 INNER JOIN Z_Temp_PrinterBSK d2 ON d1.PrinterId=d2.PrinterId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
-                                                SqlCmd2.CommandText = path;
+                                                sql = "UPDATE d1 SET " + strPrinterBSK2 + " FROM PrinterBSK d1 INNER JOIN Z_Temp_PrinterBSK d2 ON d1.PrinterId=d2.PrinterId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
+                                                SqlCmd2.CommandText = sql;
                                                 id1 += SqlCmd2.ExecuteNonQuery();
-                                                path = " INSERT INTO PrinterBSK (" + strPrinterBSK1 + ")";
-                                                path = path + " SELECT " + strPrinterBSK1;
-                                                path = path + " FROM Z_Temp_PrinterBSK tb WHERE NOT EXISTS (SELECT PrinterId,BranchId FROM PrinterBSK tbl WHERE tbl.PrinterId=tb.PrinterId AND tbl.BranchId=tb.BranchId) AND tb.BranchId=@BranchId";
-                                                SqlCmd2.CommandText = path;
+                                                sql = " INSERT INTO PrinterBSK (" + strPrinterBSK1 + ")";
+                                                sql = sql + " SELECT " + strPrinterBSK1;
+                                                sql = sql + " FROM Z_Temp_PrinterBSK tb WHERE NOT EXISTS (SELECT PrinterId,BranchId FROM PrinterBSK tbl WHERE tbl.PrinterId=tb.PrinterId AND tbl.BranchId=tb.BranchId) AND tb.BranchId=@BranchId";
+                                                SqlCmd2.CommandText = sql;
                                                 id1 += SqlCmd2.ExecuteNonQuery();
-                                                path = " ;DELETE FROM Z_Temp_PrinterBSK WHERE BranchId=@BranchId";
-                                                SqlCmd2.CommandText = path;
+                                                sql = " ;DELETE FROM Z_Temp_PrinterBSK WHERE BranchId=@BranchId";
+                                                SqlCmd2.CommandText = sql;
                                                 SqlCmd2.ExecuteNonQuery();
                                             }
                                             catch (Exception ex) { cn.write_Log("PrinterBSK", "2", "***Error Found******" + ex.ToString() + "******Error Found***"); }
@@ -491,9 +491,9 @@ namespace TelvaRio
                                                         finally { objbulk.Close(); }
                                                     }
                                                     SqlCmd2.CommandTimeout = 60000;
-                                                    path = path = "UPDATE d1 SET ServerUpdate1=1 FROM PrinterBSK d1 INNER JOIN Z_Temp_PrinterBSK d2 ON d1.PrinterId=d2.PrinterId AND d1.BranchId=d2.BranchId;";
-                                                    path = path + " ;DELETE FROM Z_Temp_PrinterBSK WHERE BranchId=@BranchId";
-                                                    SqlCmd2.CommandText = path;
+                                                    sql = "UPDATE d1 SET ServerUpdate1=1 FROM PrinterBSK d1 INNER JOIN Z_Temp_PrinterBSK d2 ON d1.PrinterId=d2.PrinterId AND d1.BranchId=d2.BranchId;";
+                                                    sql = sql + " ;DELETE FROM Z_Temp_PrinterBSK WHERE BranchId=@BranchId";
+                                                    SqlCmd2.CommandText = sql;
                                                     SqlCmd2.ExecuteNonQuery();
                                                 }
                                                 catch (Exception ex) { cn.write_Log("PrinterBSK", "4", "***Error Found******" + ex.ToString() + "******Error Found***"); }
@@ -506,7 +506,7 @@ namespace TelvaRio
                         }
                     }
                 }
-                path = null;
+                sql = null;
                 tmrPrinterBSK.Enabled = true;
             }
             catch (Exception ex) { cn.write_Log("PrinterBSK", "5", "***Error Found******" + ex.ToString() + "******Error Found***"); tmrPrinterBSK.Enabled = true; }
@@ -559,7 +559,7 @@ namespace TelvaRio
                 tmrPrinterMaster.Enabled = false;
 
                 int id1 = 0;
-                string path = "";
+                string sql = "";
 
                 using (SqlConnection SqlCon = new SqlConnection(cn.getConnection()))
                 {
@@ -569,10 +569,10 @@ namespace TelvaRio
                         {
                             using (DataSet SqlDs = new DataSet())
                             {
-                                path = "SELECT TOP 1 " + strPrinterMaster1 + " FROM PrinterMaster WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY Id";
+                                sql = "SELECT TOP 1 " + strPrinterMaster1 + " FROM PrinterMaster WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY Id";
 
                                 if (SqlCon.State == ConnectionState.Open) SqlCon.Close(); SqlCon.Open();
-                                SqlCmd.CommandText = path;
+                                SqlCmd.CommandText = sql;
                                 SqlCmd.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                 SqlCmd.Connection = SqlCon;
                                 SqlDtA.SelectCommand = SqlCmd;
@@ -605,16 +605,16 @@ namespace TelvaRio
                                                 SqlCmd2.CommandTimeout = 60;
                                                 // The UPDATE must precede the INSERT so each row is
                                                 // counted once in id1.
-                                                path = "UPDATE d1 SET " + strPrinterMaster2 + " FROM PrinterMaster d1 INNER JOIN Z_Temp_PrinterMaster d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
-                                                SqlCmd2.CommandText = path;
+                                                sql = "UPDATE d1 SET " + strPrinterMaster2 + " FROM PrinterMaster d1 INNER JOIN Z_Temp_PrinterMaster d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
+                                                SqlCmd2.CommandText = sql;
                                                 id1 += SqlCmd2.ExecuteNonQuery();
-                                                path = " INSERT INTO PrinterMaster (" + strPrinterMaster1 + ")";
-                                                path = path + " SELECT " + strPrinterMaster1;
-                                                path = path + " FROM Z_Temp_PrinterMaster tb WHERE NOT EXISTS (SELECT Id,BranchId FROM PrinterMaster tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId) AND tb.BranchId=@BranchId";
-                                                SqlCmd2.CommandText = path;
+                                                sql = " INSERT INTO PrinterMaster (" + strPrinterMaster1 + ")";
+                                                sql = sql + " SELECT " + strPrinterMaster1;
+                                                sql = sql + " FROM Z_Temp_PrinterMaster tb WHERE NOT EXISTS (SELECT Id,BranchId FROM PrinterMaster tbl WHERE tbl.Id=tb.Id AND tbl.BranchId=tb.BranchId) AND tb.BranchId=@BranchId";
+                                                SqlCmd2.CommandText = sql;
                                                 id1 += SqlCmd2.ExecuteNonQuery();
-                                                path = " ;DELETE FROM Z_Temp_PrinterMaster WHERE BranchId=@BranchId";
-                                                SqlCmd2.CommandText = path;
+                                                sql = " ;DELETE FROM Z_Temp_PrinterMaster WHERE BranchId=@BranchId";
+                                                SqlCmd2.CommandText = sql;
                                                 SqlCmd2.ExecuteNonQuery();
                                             }
                                             catch (Exception ex) { cn.write_Log("PrinterMaster", "2", "***Error Found******" + ex.ToString() + "******Error Found***"); }
@@ -648,9 +648,9 @@ namespace TelvaRio
                                                         finally { objbulk.Close(); }
                                                     }
                                                     SqlCmd2.CommandTimeout = 60000;
-                                                    path = path = "UPDATE d1 SET ServerUpdate1=1 FROM PrinterMaster d1 INNER JOIN Z_Temp_PrinterMaster d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId;";
-                                                    path = path + " ;DELETE FROM Z_Temp_PrinterMaster WHERE BranchId=@BranchId";
-                                                    SqlCmd2.CommandText = path;
+                                                    sql = "UPDATE d1 SET ServerUpdate1=1 FROM PrinterMaster d1 INNER JOIN Z_Temp_PrinterMaster d2 ON d1.Id=d2.Id AND d1.BranchId=d2.BranchId;";
+                                                    sql = sql + " ;DELETE FROM Z_Temp_PrinterMaster WHERE BranchId=@BranchId";
+                                                    SqlCmd2.CommandText = sql;
                                                     SqlCmd2.ExecuteNonQuery();
                                                 }
                                                 catch (Exception ex) { cn.write_Log("PrinterMaster", "4", "***Error Found******" + ex.ToString() + "******Error Found***"); }
@@ -663,7 +663,7 @@ namespace TelvaRio
                         }
                     }
                 }
-                path = null;
+                sql = null;
                 tmrPrinterMaster.Enabled = true;
             }
             catch (Exception ex) { cn.write_Log("PrinterMaster", "5", "***Error Found******" + ex.ToString() + "******Error Found***"); tmrPrinterMaster.Enabled = true; }

@@ -17,7 +17,7 @@ namespace TelvaRio
                 // tick. Every exit path turns it back on, including the outer catch.
                 tmrTableAccess.Enabled = false;
                 int sucVal = 0;
-                string queryMsgL = "";
+                string query = "";
                 using (SqlConnection cnL = new SqlConnection(cn.getConnection()))
                 {
                     using (SqlCommand cmdL = new SqlCommand())
@@ -30,10 +30,10 @@ namespace TelvaRio
                                 // column list pasted into the SQL, and the same list is used by
                                 // the bulk copy and the insert below, so their columns have to
                                 // line up.
-                                queryMsgL = "SELECT TOP 1 " + strTableAccess1 + " FROM TableAccess WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY TAId";
+                                query = "SELECT TOP 1 " + strTableAccess1 + " FROM TableAccess WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY TAId";
                                 if (cnL.State == ConnectionState.Open) cnL.Close();
                                 cnL.Open();
-                                cmdL.CommandText = queryMsgL;
+                                cmdL.CommandText = query;
                                 cmdL.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                 cmdL.Connection = cnL;
                                 daL.SelectCommand = cmdL;
@@ -85,22 +85,22 @@ namespace TelvaRio
                                                 // and d2 columns. It is filled by the Get step for
                                                 // the same table, so an empty value makes this
                                                 // statement fail and no row is marked uploaded.
-                                                queryMsgL = "UPDATE d1 SET " + strTableAccess2 + " FROM TableAccess d1 INNER JOIN Z_Temp_TableAccess d2 ON d1.TAId=d2.TAId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
-                                                cmdE.CommandText = queryMsgL;
+                                                query = "UPDATE d1 SET " + strTableAccess2 + " FROM TableAccess d1 INNER JOIN Z_Temp_TableAccess d2 ON d1.TAId=d2.TAId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
+                                                cmdE.CommandText = query;
                                                 sucVal = sucVal + cmdE.ExecuteNonQuery();
 
                                                 // Rows already present on the server for the same
                                                 // TAId and BranchId were updated by the statement
                                                 // above. This insert adds only the rest, so one row
                                                 // counts once in sucVal, either updated or inserted.
-                                                queryMsgL = " INSERT INTO TableAccess (" + strTableAccess1 + ")";
-                                                queryMsgL += " SELECT " + strTableAccess1;
-                                                queryMsgL += " FROM Z_Temp_TableAccess tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TAId,BranchId FROM TableAccess tbl WHERE tbl.TAId=tb.TAId AND tbl.BranchId=tb.BranchId)";
-                                                cmdE.CommandText = queryMsgL;
+                                                query = " INSERT INTO TableAccess (" + strTableAccess1 + ")";
+                                                query += " SELECT " + strTableAccess1;
+                                                query += " FROM Z_Temp_TableAccess tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TAId,BranchId FROM TableAccess tbl WHERE tbl.TAId=tb.TAId AND tbl.BranchId=tb.BranchId)";
+                                                cmdE.CommandText = query;
                                                 sucVal = sucVal + cmdE.ExecuteNonQuery();
 
-                                                queryMsgL = " ;DELETE FROM Z_Temp_TableAccess WHERE BranchId=@BranchId";
-                                                cmdE.CommandText = queryMsgL;
+                                                query = " ;DELETE FROM Z_Temp_TableAccess WHERE BranchId=@BranchId";
+                                                cmdE.CommandText = query;
                                                 cmdE.ExecuteNonQuery();
                                             }
                                             catch (Exception ex)
@@ -153,9 +153,9 @@ namespace TelvaRio
                                                     // Only rows that were staged are flagged, matched on
                                                     // TAId and BranchId. The same batch then clears the
                                                     // staging rows.
-                                                    queryMsgL = "UPDATE d1 SET ServerUpdate1=1 FROM TableAccess d1 INNER JOIN Z_Temp_TableAccess d2 ON d1.TAId=d2.TAId AND d1.BranchId=d2.BranchId;";
-                                                    queryMsgL = queryMsgL + " ;DELETE FROM Z_Temp_TableAccess WHERE BranchId=@BranchId";
-                                                    cmdE.CommandText = queryMsgL;
+                                                    query = "UPDATE d1 SET ServerUpdate1=1 FROM TableAccess d1 INNER JOIN Z_Temp_TableAccess d2 ON d1.TAId=d2.TAId AND d1.BranchId=d2.BranchId;";
+                                                    query = query + " ;DELETE FROM Z_Temp_TableAccess WHERE BranchId=@BranchId";
+                                                    cmdE.CommandText = query;
                                                     cmdE.ExecuteNonQuery();
                                                 }
                                                 catch (Exception ex)
@@ -176,7 +176,7 @@ namespace TelvaRio
                 }
                 // This line runs only if nothing above threw. The inner catches log and swallow
                 // their own errors, so the timer is re-enabled here in most cases.
-                queryMsgL = null;
+                query = null;
                 tmrTableAccess.Enabled = true;
             }
             catch (Exception ex)
@@ -205,10 +205,10 @@ namespace TelvaRio
                     {
                         using (DataSet dsRecordsL = new DataSet())
                         {
-                            string queryMsgL = "EXEC Set_XMLdata1_TypeIUD 'TaxationDepartment'";
+                            string query = "EXEC Set_XMLdata1_TypeIUD 'TaxationDepartment'";
                             if (cnL.State == ConnectionState.Open) cnL.Close();
                             cnL.Open();
-                            cmdL.CommandText = queryMsgL;
+                            cmdL.CommandText = query;
                             cmdL.Connection = cnL;
                             daL.SelectCommand = cmdL;
                             daL.Fill(dsRecordsL);
@@ -232,7 +232,7 @@ namespace TelvaRio
             {
                 tmrTaxationDepartment.Enabled = false;
                 int sucVal = 0;
-                string queryMsgL = "";
+                string query = "";
                 using (SqlConnection cnL = new SqlConnection(cn.getConnection()))
                 {
                     using (SqlCommand cmdL = new SqlCommand())
@@ -244,10 +244,10 @@ namespace TelvaRio
                                 // The pattern is the same as TableAccess: one unsent row per tick,
                                 // ordered by TXID. strTaxationDepartment1 must already be loaded
                                 // by tmrTaxationDepartment_Get.
-                                queryMsgL = "SELECT TOP 1 " + strTaxationDepartment1 + " FROM TaxationDepartment WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY TXID";
+                                query = "SELECT TOP 1 " + strTaxationDepartment1 + " FROM TaxationDepartment WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY TXID";
                                 if (cnL.State == ConnectionState.Open) cnL.Close();
                                 cnL.Open();
-                                cmdL.CommandText = queryMsgL;
+                                cmdL.CommandText = query;
                                 cmdL.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                 cmdL.Connection = cnL;
                                 daL.SelectCommand = cmdL;
@@ -287,20 +287,20 @@ namespace TelvaRio
                                                 // The row is matched on TXID together with BranchId,
                                                 // so the same TXID from different branches stays
                                                 // separate.
-                                                queryMsgL = "UPDATE d1 SET " + strTaxationDepartment2 + " FROM TaxationDepartment d1 INNER JOIN Z_Temp_TaxationDepartment d2 ON d1.TXID=d2.TXID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
-                                                cmdE.CommandText = queryMsgL;
+                                                query = "UPDATE d1 SET " + strTaxationDepartment2 + " FROM TaxationDepartment d1 INNER JOIN Z_Temp_TaxationDepartment d2 ON d1.TXID=d2.TXID AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
+                                                cmdE.CommandText = query;
                                                 sucVal = sucVal + cmdE.ExecuteNonQuery();
 
                                                 // The insert skips keys the update just handled,
                                                 // which keeps sucVal at one per row.
-                                                queryMsgL = " INSERT INTO TaxationDepartment (" + strTaxationDepartment1 + ")";
-                                                queryMsgL += " SELECT " + strTaxationDepartment1;
-                                                queryMsgL += " FROM Z_Temp_TaxationDepartment tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TXID,BranchId FROM TaxationDepartment tbl WHERE tbl.TXID=tb.TXID AND tbl.BranchId=tb.BranchId)";
-                                                cmdE.CommandText = queryMsgL;
+                                                query = " INSERT INTO TaxationDepartment (" + strTaxationDepartment1 + ")";
+                                                query += " SELECT " + strTaxationDepartment1;
+                                                query += " FROM Z_Temp_TaxationDepartment tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TXID,BranchId FROM TaxationDepartment tbl WHERE tbl.TXID=tb.TXID AND tbl.BranchId=tb.BranchId)";
+                                                cmdE.CommandText = query;
                                                 sucVal = sucVal + cmdE.ExecuteNonQuery();
 
-                                                queryMsgL = " ;DELETE FROM Z_Temp_TaxationDepartment WHERE BranchId=@BranchId";
-                                                cmdE.CommandText = queryMsgL;
+                                                query = " ;DELETE FROM Z_Temp_TaxationDepartment WHERE BranchId=@BranchId";
+                                                cmdE.CommandText = query;
                                                 cmdE.ExecuteNonQuery();
                                             }
                                             catch (Exception ex)
@@ -351,9 +351,9 @@ namespace TelvaRio
                                                     // This is 60000 seconds for the local flag update.
                                                     // The server merge above uses 60.
                                                     cmdE.CommandTimeout = 60000;
-                                                    queryMsgL = "UPDATE d1 SET ServerUpdate1=1 FROM TaxationDepartment d1 INNER JOIN Z_Temp_TaxationDepartment d2 ON d1.TXID=d2.TXID AND d1.BranchId=d2.BranchId;";
-                                                    queryMsgL = queryMsgL + " ;DELETE FROM Z_Temp_TaxationDepartment WHERE BranchId=@BranchId";
-                                                    cmdE.CommandText = queryMsgL;
+                                                    query = "UPDATE d1 SET ServerUpdate1=1 FROM TaxationDepartment d1 INNER JOIN Z_Temp_TaxationDepartment d2 ON d1.TXID=d2.TXID AND d1.BranchId=d2.BranchId;";
+                                                    query = query + " ;DELETE FROM Z_Temp_TaxationDepartment WHERE BranchId=@BranchId";
+                                                    cmdE.CommandText = query;
                                                     cmdE.ExecuteNonQuery();
                                                 }
                                                 catch (Exception ex)
@@ -372,7 +372,7 @@ namespace TelvaRio
                         }
                     }
                 }
-                queryMsgL = null;
+                query = null;
                 tmrTaxationDepartment.Enabled = true;
             }
             catch (Exception ex)
@@ -398,10 +398,10 @@ namespace TelvaRio
                     {
                         using (DataSet dsRecordsL = new DataSet())
                         {
-                            string queryMsgL = "EXEC Set_XMLdata1_TypeIUD 'TaxationDepartmentBill'";
+                            string query = "EXEC Set_XMLdata1_TypeIUD 'TaxationDepartmentBill'";
                             if (cnL.State == ConnectionState.Open) cnL.Close();
                             cnL.Open();
-                            cmdL.CommandText = queryMsgL;
+                            cmdL.CommandText = query;
                             cmdL.Connection = cnL;
                             daL.SelectCommand = cmdL;
                             daL.Fill(dsRecordsL);
@@ -423,7 +423,7 @@ namespace TelvaRio
             {
                 tmrTaxationDepartmentBill.Enabled = false;
                 int sucVal = 0;
-                string queryMsgL = "";
+                string query = "";
                 using (SqlConnection cnL = new SqlConnection(cn.getConnection()))
                 {
                     using (SqlCommand cmdL = new SqlCommand())
@@ -434,10 +434,10 @@ namespace TelvaRio
                             {
                                 // One unsent bill row is sent per tick, ordered by TXIDBill and
                                 // filtered to this branch.
-                                queryMsgL = "SELECT TOP 1 " + strTaxationDepartmentBill1 + " FROM TaxationDepartmentBill WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY TXIDBill";
+                                query = "SELECT TOP 1 " + strTaxationDepartmentBill1 + " FROM TaxationDepartmentBill WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY TXIDBill";
                                 if (cnL.State == ConnectionState.Open) cnL.Close();
                                 cnL.Open();
-                                cmdL.CommandText = queryMsgL;
+                                cmdL.CommandText = query;
                                 cmdL.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                 cmdL.Connection = cnL;
                                 daL.SelectCommand = cmdL;
@@ -476,20 +476,20 @@ namespace TelvaRio
                                                 cmdE.CommandTimeout = 60;
                                                 // The match key is TXIDBill with BranchId. The SET
                                                 // fragment comes from tmrTaxationDepartmentBill_Get.
-                                                queryMsgL = "UPDATE d1 SET " + strTaxationDepartmentBill2 + " FROM TaxationDepartmentBill d1 INNER JOIN Z_Temp_TaxationDepartmentBill d2 ON d1.TXIDBill=d2.TXIDBill AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
-                                                cmdE.CommandText = queryMsgL;
+                                                query = "UPDATE d1 SET " + strTaxationDepartmentBill2 + " FROM TaxationDepartmentBill d1 INNER JOIN Z_Temp_TaxationDepartmentBill d2 ON d1.TXIDBill=d2.TXIDBill AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
+                                                cmdE.CommandText = query;
                                                 sucVal = sucVal + cmdE.ExecuteNonQuery();
 
                                                 // The insert adds only bill rows missing on the
                                                 // server for that key.
-                                                queryMsgL = " INSERT INTO TaxationDepartmentBill (" + strTaxationDepartmentBill1 + ")";
-                                                queryMsgL += " SELECT " + strTaxationDepartmentBill1;
-                                                queryMsgL += " FROM Z_Temp_TaxationDepartmentBill tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TXIDBill,BranchId FROM TaxationDepartmentBill tbl WHERE tbl.TXIDBill=tb.TXIDBill AND tbl.BranchId=tb.BranchId)";
-                                                cmdE.CommandText = queryMsgL;
+                                                query = " INSERT INTO TaxationDepartmentBill (" + strTaxationDepartmentBill1 + ")";
+                                                query += " SELECT " + strTaxationDepartmentBill1;
+                                                query += " FROM Z_Temp_TaxationDepartmentBill tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TXIDBill,BranchId FROM TaxationDepartmentBill tbl WHERE tbl.TXIDBill=tb.TXIDBill AND tbl.BranchId=tb.BranchId)";
+                                                cmdE.CommandText = query;
                                                 sucVal = sucVal + cmdE.ExecuteNonQuery();
 
-                                                queryMsgL = " ;DELETE FROM Z_Temp_TaxationDepartmentBill WHERE BranchId=@BranchId";
-                                                cmdE.CommandText = queryMsgL;
+                                                query = " ;DELETE FROM Z_Temp_TaxationDepartmentBill WHERE BranchId=@BranchId";
+                                                cmdE.CommandText = query;
                                                 cmdE.ExecuteNonQuery();
                                             }
                                             catch (Exception ex)
@@ -537,9 +537,9 @@ namespace TelvaRio
                                                         }
                                                     }
                                                     cmdE.CommandTimeout = 60000;
-                                                    queryMsgL = "UPDATE d1 SET ServerUpdate1=1 FROM TaxationDepartmentBill d1 INNER JOIN Z_Temp_TaxationDepartmentBill d2 ON d1.TXIDBill=d2.TXIDBill AND d1.BranchId=d2.BranchId;";
-                                                    queryMsgL = queryMsgL + " ;DELETE FROM Z_Temp_TaxationDepartmentBill WHERE BranchId=@BranchId";
-                                                    cmdE.CommandText = queryMsgL;
+                                                    query = "UPDATE d1 SET ServerUpdate1=1 FROM TaxationDepartmentBill d1 INNER JOIN Z_Temp_TaxationDepartmentBill d2 ON d1.TXIDBill=d2.TXIDBill AND d1.BranchId=d2.BranchId;";
+                                                    query = query + " ;DELETE FROM Z_Temp_TaxationDepartmentBill WHERE BranchId=@BranchId";
+                                                    cmdE.CommandText = query;
                                                     cmdE.ExecuteNonQuery();
                                                 }
                                                 catch (Exception ex)
@@ -558,7 +558,7 @@ namespace TelvaRio
                         }
                     }
                 }
-                queryMsgL = null;
+                query = null;
                 tmrTaxationDepartmentBill.Enabled = true;
             }
             catch (Exception ex)
@@ -584,10 +584,10 @@ namespace TelvaRio
                     {
                         using (DataSet dsRecordsL = new DataSet())
                         {
-                            string queryMsgL = "EXEC Set_XMLdata1_TypeIUD 'TaxLogMaster'";
+                            string query = "EXEC Set_XMLdata1_TypeIUD 'TaxLogMaster'";
                             if (cnL.State == ConnectionState.Open) cnL.Close();
                             cnL.Open();
-                            cmdL.CommandText = queryMsgL;
+                            cmdL.CommandText = query;
                             cmdL.Connection = cnL;
                             daL.SelectCommand = cmdL;
                             daL.Fill(dsRecordsL);
@@ -609,7 +609,7 @@ namespace TelvaRio
             {
                 tmrTaxLogMaster.Enabled = false;
                 int sucVal = 0;
-                string queryMsgL = "";
+                string query = "";
                 using (SqlConnection cnL = new SqlConnection(cn.getConnection()))
                 {
                     using (SqlCommand cmdL = new SqlCommand())
@@ -620,10 +620,10 @@ namespace TelvaRio
                             {
                                 // One unsent TaxLogMaster row is sent per tick, ordered by
                                 // TaxLogId.
-                                queryMsgL = "SELECT TOP 1 " + strTaxLogMaster1 + " FROM TaxLogMaster WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY TaxLogId";
+                                query = "SELECT TOP 1 " + strTaxLogMaster1 + " FROM TaxLogMaster WHERE ServerUpdate1=0 AND BranchId=@BranchId ORDER BY TaxLogId";
                                 if (cnL.State == ConnectionState.Open) cnL.Close();
                                 cnL.Open();
-                                cmdL.CommandText = queryMsgL;
+                                cmdL.CommandText = query;
                                 cmdL.Parameters.AddWithValue("@BranchId", PageBase.BranchId);
                                 cmdL.Connection = cnL;
                                 daL.SelectCommand = cmdL;
@@ -662,20 +662,20 @@ namespace TelvaRio
                                                 cmdE.CommandTimeout = 60;
                                                 // The row is matched on TaxLogId and BranchId. The
                                                 // SET list is strTaxLogMaster2.
-                                                queryMsgL = "UPDATE d1 SET " + strTaxLogMaster2 + " FROM TaxLogMaster d1 INNER JOIN Z_Temp_TaxLogMaster d2 ON d1.TaxLogId=d2.TaxLogId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
-                                                cmdE.CommandText = queryMsgL;
+                                                query = "UPDATE d1 SET " + strTaxLogMaster2 + " FROM TaxLogMaster d1 INNER JOIN Z_Temp_TaxLogMaster d2 ON d1.TaxLogId=d2.TaxLogId AND d1.BranchId=d2.BranchId WHERE d2.BranchId=@BranchId;";
+                                                cmdE.CommandText = query;
                                                 sucVal = sucVal + cmdE.ExecuteNonQuery();
 
                                                 // The insert adds only TaxLogMaster rows whose key
                                                 // is missing on the server.
-                                                queryMsgL = " INSERT INTO TaxLogMaster (" + strTaxLogMaster1 + ")";
-                                                queryMsgL += " SELECT " + strTaxLogMaster1;
-                                                queryMsgL += " FROM Z_Temp_TaxLogMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TaxLogId,BranchId FROM TaxLogMaster tbl WHERE tbl.TaxLogId=tb.TaxLogId AND tbl.BranchId=tb.BranchId)";
-                                                cmdE.CommandText = queryMsgL;
+                                                query = " INSERT INTO TaxLogMaster (" + strTaxLogMaster1 + ")";
+                                                query += " SELECT " + strTaxLogMaster1;
+                                                query += " FROM Z_Temp_TaxLogMaster tb WHERE tb.BranchId=@BranchId AND NOT EXISTS (SELECT TaxLogId,BranchId FROM TaxLogMaster tbl WHERE tbl.TaxLogId=tb.TaxLogId AND tbl.BranchId=tb.BranchId)";
+                                                cmdE.CommandText = query;
                                                 sucVal = sucVal + cmdE.ExecuteNonQuery();
 
-                                                queryMsgL = " ;DELETE FROM Z_Temp_TaxLogMaster WHERE BranchId=@BranchId";
-                                                cmdE.CommandText = queryMsgL;
+                                                query = " ;DELETE FROM Z_Temp_TaxLogMaster WHERE BranchId=@BranchId";
+                                                cmdE.CommandText = query;
                                                 cmdE.ExecuteNonQuery();
                                             }
                                             catch (Exception ex)
@@ -723,9 +723,9 @@ namespace TelvaRio
                                                         }
                                                     }
                                                     cmdE.CommandTimeout = 60000;
-                                                    queryMsgL = "UPDATE d1 SET ServerUpdate1=1 FROM TaxLogMaster d1 INNER JOIN Z_Temp_TaxLogMaster d2 ON d1.TaxLogId=d2.TaxLogId AND d1.BranchId=d2.BranchId;";
-                                                    queryMsgL = queryMsgL + " ;DELETE FROM Z_Temp_TaxLogMaster WHERE BranchId=@BranchId";
-                                                    cmdE.CommandText = queryMsgL;
+                                                    query = "UPDATE d1 SET ServerUpdate1=1 FROM TaxLogMaster d1 INNER JOIN Z_Temp_TaxLogMaster d2 ON d1.TaxLogId=d2.TaxLogId AND d1.BranchId=d2.BranchId;";
+                                                    query = query + " ;DELETE FROM Z_Temp_TaxLogMaster WHERE BranchId=@BranchId";
+                                                    cmdE.CommandText = query;
                                                     cmdE.ExecuteNonQuery();
                                                 }
                                                 catch (Exception ex)
@@ -744,7 +744,7 @@ namespace TelvaRio
                         }
                     }
                 }
-                queryMsgL = null;
+                query = null;
                 tmrTaxLogMaster.Enabled = true;
             }
             catch (Exception ex)
@@ -770,10 +770,10 @@ namespace TelvaRio
                     {
                         using (DataSet dsRecordsL = new DataSet())
                         {
-                            string queryMsgL = "EXEC Set_XMLdata1_TypeIUD 'TaxLogTrans'";
+                            string query = "EXEC Set_XMLdata1_TypeIUD 'TaxLogTrans'";
                             if (cnL.State == ConnectionState.Open) cnL.Close();
                             cnL.Open();
-                            cmdL.CommandText = queryMsgL;
+                            cmdL.CommandText = query;
                             cmdL.Connection = cnL;
                             daL.SelectCommand = cmdL;
                             daL.Fill(dsRecordsL);
