@@ -64,7 +64,7 @@ namespace TelvaRio
                                 {
                                     if (ds.Tables[0].Rows.Count > 0)
                                     {
-                                        // From here to line 105 the work happens on the central
+                                        // From here to the count check the work happens on the central
                                         // server, through the upload connection string rather than
                                         // the branch one.
                                         using (SqlConnection connectionSC = new SqlConnection(cn.getConnectionServerUpload()))
@@ -258,7 +258,7 @@ namespace TelvaRio
             catch (Exception ex)
             {
                 // Step code 5 covers failures outside the inner try blocks, such as reading from
-                // the branch database or the gate at line 110. The timer is restarted here too so
+                // the branch database or the count check. The timer is restarted here too so
                 // that one error does not stop uploads for good.
                 cn.write_Log("GuestMasterReservation", "5", "***Error Found******" + ex.ToString() + "******Error Found***");
                 tmrGuestMasterReservation.Enabled = true;
@@ -336,7 +336,7 @@ namespace TelvaRio
                             using (DataSet ds = new DataSet())
                             {
 
-                                // One row per tick, lowest GSSId first. The comparison at line 305
+                                // One row per tick, lowest GSSId first. The count check below
                                 // therefore checks against 1.
                                 str = "SELECT TOP 1 " + strGuestServicesStatus1 + @" FROM GuestServicesStatus WHERE ServerUpdate1=0 AND BranchId=@BranchId"
                           + @" ORDER BY GSSId";
@@ -787,7 +787,7 @@ namespace TelvaRio
                             using (DataSet ds = new DataSet())
                             {
 
-                                // One row per tick, lowest PathId first, so the gate at line 695
+                                // One row per tick, lowest PathId first, so the count check below
                                 // compares against 1.
                                 str = "SELECT TOP 1 " + strImagePathSetting1 + @" FROM ImagePathSetting WHERE ServerUpdate1=0 AND BranchId=@BranchId"
                           + @" ORDER BY PathId";

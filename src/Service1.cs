@@ -17,15 +17,15 @@ namespace TelvaRio
             // later query in this constructor is keyed on it, so this line must stay first.
             PageBase.BranchId = Convert.ToInt32(cn.SelectScalar("SELECT top 1 BranchId FROM BranchRegistration WHERE Status=1 Order by BranchId"));
             // PropertyCode and BookingUrl are read separately but with the same Status=1 and
-            // BranchId filter as line 51, so they always come from the branch chosen there.
+            // BranchId filter as the query above, so they always come from the branch chosen there.
             PageBase.PropertyCode = cn.SelectScalar("SELECT PropertyCode FROM BranchRegistration WHERE Status=1 AND BranchId=" + PageBase.BranchId);
             PageBase.BookingUrl = cn.SelectScalar("SELECT BookingUrl FROM BranchRegistration WHERE Status=1 AND BranchId=" + PageBase.BranchId);
             // These are inner joins, so the branch row comes back only when its country, state and
             // city each match a row in MasterLevel1, MasterLevel2 and MasterLevel3. If any one is
             // missing, dtBranch has no rows even though the branch exists.
             PageBase.dtBranch = cn.getValues("Select * FROM BranchRegistration br JOIN MasterLevel1 Ml1 On br.BranchCountry=ml1.CommonId JOIN MasterLevel2 Ml2 On br.BranchState=ml2.CommonId1 JOIN MasterLevel3 ml3 on br.BranchCity=ml3.CommonId2 WHERE br.BranchId=" + PageBase.BranchId);
-            // Unlike lines 52 and 53, this lookup does not filter on Status. It only needs a row
-            // in ImagePathSetting for the chosen branch.
+            // Unlike the PropertyCode and BookingUrl lookups, this one does not filter on Status.
+            // It only needs a row in ImagePathSetting for the chosen branch.
             PageBase.Imagepath = cn.SelectScalar("SELECT ImagePath FROM ImagePathSetting WHERE BranchId=" + PageBase.BranchId);
             // Every carriage return in the stored path becomes a backslash. For example, a stored
             // "D:" + "\r" + "Pics" is used as "D:\Pics". The path has to pass through here before
@@ -134,8 +134,8 @@ namespace TelvaRio
         }
         /// <summary>
         /// Field initializers run before the constructor body, so this connection already exists
-        /// when line 51 uses it. Turning it into a field assigned inside the constructor would
-        /// require creating it before line 51.
+        /// when the constructor's first query uses it. Turning it into a field assigned inside the
+        /// constructor would require creating it before that query.
         /// </summary>
         Connection cn = new Connection();
         #region
